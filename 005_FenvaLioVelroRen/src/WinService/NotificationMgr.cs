@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
-using FenvaLio.VelroRen.Common;
 
 namespace FenvaLio.VelroRen.WinService
 {

@@ -1,5 +1,3 @@
-using FenvaLio.VelroRen.Common.Entities;
-
 namespace FenvaLio.VelroRen.WinService
 {
     /// <summary>

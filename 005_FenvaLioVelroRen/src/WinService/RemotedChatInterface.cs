@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Runtime.Remoting.Lifetime;
-using FenvaLio.VelroRen.Common;
 using FenvaLio.VelroRen.LiveData;
 
 namespace FenvaLio.VelroRen.WinService
