@@ -12,7 +12,7 @@ namespace FenvaLio.VelroRen.WebServices
 	/// <summary>
 	/// Summary description for Service1.
 	/// </summary>
-	[WebServiceAttribute( Namespace = "http://www.chatvendor.example/WebServices" )]
+	[WebServiceAttribute( Namespace = "http://www.FenvaLio.com/WebServices" )]
 	public class VelroRenWebService : System.Web.Services.WebService
 	{
 		/// <summary>

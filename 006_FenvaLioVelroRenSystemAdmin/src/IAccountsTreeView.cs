@@ -1,6 +1,4 @@
 using System.Windows.Forms;
-using System.Data.SqlClient;
-using FenvaLio.VelroRen.Common;
 
 namespace FenvaLio.VelroRen.SystemAdmin
 {

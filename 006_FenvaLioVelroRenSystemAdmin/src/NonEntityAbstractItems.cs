@@ -5,6 +5,8 @@ namespace FenvaLio.VelroRen.SystemAdmin
     public enum NameFormatType
     {
         Valid,
+        Ok = Valid,
+        IsValid = Valid,
         ContainsLeadingWhiteSpace,
         ContainsTrailingWhiteSpace,
         ContainsConsecutiveWhiteSpace

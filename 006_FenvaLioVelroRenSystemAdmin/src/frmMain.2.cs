@@ -19,6 +19,11 @@ namespace FenvaLio.VelroRen.SystemAdmin
 	
 		internal delegate void SyncDataDelegate();
 
+		internal class Rslt
+		{
+			internal const DialogResult OK = DialogResult.OK, YES = DialogResult.Yes;
+		}
+
 
 		/// <summary>
 		/// Keyed by database ID and refilled on every LoadCurrent. The loaders look up related
@@ -840,8 +845,8 @@ namespace FenvaLio.VelroRen.SystemAdmin
 						// text. The loaders rely on Operators sitting at index 1 and Sites at
 						// index 2.
 						tn.Nodes.Add(acctResponsesNode);
-						tn.Nodes.Add(sitesNode);
 						tn.Nodes.Add(ops);
+						tn.Nodes.Add(sitesNode);
 
 						// Hashtable.Add throws on a repeated AccountID, which ends the whole load
 						// in LoadCurrent.

@@ -1,7 +1,5 @@
 using System;
 using System.Windows.Forms;
-using FenvaLio.SharedTypes;
-using AppInstall;
 using FenvaLio.VelroRen.SystemAdmin;
 
 namespace FenvaLio.VelroRen.SystemAdmin

@@ -52,7 +52,7 @@ namespace FenvaLio.VelroRen.WinService
 				IDBAccess item = _jobQueue.Dequeue() as IDBAccess;
 				try
 				{
-					_dbAccessor.BeginDBAccess(item,_dbAccessCompletedDelegate,null);
+					_dbAccessor.BeginDBAccess(item,_dbAccessCompletedDelegate,item);
 				}
 				catch (SqlException e)
 				{
@@ -81,7 +81,7 @@ namespace FenvaLio.VelroRen.WinService
 			catch (SqlException e)
 			{
 				Trace.WriteLine(e.ToString());
-				_jobQueue.Enqueue(dbAccessResult.ItemToAccessDB);
+				_jobQueue.Enqueue(result.AsyncState);
 			}
 		}  // End OnDBAccessCompeted
 	}

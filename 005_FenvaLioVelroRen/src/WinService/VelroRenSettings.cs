@@ -23,11 +23,11 @@ namespace FenvaLio.VelroRen.WinService
 			{
 				// Unlike the other settings, this one has no default; the section and key must be
 				// present.
-				NameValueCollection config = (NameValueCollection)ConfigurationSettings.GetConfig("velroRen/sqlSettings");
+				NameValueCollection config = ConfigurationSettings.GetConfig("velroRen/sqlSettings") as NameValueCollection;
 
-				string sqlConnectionString = config[ "sqlConnectionString" ];
+				string sqlConnectionString = (null == config) ? null : config[ "sqlConnectionString" ];
 
-				if (null == sqlConnectionString && "" == sqlConnectionString)
+				if (null == sqlConnectionString || "" == sqlConnectionString)
 					throw new ApplicationException ("Invalid SqlConnection string in application config file.");
 
 				return sqlConnectionString;

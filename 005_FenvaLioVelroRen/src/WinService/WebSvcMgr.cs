@@ -602,7 +602,7 @@ namespace FenvaLio.VelroRen.WinService {
             Svc.LiveDataManager.VerifyClientGui(GuiGuid);
             ClientGui GuiFrom = null, GuiTo = null;
             Operator opTarget = null;
-            if (SegmentAction.IMSegment == action || SegmentAction.IMAccept == action) {
+            if (SegmentAction.IMSegment == action || SegmentAction.IMAccept == action || SegmentAction.enumEndIM == action) {
                 GuiFrom = Svc.LiveDataManager.ClientGuiManager[GuiGuid];
                 OperatorManager OpMan = Svc.LiveDataManager.GetOperatorMgr(nAccountID);
                 opTarget = OpMan[nOpToID];
