@@ -1,13 +1,19 @@
 #!/bin/bash
-# Builds the whole solution and runs the tests under Mono.
+# Builds the whole solution and runs the tests under Mono. The tests host the service themselves
+# (behind the licence check); this starts what they talk to: the SQL Server stand-in, the SMTP
+# server and the web host, and stops them at the end.
 set -e
 cd "$(dirname "$0")"
 dotnet build FenvaLio.sln -nologo -v q
+trap 'hosting/stop-web.sh; hosting/stop-smtp.sh; hosting/stop-sql.sh' EXIT
+hosting/start-sql.sh
+hosting/start-smtp.sh
+hosting/start-web.sh
 RUNNER=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48)/xunit.console.exe
 set +e
-mono "$RUNNER" tests/FenvaLio.Tests/bin/Debug/FenvaLio.Tests.dll -noshadow -parallel none | tee /tmp/xunit.out
+mono "$RUNNER" tests/FenvaLio.Tests/bin/Debug/FenvaLio.Tests.dll -noshadow -parallel none | tee .run/xunit.out
 rc=${PIPESTATUS[0]}
 # The closing line in the plain form: "N passed, N failed"
 awk '/Total: [0-9]+/ { gsub(/,/, ""); for (i = 1; i <= NF; i++) { if ($i == "Total:") t = $(i+1); if ($i == "Failed:") f = $(i+1); if ($i == "Errors:") e = $(i+1) } }
-     END { printf "%d passed, %d failed\n", t - f - e, f + e }' /tmp/xunit.out
+     END { printf "%d passed, %d failed\n", t - f - e, f + e }' .run/xunit.out
 exit $rc

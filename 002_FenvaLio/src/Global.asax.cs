@@ -141,6 +141,116 @@ namespace FenvaLio
 				throw new ArgumentException(message,exFormatError);
 			}
 		}
+
+		public static void GetSiteAndSessionAndChatIDs(HttpRequest request, out int siteID, out int chatID, out Guid sessionID)
+		{
+			string site    = request.QueryString["siteID"];
+			string chat    = request.QueryString["chatID"];
+			string session = request.QueryString["sessionID"];
+
+			if(site==null)
+			{
+				string message = string.Format("The name value pair siteID must be present on the query string: ({0})",request.Url.Query);
+				throw new NullReferenceException(message);
+			}
+
+			if(chat==null)
+			{
+				string message = string.Format("The name value pair chatID must be present on the query string: ({0})",request.Url.Query);
+				throw new NullReferenceException(message);
+			}
+
+			if(session==null)
+			{
+				string message = string.Format("The name value pair sessionID must be present on the query string: ({0})",request.Url.Query);
+				throw new NullReferenceException(message);
+			}
+
+			try
+			{
+				siteID    = Int32.Parse(site);
+				chatID    = Int32.Parse(chat);
+				sessionID = new Guid(session);
+			}
+			catch(OverflowException exOverFlow)
+			{
+				string message = string.Format("Invalid value in string for site id ({0}) or chat id ({1}) or session id ({2})",site,chat,session);
+				throw new ArgumentException(message,exOverFlow);
+			}
+			catch(FormatException exFormatError)
+			{
+				string message = string.Format("Invalid value in string for site id ({0}) or chat id ({1}) or session id ({2})",site,chat,session);
+				throw new ArgumentException(message,exFormatError);
+			}
+		}
+
+		public static void GetSessionAndChatIDs(HttpRequest request, out int chatID, out Guid sessionID)
+		{
+			string chat    = request.QueryString["chatID"];
+			string session = request.QueryString["sessionID"];
+
+			if(chat==null)
+			{
+				string message = string.Format("The name value pair chatID must be present on the query string: ({0})",request.Url.Query);
+				throw new NullReferenceException(message);
+			}
+
+			if(session==null)
+			{
+				string message = string.Format("The name value pair sessionID must be present on the query string: ({0})",request.Url.Query);
+				throw new NullReferenceException(message);
+			}
+
+			try
+			{
+				chatID    = Int32.Parse(chat);
+				sessionID = new Guid(session);
+			}
+			catch(OverflowException exOverFlow)
+			{
+				string message = string.Format("Invalid value in string for chat id ({0}) or session id ({1})",chat,session);
+				throw new ArgumentException(message,exOverFlow);
+			}
+			catch(FormatException exFormatError)
+			{
+				string message = string.Format("Invalid value in string for chat id ({0}) or session id ({1})",chat,session);
+				throw new ArgumentException(message,exFormatError);
+			}
+		}
+
+		public static void GetSiteandSessionIDs(HttpRequest request, out int siteID, out Guid sessionID)
+		{
+			string site    = request.QueryString["siteID"];
+			string session = request.QueryString["sessionID"];
+
+			if(site==null)
+			{
+				string message = string.Format("The name value pair siteID must be present on the query string: ({0})",request.Url.Query);
+				throw new NullReferenceException(message);
+			}
+
+			if(session==null)
+			{
+				string message = string.Format("The name value pair sessionID must be present on the query string: ({0})",request.Url.Query);
+				throw new NullReferenceException(message);
+			}
+
+			try
+			{
+				siteID    = Int32.Parse(site);
+				sessionID = new Guid(session);
+			}
+			catch(OverflowException exOverFlow)
+			{
+				string message = string.Format("Invalid value in string for site id ({0}) or session id ({1})",site,session);
+				throw new ArgumentException(message,exOverFlow);
+			}
+			catch(FormatException exFormatError)
+			{
+				string message = string.Format("Invalid value in string for site id ({0}) or session id ({1})",site,session);
+				throw new ArgumentException(message,exFormatError);
+			}
+		}
 		#endregion
 	}
 }

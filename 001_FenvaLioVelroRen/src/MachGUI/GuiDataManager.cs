@@ -6,7 +6,6 @@ namespace FenvaLio.VelroRen.MachGUI
 	using System.Collections.Specialized;
 	using System.Data;
 	using System.Runtime.InteropServices;
-	using FenvaLio.VelroRen.Common;
 
 	/// <summary>
 	/// Goal of this class is to manage the data itself, relationships between the data and present query services.

@@ -7,8 +7,6 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Runtime.Remoting.Messaging;
 using System.Data.SqlClient;
-using C1.Win.C1SpellChecker; // SpellChecker
-using MachGUI.SockClient;
 using MachGUI.WebRefOperatorInterface;
 using System.Collections.Generic;
 

@@ -10,13 +10,10 @@ using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using FenvaLio.VelroRen.Common;
-using MachGUI.Options;
 using MachGUI.WebRefOperatorInterface;
 
 using System.Runtime.InteropServices;
 
-using MachGUI.ChatDB;
 
 
 
@@ -267,7 +264,8 @@ namespace FenvaLio.VelroRen.MachGUI
 		{
 			string sFunction	= "frmMain.m_tpChat_Enter()";
 			FullLock l			= new FullLock(sFunction, true, true, false, LOCK_TIMEOUT, m_ChatCtrl);
-			if (l.IsLocked)
+			// Mono raises Enter while InitTabPages selects the tabs, before m_ChatCtrl exists.
+			if (l.IsLocked && null != m_ChatCtrl)
 				m_ChatCtrl.SetChatFocus();
 			l.Unlock();
 		}
@@ -316,14 +314,21 @@ namespace FenvaLio.VelroRen.MachGUI
 		{
 			// Get the call stack
 			StackTrace stackTrace	= new StackTrace(true);
-			// Frame 7 of the stack on entry is taken as the point that raised WM_CLOSE; the case
-			// labels below depend on that exact depth, so adding a wrapper method or event layer
-			// between the close and this handler moves the frame and sends every close to the
-			// default branch.
-			StackFrame frame		= stackTrace.GetFrame(7);
+			// The innermost frame named like a sender of WM_CLOSE is taken as the point that raised
+			// it (frame depths differ between runtimes; on Mono a close from the window manager
+			// arrives through DispatchMessage). PeekMessage anywhere below marks a shutdown.
+			string sRaisedBy		= null;
+			bool bPeekMessage		= false;
+			foreach (StackFrame f in stackTrace.GetFrames())
+			{
+				string sName = f.GetMethod().Name;
+				if (null == sRaisedBy && ("SendMessage" == sName || "CallWindowProc" == sName || "DispatchMessageW" == sName || "DispatchMessage" == sName))
+					sRaisedBy = sName;
+				bPeekMessage |= ("PeekMessage" == sName);
+			}
 		
 			// Check it to see what sent the WM_CLOSE message
-			switch(frame.GetMethod().Name.ToString())
+			switch(sRaisedBy)
 			{
 				case "SendMessage":
 					m_ReasonForClose = ReasonForClose.CallInCode;
@@ -331,11 +336,11 @@ namespace FenvaLio.VelroRen.MachGUI
 					break;
 	
 				case "CallWindowProc":
+				case "DispatchMessage":
 					
-					// A close through CallWindowProc counts as a system shutdown only when frame
-					// 18 is PeekMessage; like frame 7 this is a fixed depth, so any change to the
-					// call path makes shutdowns look like system-menu closes.
-					if ("PeekMessage" == stackTrace.GetFrame(18).GetMethod().Name)
+					// A close through CallWindowProc counts as a system shutdown only when
+					// PeekMessage is on the stack.
+					if (bPeekMessage)
 					{
 						m_ReasonForClose = ReasonForClose.SysShutdown;
                         Trace.WriteLine("Attempting to close VelroRen GUI due to the system shutting down");

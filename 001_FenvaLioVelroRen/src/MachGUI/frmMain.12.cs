@@ -11,13 +11,8 @@ using Microsoft.Win32;
 using System.Data;
 
 using FenvaLio.VelroRen;
-using FenvaLio.Utilities.CommonCtrls;
 
-using FenvaLio.DatabaseLibrary;
-using FenvaLio.KnowledgeBase;
-using FenvaLio.Versioning;
 
-using ArrayHelper;
 
 namespace FenvaLio.VelroRen.MachGUI
 {
@@ -65,6 +60,7 @@ namespace FenvaLio.VelroRen.MachGUI
         {			
 			OP_TV				= 0,
 			CHAT_TV				= 1,
+			OPERATOR_TV			= OP_TV,
 		};
 
 		private enum AwayMode
@@ -110,7 +106,8 @@ namespace FenvaLio.VelroRen.MachGUI
 
 		#region [Events ...]
 
-        public enum VelroRenNotifications { NewChat, NewIM, Ringback, NewVisitor, ChatSegment, JoinChat, JoinChatAsCoach, DeclineChat, VisitorLeftChat, OperatorLeftChat, ChatFinished, ChatTransferAccepted, OperatorLogsIn, OperatorIM, NotSignedIntoQueues }
+        public enum VelroRenNotifications { NewChat, NewIM, Ringback, NewVisitor, ChatSegment, JoinChat, JoinChatAsCoach, DeclineChat, VisitorLeftChat, OperatorLeftChat, ChatFinished, ChatTransferAccepted, OperatorLogsIn, OperatorIM, NotSignedIntoQueues,
+            Chat = ChatSegment, OperatorJoinAnyOp = JoinChat, CoachJoinAnyOp = JoinChatAsCoach, OperatorLeftAnyOp = OperatorLeftChat, CoachLeftAnyOp = OperatorLeftChat }
         private struct SoundFiles
         {
             public string NewChat;

@@ -6,9 +6,7 @@ namespace FenvaLio.VelroRen.MachGUI
 	using System.Windows.Forms;
 	using System.Security.Cryptography;
 	using FenvaLio.VelroRen;
-	using FenvaLio.VelroRen.Common;
 	using Microsoft.Win32;
-    using C1.Win.C1Spell;
 
 	public partial class frmMain : System.Windows.Forms.Form
 	{

@@ -8,19 +8,11 @@ namespace FenvaLio.VelroRen.MachGUI
 	using System.Threading;
 	using System.Diagnostics;
 	
-	using mshtml;
-	using AxSHDocVw;
-	using XPControls;
 	using System.Web.Services.Protocols;
 	using System.Web.Services;
 	using System.Xml.Serialization;
 	
-	using C1.Win.C1Spell;
 	
-	using FenvaLio.VelroRen.MachGUI.PageReplay;
-	using FenvaLio.VelroRen.MachGUI.MachSvcWSDSAPI;
-	using FenvaLio.VelroRen.Common;
-	using FenvaLio.Common;
 	
 	public partial class frmMain : System.Windows.Forms.Form
 	{

@@ -7,13 +7,6 @@ using System.Threading;
 using System.Diagnostics;
 using System.Windows.Forms;
 using System.Reflection;
-using AxSHDocVw;
-using mshtml;
-using C1.Win.C1Spell;
-using ThreeDControlLibrary;
-using FenvaLio.VelroRen.Common;
-using FenvaLio.VelroRen.MachCli;
-using FenvaLio_Work_Queue;
 
 
 namespace FenvaLio.VelroRen.MachGUI

@@ -15,8 +15,6 @@ using System.Media;
 using System.Net.NetworkInformation;
 using AxSHDocVw;
 using mshtml;
-using C1.Win.C1Spell;
-using FenvaLio.VelroRen.GUICommon;
 using MachGUI.WebRefOperatorInterface;
 
 namespace FenvaLio.VelroRen.MachGUI

@@ -5,9 +5,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Resources;
 using System.Windows.Forms;
-using FenvaLio.VelroRen.Common;
-using AxSHDocVw;
-using XPCommonControls;
 using MachGUI;
 using System.Collections.Specialized;
 

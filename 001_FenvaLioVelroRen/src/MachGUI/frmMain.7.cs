@@ -3,8 +3,6 @@ using System.Collections;
 using System.Diagnostics;
 using System.Drawing.Text;
 using System.Windows.Forms;
-using Fenvalio.VelroRen;
-using FenvaLio.VelroRen.Common;
 
 namespace FenvaLio.VelroRen.MachGUI
 {

@@ -9,18 +9,10 @@ using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.Security.Principal;
 using Microsoft.Win32;
-using AxSHDocVw;
-using mshtml;
 using MachGUI.WebRefOperatorInterface;
-using XPCommonControls;
 using CheckBox = System.Windows.Forms.CheckBox;
 using TextBox = System.Windows.Forms.TextBox;
 
-using SMI;
-using SMI_CC;
-using FenvaLio.Tools;
-using FenvaLio.Tools.Text;
-using FenvaLio.Tools.Graphics;
 using Button = System.Windows.Forms.Button;
 using ComboBox = System.Windows.Forms.ComboBox;
 

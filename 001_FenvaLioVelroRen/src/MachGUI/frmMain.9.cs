@@ -11,11 +11,8 @@ using System.Web.Services;
 using System.Windows.Forms;
 
 using mshtml;
-using C1.Win.C1Spell;
-using SHDocVw;
 using XPCommonControls;
 
-using FenvaLio.VelroRen.Common;  // used for SmartEvenLog
 
 namespace FenvaLio.VelroRen.MachGUI
 {

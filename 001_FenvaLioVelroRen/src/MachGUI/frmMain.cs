@@ -8,9 +8,6 @@ namespace FenvaLio.VelroRen.MachGUI {
     using System.Windows.Forms;
     using Microsoft.Win32;
     using AxSHDocVw;
-    using SHDocVw;
-    using XPCommonControls;
-    using C1.Win.C1Spell;
     using FenvaLio.VelroRen;
 
     public partial class frmMain : System.Windows.Forms.Form
@@ -122,6 +119,9 @@ namespace FenvaLio.VelroRen.MachGUI {
         /// </summary>
         private const int IMG_SERVER_CONNECTED = IMG_SERVER_CONNECTING;
         private const int IMG_SERVER_NO_TRAFFIC = IMG_SERVER_CONNECTING;
+        private const int IMG_PRIMARY_SERVER_NOT_CONNECTED = IMG_SERVER_DISCONNECTED;
+        private const int IMG_PRIMARY_SERVER_IS_CONNECTING = IMG_SERVER_CONNECTING;
+        private const int IMG_PRIMARY_SERVER_CONNECTED = IMG_SERVER_CONNECTED;
 
         /// <summary>
         /// Pixels allowed for the scroll bars when sizing list columns. The vertical and horizontal
@@ -234,7 +234,6 @@ namespace FenvaLio.VelroRen.MachGUI {
         private CannedResponses m_CannedResponses = null;
         private AwayMode m_AwayMode = AwayMode.Offline;
         private System.Windows.Forms.ContextMenu m_ctxMenu = new System.Windows.Forms.ContextMenu();
-        private Messaging m_Msgs = new Messaging();
         /// <summary>
         /// Built from the same custom config file name as the one declared above, during field
         /// initialization, before the constructor body runs.

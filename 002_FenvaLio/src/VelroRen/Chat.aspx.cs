@@ -10,7 +10,6 @@ using System.Runtime.Remoting;
 
 using FenvaLio.VelroRen.AgentInterface;
 using FenvaLio.VelroRen.WinService;
-using FenvaLio.VelroRen.ChatSegmentFormater;
 
 namespace FenvaLio.VelroRen
 {
@@ -43,7 +42,7 @@ namespace FenvaLio.VelroRen
 
 			if(queueName==null || operatorName==null || siteName==null)
 			{
-				Trace.WriteLine("Chat.Page_Load() - sQueueName or sOperatorName or sSiteName is null");
+				System.Diagnostics.Trace.WriteLine("Chat.Page_Load() - sQueueName or sOperatorName or sSiteName is null");
 				queueName = "";
 				operatorName = "";
 				siteName = "";

@@ -6,7 +6,6 @@ using System.Web;
 using System.Xml.Serialization;
 
 using FenvaLio.VelroRen.WinService;
-using FenvaLio.VelroRen.ChatSegmentFormater;
 
 namespace FenvaLio.VelroRen.AgentInterface
 {
