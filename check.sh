@@ -9,9 +9,9 @@ trap 'hosting/stop-web.sh; hosting/stop-smtp.sh; hosting/stop-sql.sh' EXIT
 hosting/start-sql.sh
 hosting/start-smtp.sh
 hosting/start-web.sh
-RUNNER=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48)/xunit.console.exe
 set +e
-mono "$RUNNER" tests/FenvaLio.Tests/bin/Debug/FenvaLio.Tests.dll -noshadow -parallel none | tee .run/xunit.out
+mono tests/FenvaLio.Tests/bin/Debug/xunit.console.exe tests/FenvaLio.Tests/bin/Debug/FenvaLio.Tests.dll \
+	-noappdomain -parallel none | tee .run/xunit.out
 rc=${PIPESTATUS[0]}
 # The closing line in the plain form: "N passed, N failed"
 awk '/Total: [0-9]+/ { gsub(/,/, ""); for (i = 1; i <= NF; i++) { if ($i == "Total:") t = $(i+1); if ($i == "Failed:") f = $(i+1); if ($i == "Errors:") e = $(i+1) } }

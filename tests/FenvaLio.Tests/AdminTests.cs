@@ -66,11 +66,13 @@ namespace FenvaLio.Tests
 			}
 		}
 
-		/// <summary>Adds a site and a queue with the default images to Demo; returns their IDs.</summary>
-		private static void AddSiteAndQueue(string site, string queue, out int siteID, out int queueID)
+		/// <summary>Adds an account of its own (the running service knows only the seeded sites) with a
+		/// site and a queue with the default images; returns their IDs.</summary>
+		private static int AddSiteAndQueue(string site, string queue, out int siteID, out int queueID)
 		{
-			int demo = DemoID(Login());
-			Assert.True(Run(() => WebSite.Modify(false, demo, 0, site, "localhost")));
+			Assert.True(Run(() => Account.Modify(false, null, site)));
+			int acct = (int)Row(Login().Tables[Accounts], "AccountName", site)["AccountID"];
+			Assert.True(Run(() => WebSite.Modify(false, acct, 0, site, "localhost")));
 			siteID = (int)Row(Login().Tables[Sites], "SiteName", site)["SiteID"];
 
 			int s = siteID;
@@ -78,6 +80,7 @@ namespace FenvaLio.Tests
 				DefaultImage("ImageOnline.gif"), null, DefaultImage("ImageAway.gif"), null,
 				DefaultImage("ImageBackIn5.gif"), null, DefaultImage("ImageOutToLunch.gif"), null)));
 			queueID = (int)Row(Login().Tables[Queues], "QueueName", queue)["QueueID"];
+			return acct;
 		}
 
 		[Fact]
@@ -126,15 +129,13 @@ namespace FenvaLio.Tests
 		public void AddsOperatorWithQueueRights()
 		{
 			int siteID, queueID;
-			AddSiteAndQueue("OpSite" + Sfx, "OpQueue" + Sfx, out siteID, out queueID);
-			DataSet ds = Login();
-			int demo = DemoID(ds);
+			int acct = AddSiteAndQueue("OpSite" + Sfx, "OpQueue" + Sfx, out siteID, out queueID);
 			string name = "op" + Sfx;
 
-			Assert.True(Run(() => Operator.Modify(false, demo, 0, name, "secret", false, 100)));
+			Assert.True(Run(() => Operator.Modify(false, acct, 0, name, "secret", false, 100)));
 			int opID = (int)Row(Login().Tables[Operators], "Operator", name)["OperatorID"];
 
-			Operator op = new Operator(new Account(demo, "Demo", new TreeNode()), opID, name, "secret", false);
+			Operator op = new Operator(new Account(acct, "OpSite" + Sfx, new TreeNode()), opID, name, "secret", false);
 			Assert.True(Run(() => op.ModifySiteMemberShip(false, opID, siteID, false)));
 			Assert.True(Run(() => op.ModifyQueueMemberShip(false, siteID, queueID, opID)));
 

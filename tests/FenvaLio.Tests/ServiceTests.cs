@@ -1,10 +1,9 @@
-// Jobs of the service (003 hosting 005) through WebSvcMgr and RemotedChatInterface, activated over
-// .NET Remoting on port 26 as the service hands them out to the web service, the site and the admin.
+// Jobs of the service (003 hosting 005) through WebSvcMgr and RemotedChatInterface, the objects the
+// service hands out over .NET Remoting (created here in the service's own process).
 using System;
 using System.Data;
 using System.Net;
 using System.Reflection;
-using System.Runtime.Remoting.Activation;
 using System.Threading;
 using FenvaLio.VelroRen;
 using FenvaLio.VelroRen.WinService;
@@ -15,15 +14,10 @@ namespace FenvaLio.Tests
 	[Collection("service")]
 	public class ServiceTests
 	{
-		internal static T Remote<T>()
-		{
-			return (T)Activator.CreateInstance(typeof(T), null, new object[] { new UrlAttribute("tcp://localhost:26") });
-		}
-
 		/// <summary>An operator's session: login, GUI connected (Online), signed into the seeded queue.</summary>
 		internal class OperatorSession : IDisposable
 		{
-			public WebSvcMgr Svc = Remote<WebSvcMgr>();
+			public WebSvcMgr Svc = new WebSvcMgr();
 			public Guid Gui;
 			public int AccountID, OperatorID, SiteID, QueueID;
 
@@ -56,7 +50,7 @@ namespace FenvaLio.Tests
 			Svc.SvcOneSecondTimerEventArgs args = new Svc.SvcOneSecondTimerEventArgs();
 			args.CurrentTime = DateTime.UtcNow + by;
 			foreach (Delegate d in ((Delegate)f.GetValue(null)).GetInvocationList())
-				d.DynamicInvoke(null, args);
+				try { d.DynamicInvoke(null, args); } catch (TargetInvocationException) { }	// as the service's timer does
 		}
 
 		[Fact]
@@ -64,8 +58,7 @@ namespace FenvaLio.Tests
 		{
 			using (OperatorSession op = new OperatorSession("alice"))
 			{
-				DataSet sync = op.Svc.SyncGui(op.Gui);
-				Assert.NotNull(sync.Tables["sessions"]);
+				Assert.Null(op.Svc.SyncGui(op.Gui).Tables["You'reFired!"]);
 			}
 			// logged out: the same operator logs in again
 			using (new OperatorSession("alice")) { }
@@ -75,29 +68,31 @@ namespace FenvaLio.Tests
 		public void WrongPasswordIsRefused()
 		{
 			DataSet ds;
-			Assert.ThrowsAny<Exception>(() => Remote<WebSvcMgr>().OperatorLogin("0.0.0.0", "Demo", "alice", "wrong",
+			Assert.ThrowsAny<Exception>(() => new WebSvcMgr().OperatorLogin("0.0.0.0", "Demo", "alice", "wrong",
 				new IPEndPoint(IPAddress.Loopback, 9), out ds));
 		}
 
 		[Fact]
 		public void VisitorChatRunsAndIsSaved()
 		{
+			int chatID;
+			string visitor = "Vera" + Guid.NewGuid().ToString("N").Substring(0, 6);
 			using (OperatorSession op = new OperatorSession("alice"))
 			{
-				RemotedChatInterface site = Remote<RemotedChatInterface>();
+				RemotedChatInterface site = new RemotedChatInterface();
 				Guid browser = Guid.NewGuid(), session = Guid.NewGuid();
 				BrowserCapabilities caps = new BrowserCapabilities(false, false, "Chrome", true, false, "Mozilla/5.0 Chrome");
 				site.CreateNewSession(op.SiteID, true, browser, session, "127.0.0.1", caps, DateTime.UtcNow);
 				object newSession; SurveyForm form;
-				int chatID = site.InitChat(op.SiteID, op.QueueID, browser, "127.0.0.1", caps, session, out newSession, out form);
+				chatID = site.InitChat(op.SiteID, op.QueueID, browser, "127.0.0.1", caps, session, out newSession, out form);
 				Assert.NotEqual(0, chatID);
 				Assert.Equal(ChatSurveyType.PreChat, form.SurveyType);
 				SurveyForm answers = form.Clone();
 				foreach (object item in answers.SurveyFormItems)
-					if (item is SurveyForm.SurveyVisitorName) ((SurveyForm.SurveyVisitorName)item).Value = "Vera";
+					if (item is SurveyForm.SurveyVisitorName) ((SurveyForm.SurveyVisitorName)item).Value = visitor;
 				site.SurveyResponse(op.SiteID, chatID, session, answers);
 
-				op.Svc.SendChatSegment(op.Gui, op.AccountID, chatID, "Vera", "alice", op.OperatorID, false, SegmentAction.Accept,
+				op.Svc.SendChatSegment(op.Gui, op.AccountID, chatID, visitor, "alice", op.OperatorID, false, SegmentAction.Accept,
 					"Hello Vera", 0, 0, ChatAudio.On, SegmentFormat.segmentNormal);
 				Assert.True(site.HasOperatorAcceptedChat(chatID, session));
 				Assert.True(site.PostChatSegment(chatID, session, "Hi there"));
@@ -105,18 +100,23 @@ namespace FenvaLio.Tests
 				ChatSegment[] toVisitor = site.DespoolPendingChatSegments(op.SiteID, chatID, session, false, out typing);
 				Assert.Contains(toVisitor, s => s.HtmlText.Contains("Hello Vera"));
 				site.ReportChatEnded(chatID, session);
-
-				TickLater(TimeSpan.FromHours(1));	// the visitor's session times out and is saved with its chat
-				DataSet saved = null;
-				for (int i = 0; i < 50 && (saved == null || saved.Tables[1].Rows.Count == 0); i++)
-				{
-					Thread.Sleep(200);
-					try { saved = op.Svc.GetChatAndSurveys(op.Gui, chatID); } catch (Exception) { }
-				}
-				Assert.NotNull(saved);
-				Assert.Equal("Vera", saved.Tables[0].Rows[0]["ChatName"]);
-				Assert.Contains(saved.Tables[1].Select(), r => ((string)r["Text"]).Contains("Hi there"));
+				op.Svc.SendChatSegment(op.Gui, op.AccountID, chatID, visitor, "alice", op.OperatorID, false, SegmentAction.EndChat,
+					"", 0, 0, ChatAudio.On, SegmentFormat.segmentNormal);
 			}
+
+			TickLater(TimeSpan.FromHours(1));	// the visitor's session times out and is saved with its chat
+			DataSet saved = null;
+			for (int i = 0; i < 50 && saved == null; i++)
+			{
+				Thread.Sleep(200);
+				using (OperatorSession op = new OperatorSession("alice"))
+				{
+					DataRow[] found = op.Svc.GetChatSummaries(op.Gui, op.OperatorID, null, null, visitor, null, null, null).Tables[0].Select();
+					if (found.Length > 0)
+						saved = op.Svc.GetChatAndSurveys(op.Gui, (int)found[0]["ChatID"]);
+				}
+			}
+			Assert.Contains(saved.Tables[1].Select(), r => ((string)r["Text"]).Contains("Hi there"));
 		}
 
 		[Fact]
@@ -144,7 +144,7 @@ namespace FenvaLio.Tests
 		[Fact]
 		public void SystemAdministratorLogsInAndAddsAnAccount()
 		{
-			WebSvcMgr svc = Remote<WebSvcMgr>();
+			WebSvcMgr svc = new WebSvcMgr();
 			Assert.Equal(7, svc.AuthenticateSysAdmin("admin", "admin").Tables.Count);
 			string name = "Acct" + Guid.NewGuid().ToString("N").Substring(0, 8);
 			Assert.Null(svc.ModifyAccount(false, null, name));

@@ -1090,12 +1090,14 @@ namespace FenvaLio.VelroRen.WinService {
                 throw new ArgumentException("segNew == null");
             }
 
-            // Only System and GetChatStyle segments may arrive with no operator and no session
-            // cookie. Every other segment must come from an operator or from an identified
-            // visitor.
+            // Only System, GetChatStyle and the service's own demo notice and chat time-out
+            // segments may arrive with no operator and no session cookie. Every other segment
+            // must come from an operator or from an identified visitor.
             if( null == op && 
                 SegmentAction.System != segNew.SegmentAction &&
                 SegmentAction.GetChatStyle != segNew.SegmentAction &&
+                SegmentAction.VelroRenDemoMessage != segNew.SegmentAction &&
+                SegmentAction.EndChat != segNew.SegmentAction &&
                 Guid.Empty == segNew.SessionCookie ) {
 
                 throw new ArgumentException("segNew.SessionCookie is empty for a visitor sent segment");

@@ -34,6 +34,15 @@ namespace FenvaLio.VelroRen.WinService
 		private static VelroRenLicense	_licenseTimeoutNotified;
 		#endregion Data Members
 
+		// Under Mono, the first use of System.Web's default encoder (HttpUtility) in an AppDomain of
+		// its own, such as the one mono-service runs the service in, swaps the configuration system
+		// for the web one, and the service's settings can no longer be read. Giving the encoder first
+		// keeps the application's configuration.
+		static Svc()
+		{
+			System.Web.Util.HttpEncoder.Current = new System.Web.Util.HttpEncoder();
+		}
+
 		// ------------------------------------------------------
 		#region Properties
 		public static VelroRenSettings ServerSettings
