@@ -959,8 +959,9 @@ namespace FenvaLio.VelroRen
 					CannedResponse resp = new CannedResponse(-1, true, sResponseName, m_txtOperatorResponse.Text, false);
 					ListViewItem li = new ListViewItem(new string[]{resp.ResponseName,"",resp.ResponseText});
 					li.Tag = resp;
-					lvOperator.Items.Add(li);
+					// The model gives the response its sequence first, so the sorted list places it last.
           m_CannedResponses.AddOperatorCannedResponse(resp);
+					lvOperator.Items.Add(li);
           li.Selected = true;
 				}
 				else

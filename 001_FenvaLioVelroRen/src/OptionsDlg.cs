@@ -41,6 +41,9 @@ namespace FenvaLio.VelroRen
 		public OptionsDlg(ref GuiOptions options)
 		{
 			InitializeComponent();
+			// Mono scales the anchored controls of a tab page twice, which puts them outside the page;
+			// the dialog keeps its designed size instead.
+			AutoScaleMode = AutoScaleMode.None;
 			// Rows are placed from a static cursor, so it must be rewound before any rows are
 			// built, or a second dialog would start its rows below the ones from the first.
 			NotificationSelection.Reset();

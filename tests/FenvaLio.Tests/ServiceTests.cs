@@ -34,6 +34,8 @@ namespace FenvaLio.Tests
 				QueueID = (int)q["QueueID"];
 				DataSet dsTraffic;
 				Svc.GuiConnected(Gui, out dsTraffic);
+				// the client's UDP check-in, without which the service ends the session at its next tick
+				FenvaLio.VelroRen.WinService.Svc.LiveDataManager.ClientGuiManager[Gui].ReportGuiUDPCheckin(new IPEndPoint(IPAddress.Loopback, 9));
 				Svc.SetOperatorActiveQueueStatus(Gui, AccountID, OperatorID, SiteID, QueueID, true);
 			}
 

@@ -320,7 +320,7 @@ namespace FenvaLio.VelroRen.MachGUI
 			// 
 			this.m_lblVisitorTyping.Location = new System.Drawing.Point(8, 2);
 			this.m_lblVisitorTyping.Name = "m_lblVisitorTyping";
-			this.m_lblVisitorTyping.Size = new System.Drawing.Size(82, 13);
+			this.m_lblVisitorTyping.Size = new System.Drawing.Size(88, 14);	// 14 high: Mono draws no line that does not fit
 			this.m_lblVisitorTyping.TabIndex = 5;
 			this.m_lblVisitorTyping.Text = "Visitor typing";
 			// 
@@ -329,7 +329,7 @@ namespace FenvaLio.VelroRen.MachGUI
 			this.m_lblOperatorTyping.BackColor = System.Drawing.SystemColors.Control;
 			this.m_lblOperatorTyping.Location = new System.Drawing.Point(96, 2);
 			this.m_lblOperatorTyping.Name = "m_lblOperatorTyping";
-			this.m_lblOperatorTyping.Size = new System.Drawing.Size(112, 13);
+			this.m_lblOperatorTyping.Size = new System.Drawing.Size(112, 14);
 			this.m_lblOperatorTyping.TabIndex = 6;
 			this.m_lblOperatorTyping.Text = "Operator typing";
 			// 

@@ -151,6 +151,9 @@ namespace FenvaLio.VelroRen.MachGUI
 		public ManageSurveys(int siteID, int queueID, ChatSurveyType type, string queueName, string siteName, global::MachGUI.WebRefOperatorInterface.VelroRenWebService server, Guid clientGuid)
 		{
 			InitializeComponent();
+			// Mono scales the anchored controls of a tab page twice, which puts them outside the page;
+			// the dialog keeps its designed size instead.
+			AutoScaleMode = AutoScaleMode.None;
 			this._SiteID = siteID;
 			this._QueueID = queueID;
 			this._SurveyType = type;
@@ -752,6 +755,9 @@ namespace FenvaLio.VelroRen.MachGUI
 					System.Diagnostics.Trace.WriteLine(string.Format("LoadSurveyDataSet - reading survey id of {0}",rowItem[this._standardSurveyID]));
 					switch(iType)
 					{
+						// The visitor's name and e-mail fields are listed like text fields, so a replaced survey keeps them.
+						case ChatSurveyFieldType.VisitorName:
+						case ChatSurveyFieldType.VisitorEmailAddress:
 						case ChatSurveyFieldType.String:
 						{
 							ListViewItem item = CreateListViewItem(iType.ToString(),label,(required?"Yes":"No"),defaultValue,toolTip,((isEnabled)?"Yes":"No"),false,new SurveyItemInfo(false,false,rowItem));
@@ -1190,7 +1196,7 @@ namespace FenvaLio.VelroRen.MachGUI
 							// A top-level check box item keeps its state as the text "Selected" or
 							// "Not Selected" in the default value column; the compare ignores
 							// case.
-							newItem.CreatedItemRadioButtonChecked = (string.Compare(this.GetStringFromDataRowValue(dataRow[this.StandardItemOrdinalDefaultValue]),"Selected",true)==0)?true:false;
+							newItem.CreatedItemStandardChecked = (string.Compare(this.GetStringFromDataRowValue(dataRow[this.StandardItemOrdinalDefaultValue]),"Selected",true)==0)?true:false;
 							newItem.CreatedItemStandardToolTip = this.GetStringFromDataRowValue(dataRow[this.StandardItemOrdinalToolTip]);
 						}
 						break;
@@ -1233,10 +1239,10 @@ namespace FenvaLio.VelroRen.MachGUI
 							else
 							{
 								dataRow[this.StandardItemOrdinalLabel] = newItem.CreatedItemStandardLabel;
-								dataRow[this.StandardItemOrdinalDefaultValue] = newItem.CreatedItemRadioButtonChecked;
+								dataRow[this.StandardItemOrdinalDefaultValue] = (newItem.CreatedItemStandardChecked)?"Selected":"Not Selected";
 								dataRow[this.StandardItemOrdinalToolTip] = newItem.CreatedItemStandardToolTip;
 								selectedItem.SubItems[(int)listViewColumns.Label].Text = newItem.CreatedItemStandardLabel;
-								selectedItem.SubItems[(int)listViewColumns.DefaultValue].Text = (newItem.CreatedItemRadioButtonChecked)?"Selected":"Not Selected";
+								selectedItem.SubItems[(int)listViewColumns.DefaultValue].Text = (newItem.CreatedItemStandardChecked)?"Selected":"Not Selected";
 								selectedItem.SubItems[(int)listViewColumns.ToolTip].Text = newItem.CreatedItemStandardToolTip;
 							}
 							break;
@@ -1712,8 +1718,8 @@ namespace FenvaLio.VelroRen.MachGUI
 					_previewURL = form.URL;
 					// Adds a separator before the executable name when the registry path lacks
 					// one.
-					if(!path.EndsWith("\\"))
-						path += "\\";
+					if(!path.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
+						path += System.IO.Path.DirectorySeparatorChar;
 					path += "iexplore";
 					string url	= null;
 
@@ -1723,7 +1729,7 @@ namespace FenvaLio.VelroRen.MachGUI
 					// "?siteID=5&queueID=2&preview=Yes&previewType=" followed by the type number.
 					if(isPreview)
 					{
-						ChatSurveyType type = ChatSurveyType.Monitor;
+						ChatSurveyType type = _SurveyType;
 						switch(_SurveyType)
 						{
 							case ChatSurveyType.PreChat:
@@ -1757,10 +1763,10 @@ namespace FenvaLio.VelroRen.MachGUI
 			try
 			{
 				SyncTempSurveyDataSetWithListView();
-				// PreChat maps to Monitor, PostChat to PostChatMonitor, and any other type stays
-				// Monitor. AddTempSurvey, MakeTempSurveyLive and RemoveTempSurvey all get this
+				// PreChat maps to Monitor, PostChat to PostChatMonitor, and any other type (Offline)
+				// keeps its own type. AddTempSurvey, MakeTempSurveyLive and RemoveTempSurvey all get this
 				// mapped value, so the mappings must stay in step.
-				ChatSurveyType type = ChatSurveyType.Monitor;
+				ChatSurveyType type = _SurveyType;
 				switch(_SurveyType)
 				{
 					case ChatSurveyType.PreChat:
@@ -1787,7 +1793,7 @@ namespace FenvaLio.VelroRen.MachGUI
 		/// </summary>
 		private void ManageSurveys_Closed(object sender, System.EventArgs e)
 		{
-			ChatSurveyType type = ChatSurveyType.Monitor;
+			ChatSurveyType type = _SurveyType;
 			switch(_SurveyType)
 			{
 				case ChatSurveyType.PreChat:
@@ -1810,7 +1816,7 @@ namespace FenvaLio.VelroRen.MachGUI
 				try
 				{
 					SyncTempSurveyDataSetWithListView();
-					ChatSurveyType type = ChatSurveyType.Monitor;
+					ChatSurveyType type = _SurveyType;
 					switch(_SurveyType)
 					{
 						case ChatSurveyType.PreChat:

@@ -671,7 +671,7 @@ namespace FenvaLio.VelroRen.MachGUI
         {
             GuiChat chat = GetSelectedChat();
             if (chat != null)
-                SendSystemChatSegment(chat, SegmentAction.Accepted, false);
+                SendSystemChatSegment(chat, SegmentAction.Accept, false);	// Accept: take a waiting chat (Accepted is a transfer target's accept)
         }
 
         private void OnJoinChat(object sender, System.EventArgs e) 
@@ -757,8 +757,10 @@ namespace FenvaLio.VelroRen.MachGUI
             {
                 MenuItem miEndChat = sender as MenuItem;
                 GuiChat chat = GetSelectedChat();
+                // With other operators in the chat the button reads "Leave": only this operator
+                // leaves (on the server, EndChat ends the chat for everyone).
                 if (chat != null)
-                    SendSystemChatSegment(chat, SegmentAction.EndChat, m_OperatorMe.Private);
+                    SendSystemChatSegment(chat, 1 == chat.ParticipatingOperatorsIDs.Count ? SegmentAction.EndChat : SegmentAction.OperatorLeft, m_OperatorMe.Private);
             }
             locker.Unlock();
         }

@@ -490,12 +490,12 @@ namespace FenvaLio.VelroRen.MachGUI
 			const string PAGE = "OperatorQuickstart.htm";
 			// The path is built from the current working directory, not the executable's folder,
 			// so help only opens when the process starts in the install folder.
-			string strFile = Environment.CurrentDirectory + @"\Readme\" + PAGE;
+			string strFile = System.IO.Path.Combine(Environment.CurrentDirectory, System.IO.Path.Combine("Readme", PAGE));
 			
 			try
 			{
-				// Open the Help page.
-				Process.Start(strFile, "");
+				// Open the Help page (Mono opens no document itself: xdg-open hands it to the browser).
+				Process.Start("xdg-open", "\"" + strFile + "\"");
 			}
 			catch(Win32Exception ex)
 			{
@@ -531,12 +531,12 @@ namespace FenvaLio.VelroRen.MachGUI
 			string strMsg = null;
 			string strExtra = null;
 			const string PAGE = "IconList.htm";
-			string strFile = Environment.CurrentDirectory + @"\Readme\" + PAGE;
+			string strFile = System.IO.Path.Combine(Environment.CurrentDirectory, System.IO.Path.Combine("Readme", PAGE));
 			
 			try
 			{
-				// Open the static HTML file.
-				Process.Start(strFile, "");
+				// Open the static HTML file (through xdg-open, as above).
+				Process.Start("xdg-open", "\"" + strFile + "\"");
 			}
 			catch(Win32Exception ex)
 			{

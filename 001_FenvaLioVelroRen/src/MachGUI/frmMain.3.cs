@@ -369,30 +369,28 @@ namespace FenvaLio.VelroRen.MachGUI
 		}
 
 		/// <summary>
-		/// The match is on the whole lowercased string, not a substring. Any other value returns
+		/// The browser's name is looked for in the lowercased user agent. No known name returns
 		/// -1, and a null user agent throws.
 		/// </summary>
 		private int GetBrowserImage(string sUserAgent)
 		{
 			string sTest = sUserAgent.ToLower();
 
-			switch (sTest)
-			{
-				case "ie":
-					return IMG_EXPLORER_BROWSER;
-				case "firefox":
-					return IMG_FIREFOX_BROWSER;
-				case "mozila":
-					return IMG_MOZILLA_BROWSER;
-				case "netscape":
-					return IMG_NETSCAPE_BROWSER;
-				case "opera":
-					return IMG_OPERA_BROWSER;
-				case "safari":
-					return IMG_SAFARI_BROWSER;
-				default:
-					return -1;
-			}
+			// A real user agent names several browsers (Chrome's ends in "Safari/...", nearly all
+			// start with "Mozilla/"), so the most specific names are looked for first.
+			if (sTest.IndexOf("opera") >= 0 || sTest.IndexOf("opr/") >= 0)
+				return IMG_OPERA_BROWSER;
+			if (sTest == "ie" || sTest.IndexOf("msie") >= 0 || sTest.IndexOf("trident/") >= 0)
+				return IMG_EXPLORER_BROWSER;
+			if (sTest.IndexOf("firefox") >= 0)
+				return IMG_FIREFOX_BROWSER;
+			if (sTest.IndexOf("netscape") >= 0)
+				return IMG_NETSCAPE_BROWSER;
+			if (sTest.IndexOf("safari") >= 0)
+				return IMG_SAFARI_BROWSER;
+			if (sTest.IndexOf("mozil") >= 0)
+				return IMG_MOZILLA_BROWSER;
+			return -1;
 		}
 
 		/// <summary>

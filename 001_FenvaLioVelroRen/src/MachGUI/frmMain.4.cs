@@ -621,8 +621,10 @@ namespace FenvaLio.VelroRen.MachGUI
                     else if (selectedNode.Tag is GuiChat)
                     {
                         GuiChat chat = selectedNode.Tag as GuiChat;
+                        // A chat nobody has accepted yet is taken with Accept (the service lets
+                        // operators join only an accepted chat).
                         if (!chat.BeenAccepted)
-                            SendSystemChatSegment(chat, SegmentAction.JOINCHAT, false);
+                            SendSystemChatSegment(chat, SegmentAction.Accept, false);
                     }
                 }
                 catch (Exception traceException)

@@ -331,10 +331,10 @@ namespace FenvaLio.VelroRen.MachGUI
 
 							IMForm imForm = htIMs[nOtherOpID] as IMForm;
 
-							// A missing IM window is opened only for an OperatorMessage segment.
-							// Other segment kinds for a closed window are logged, except
-							// BeginOperatorIM, which is ignored.
-							if (null == imForm && SegmentAction.OperatorMessage == chatSeg.SegmentAction)
+							// A missing IM window is opened for an OperatorMessage segment, or a
+							// BeginOperatorIM one (it carries the first message). Other segment
+							// kinds for a closed window are logged.
+							if (null == imForm && (SegmentAction.OperatorMessage == chatSeg.SegmentAction || SegmentAction.BeginOperatorIM == chatSeg.SegmentAction))
 							{
 								GuiOperator otherOp = DataMgr.GetOperator(nOtherOpID);
 								
@@ -352,7 +352,7 @@ namespace FenvaLio.VelroRen.MachGUI
 								// No notice is raised for our own messages or while the IM window
 								// has focus.
 								if (opMe.OperatorID != chatSeg.OperatorID &&
-									!imForm.ContainsFocus)	// Don't notify if current IM window has focus
+									Form.ActiveForm != imForm)	// Don't notify if current IM window has focus (Mono keeps ContainsFocus of an inactive window)
 								{
 									string sOpFrom = DataMgr.GetOperator(chatSeg.OperatorID).OperatorLogin;
 
