@@ -219,23 +219,27 @@ namespace FenvaLio.Tests
 				item["Sequence"] = dtItems.Rows.Count;
 				dtItems.Rows.Add(item);
 
-				// Preview (ManageSurveys passes the offline type itself) through the visitors' site
-				Assert.True(alice.Ws.AddTempSurvey(alice.Gui, alice.SiteID, alice.QueueID, (int)ChatSurveyType.Offline, dsNew));
+				// Preview (ManageSurveys uses the offline preview slot) through the visitors' site;
+				// a visitor leaving a message meanwhile still gets the live survey
+				int slot = (int)ChatSurveyType.OfflineMonitor;
+				Assert.True(alice.Ws.AddTempSurvey(alice.Gui, alice.SiteID, alice.QueueID, slot, dsNew));
 				string sPage = new WebClient().DownloadString(string.Format("http://127.0.0.1:8080/VelroRenAgentInterface/PreChatSurvey.aspx?siteID={0}&queueID={1}&preview=Yes&previewType={2}",
-					alice.SiteID, alice.QueueID, (int)ChatSurveyType.Offline));
+					alice.SiteID, alice.QueueID, slot));
 				Assert.Contains(sLabel, sPage);
+				Assert.DoesNotContain(sLabel, new WebClient().DownloadString(string.Format("http://127.0.0.1:8080/VelroRenAgentInterface/PreChatSurvey.aspx?siteID={0}&queueID={1}&preview=Yes&previewType={2}",
+					alice.SiteID, alice.QueueID, (int)ChatSurveyType.Offline)));
 
 				// Replace Current Survey, then close the editor
-				Assert.True(alice.Ws.MakeTempSurveyLive(alice.Gui, alice.SiteID, alice.QueueID, (int)ChatSurveyType.Offline, dsNew));
-				alice.Ws.RemoveTempSurvey(alice.Gui, alice.SiteID, alice.QueueID, (int)ChatSurveyType.Offline);
+				Assert.True(alice.Ws.MakeTempSurveyLive(alice.Gui, alice.SiteID, alice.QueueID, slot, dsNew));
+				alice.Ws.RemoveTempSurvey(alice.Gui, alice.SiteID, alice.QueueID, slot);
 				DataRow[] saved = alice.Ws.GetQueueSurvey(alice.Gui, alice.SiteID, alice.QueueID, (int)ChatSurveyType.Offline).Tables["SurveyItems"].Select();
 				Assert.Contains(saved, r => sLabel == (string)r["FieldLabel"] && "Selected" == (string)r["PrePopulate"]);
 				DataTable dtPreChat = alice.Ws.GetQueueSurvey(alice.Gui, alice.SiteID, alice.QueueID, (int)ChatSurveyType.PreChat).Tables["SurveyItems"];
 				Assert.Equal(dsPreChat.Tables["SurveyItems"].Select().Select(r => r["FieldLabel"]), dtPreChat.Select().Select(r => r["FieldLabel"]));
 
 				// The offline survey as it was, for the other tests
-				Assert.True(alice.Ws.MakeTempSurveyLive(alice.Gui, alice.SiteID, alice.QueueID, (int)ChatSurveyType.Offline, dsLive));
-				alice.Ws.RemoveTempSurvey(alice.Gui, alice.SiteID, alice.QueueID, (int)ChatSurveyType.Offline);
+				Assert.True(alice.Ws.MakeTempSurveyLive(alice.Gui, alice.SiteID, alice.QueueID, slot, dsLive));
+				alice.Ws.RemoveTempSurvey(alice.Gui, alice.SiteID, alice.QueueID, slot);
 			}
 		}
 

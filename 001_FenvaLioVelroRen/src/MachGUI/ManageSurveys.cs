@@ -1729,7 +1729,7 @@ namespace FenvaLio.VelroRen.MachGUI
 					// "?siteID=5&queueID=2&preview=Yes&previewType=" followed by the type number.
 					if(isPreview)
 					{
-						ChatSurveyType type = _SurveyType;
+						ChatSurveyType type = ChatSurveyType.Monitor;
 						switch(_SurveyType)
 						{
 							case ChatSurveyType.PreChat:
@@ -1737,6 +1737,9 @@ namespace FenvaLio.VelroRen.MachGUI
 								break;
 							case ChatSurveyType.PostChat:
 								type = ChatSurveyType.PostChatMonitor;
+								break;
+							case ChatSurveyType.Offline:
+								type = ChatSurveyType.OfflineMonitor;
 								break;
 						}
 						const string urlPrfmat = @"{0}/VelroRenAgentInterface/PreChatSurvey.aspx?siteID={1}&queueID={2}&preview=Yes&previewType={3}";
@@ -1763,10 +1766,10 @@ namespace FenvaLio.VelroRen.MachGUI
 			try
 			{
 				SyncTempSurveyDataSetWithListView();
-				// PreChat maps to Monitor, PostChat to PostChatMonitor, and any other type (Offline)
-				// keeps its own type. AddTempSurvey, MakeTempSurveyLive and RemoveTempSurvey all get this
+				// PreChat maps to Monitor, PostChat to PostChatMonitor, Offline to OfflineMonitor, and any
+				// other type stays Monitor. AddTempSurvey, MakeTempSurveyLive and RemoveTempSurvey all get this
 				// mapped value, so the mappings must stay in step.
-				ChatSurveyType type = _SurveyType;
+				ChatSurveyType type = ChatSurveyType.Monitor;
 				switch(_SurveyType)
 				{
 					case ChatSurveyType.PreChat:
@@ -1774,6 +1777,9 @@ namespace FenvaLio.VelroRen.MachGUI
 						break;
 					case ChatSurveyType.PostChat:
 						type = ChatSurveyType.PostChatMonitor;
+						break;
+					case ChatSurveyType.Offline:
+						type = ChatSurveyType.OfflineMonitor;
 						break;
 				}
 				if(this._server.AddTempSurvey(_clientGuid,_SiteID,_QueueID,(int)type,_DataSetTempSurvey))
@@ -1793,7 +1799,7 @@ namespace FenvaLio.VelroRen.MachGUI
 		/// </summary>
 		private void ManageSurveys_Closed(object sender, System.EventArgs e)
 		{
-			ChatSurveyType type = _SurveyType;
+			ChatSurveyType type = ChatSurveyType.Monitor;
 			switch(_SurveyType)
 			{
 				case ChatSurveyType.PreChat:
@@ -1801,6 +1807,9 @@ namespace FenvaLio.VelroRen.MachGUI
 					break;
 				case ChatSurveyType.PostChat:
 					type = ChatSurveyType.PostChatMonitor;
+					break;
+				case ChatSurveyType.Offline:
+					type = ChatSurveyType.OfflineMonitor;
 					break;
 			}
 			_server.RemoveTempSurvey(_clientGuid,_SiteID,_QueueID,(int)type);
@@ -1816,7 +1825,7 @@ namespace FenvaLio.VelroRen.MachGUI
 				try
 				{
 					SyncTempSurveyDataSetWithListView();
-					ChatSurveyType type = _SurveyType;
+					ChatSurveyType type = ChatSurveyType.Monitor;
 					switch(_SurveyType)
 					{
 						case ChatSurveyType.PreChat:
@@ -1824,6 +1833,9 @@ namespace FenvaLio.VelroRen.MachGUI
 							break;
 						case ChatSurveyType.PostChat:
 							type = ChatSurveyType.PostChatMonitor;
+							break;
+						case ChatSurveyType.Offline:
+							type = ChatSurveyType.OfflineMonitor;
 							break;
 					}
 					if(_server.MakeTempSurveyLive(_clientGuid,_SiteID,_QueueID,(int)type,_DataSetTempSurvey))

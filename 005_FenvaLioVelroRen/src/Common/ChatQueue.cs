@@ -106,7 +106,7 @@ namespace FenvaLio.VelroRen
 
 		/// <summary>
 		/// A copy of the survey of the given type, to be filled in by one visitor. A temporary
-		/// survey of that type (the editor's preview: Monitor, PostChatMonitor) comes first; a
+		/// survey of that type (the editor's preview: Monitor, PostChatMonitor, OfflineMonitor) comes first; a
 		/// preview type with no temporary survey gives the live survey it previews. null if the
 		/// queue has no survey of that type.
 		/// </summary>
@@ -165,7 +165,7 @@ namespace FenvaLio.VelroRen
 
 		/// <summary>
 		/// An object whose PersistCallback saves the current temporary survey of the type as the
-		/// queue's live survey (Monitor -> PreChat, PostChatMonitor -> PostChat).
+		/// queue's live survey (Monitor -> PreChat, PostChatMonitor -> PostChat, OfflineMonitor -> Offline).
 		/// </summary>
 		/// <exception cref="System.InvalidOperationException">if the queue has no temporary survey of that type</exception>
 		public PersistTempSurvey GetTempSurveyPersistObject(ChatSurveyType type, string sConnectionString)
@@ -182,7 +182,7 @@ namespace FenvaLio.VelroRen
 
 		/// <summary>
 		/// The live survey type that a survey type stands for: the editor's preview types map to the
-		/// pre-chat and post-chat surveys, all others to themselves.
+		/// pre-chat, post-chat and offline surveys, all others to themselves.
 		/// </summary>
 		internal static ChatSurveyType LiveSurveyType(ChatSurveyType type)
 		{
@@ -190,6 +190,7 @@ namespace FenvaLio.VelroRen
 			{
 				case ChatSurveyType.Monitor:			return ChatSurveyType.PreChat;
 				case ChatSurveyType.PostChatMonitor:	return ChatSurveyType.PostChat;
+				case ChatSurveyType.OfflineMonitor:		return ChatSurveyType.Offline;
 				default:								return type;
 			}
 		}

@@ -56,7 +56,8 @@ namespace FenvaLio.VelroRen
 		Offline = 3, LeaveAMessage = Offline, cstPreChatQueueModified = Offline,
 		// Temporary (preview) slots of the survey editor
 		Monitor = 4,
-		PostChatMonitor = 5
+		PostChatMonitor = 5,
+		OfflineMonitor = 6
 	}
 
 	/// <summary>
@@ -120,8 +121,7 @@ namespace FenvaLio.VelroRen
 		HasPagesWaiting = 1,
 		Disconnected = 2,
 		Closing = 3,
-		Closed = 4,
-		Killed = 5, KillSessionRequested = Killed, Inactive = Killed
+		Killed = 5, KillSessionRequested = Killed, Inactive = Killed, Closed = Killed
 	}
 
 	public enum ACDType

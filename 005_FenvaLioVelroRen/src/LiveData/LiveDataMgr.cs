@@ -1262,7 +1262,7 @@ namespace FenvaLio.VelroRen.LiveData
 						throw new ArgumentOutOfRangeException("siteID", siteID, " () - handed an invalid site id");
 
 					ss = new WinService.SiteSession(siteID, hasDefaultQueue, clientIP, 
-						browser.Browser,
+						browser.UserAgent,
 						ref startTime,
 						ref browserGuid, ref sessionGuid);
 
