@@ -144,111 +144,52 @@ namespace FenvaLio
 
 		public static void GetSiteAndSessionAndChatIDs(HttpRequest request, out int siteID, out int chatID, out Guid sessionID)
 		{
-			string site    = request.QueryString["siteID"];
-			string chat    = request.QueryString["chatID"];
-			string session = request.QueryString["sessionID"];
-
-			if(site==null)
-			{
-				string message = string.Format("The name value pair siteID must be present on the query string: ({0})",request.Url.Query);
-				throw new NullReferenceException(message);
-			}
-
-			if(chat==null)
-			{
-				string message = string.Format("The name value pair chatID must be present on the query string: ({0})",request.Url.Query);
-				throw new NullReferenceException(message);
-			}
-
-			if(session==null)
-			{
-				string message = string.Format("The name value pair sessionID must be present on the query string: ({0})",request.Url.Query);
-				throw new NullReferenceException(message);
-			}
-
-			try
-			{
-				siteID    = Int32.Parse(site);
-				chatID    = Int32.Parse(chat);
-				sessionID = new Guid(session);
-			}
-			catch(OverflowException exOverFlow)
-			{
-				string message = string.Format("Invalid value in string for site id ({0}) or chat id ({1}) or session id ({2})",site,chat,session);
-				throw new ArgumentException(message,exOverFlow);
-			}
-			catch(FormatException exFormatError)
-			{
-				string message = string.Format("Invalid value in string for site id ({0}) or chat id ({1}) or session id ({2})",site,chat,session);
-				throw new ArgumentException(message,exFormatError);
-			}
+			GetSiteandSessionIDs(request, out siteID, out sessionID);
+			GetSessionAndChatIDs(request, out chatID, out sessionID);
 		}
 
 		public static void GetSessionAndChatIDs(HttpRequest request, out int chatID, out Guid sessionID)
 		{
-			string chat    = request.QueryString["chatID"];
-			string session = request.QueryString["sessionID"];
-
-			if(chat==null)
-			{
-				string message = string.Format("The name value pair chatID must be present on the query string: ({0})",request.Url.Query);
-				throw new NullReferenceException(message);
-			}
-
-			if(session==null)
-			{
-				string message = string.Format("The name value pair sessionID must be present on the query string: ({0})",request.Url.Query);
-				throw new NullReferenceException(message);
-			}
-
-			try
-			{
-				chatID    = Int32.Parse(chat);
-				sessionID = new Guid(session);
-			}
-			catch(OverflowException exOverFlow)
-			{
-				string message = string.Format("Invalid value in string for chat id ({0}) or session id ({1})",chat,session);
-				throw new ArgumentException(message,exOverFlow);
-			}
-			catch(FormatException exFormatError)
-			{
-				string message = string.Format("Invalid value in string for chat id ({0}) or session id ({1})",chat,session);
-				throw new ArgumentException(message,exFormatError);
-			}
+			string chat    = RequiredQueryValue(request, "chatID");
+			string session = RequiredQueryValue(request, "sessionID");
+			chatID    = ParseQueryValue(chat, "chat id", delegate(string v) { return Int32.Parse(v); });
+			sessionID = ParseQueryValue(session, "session id", delegate(string v) { return new Guid(v); });
 		}
 
 		public static void GetSiteandSessionIDs(HttpRequest request, out int siteID, out Guid sessionID)
 		{
-			string site    = request.QueryString["siteID"];
-			string session = request.QueryString["sessionID"];
+			string site    = RequiredQueryValue(request, "siteID");
+			string session = RequiredQueryValue(request, "sessionID");
+			siteID    = ParseQueryValue(site, "site id", delegate(string v) { return Int32.Parse(v); });
+			sessionID = ParseQueryValue(session, "session id", delegate(string v) { return new Guid(v); });
+		}
 
-			if(site==null)
+		/// <summary>A query value the request must carry; NullReferenceException when it is missing.</summary>
+		private static string RequiredQueryValue(HttpRequest request, string name)
+		{
+			string value = request.QueryString[name];
+			if(value==null)
 			{
-				string message = string.Format("The name value pair siteID must be present on the query string: ({0})",request.Url.Query);
+				string message = string.Format("The name value pair {0} must be present on the query string: ({1})",name,request.Url.Query);
 				throw new NullReferenceException(message);
 			}
+			return value;
+		}
 
-			if(session==null)
-			{
-				string message = string.Format("The name value pair sessionID must be present on the query string: ({0})",request.Url.Query);
-				throw new NullReferenceException(message);
-			}
-
+		/// <summary>Parses a query value; as in GetSiteandQueueIDs, a bad value gives an ArgumentException.</summary>
+		private static T ParseQueryValue<T>(string value, string what, Converter<string,T> parse)
+		{
 			try
 			{
-				siteID    = Int32.Parse(site);
-				sessionID = new Guid(session);
+				return parse(value);
 			}
 			catch(OverflowException exOverFlow)
 			{
-				string message = string.Format("Invalid value in string for site id ({0}) or session id ({1})",site,session);
-				throw new ArgumentException(message,exOverFlow);
+				throw new ArgumentException(string.Format("Invalid value in string for {0} ({1})",what,value),exOverFlow);
 			}
 			catch(FormatException exFormatError)
 			{
-				string message = string.Format("Invalid value in string for site id ({0}) or session id ({1})",site,session);
-				throw new ArgumentException(message,exFormatError);
+				throw new ArgumentException(string.Format("Invalid value in string for {0} ({1})",what,value),exFormatError);
 			}
 		}
 		#endregion
