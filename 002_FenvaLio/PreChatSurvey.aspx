@@ -10,7 +10,7 @@
 	<form id="surveyForm" method="post" runat="server">
 		<vr:SecureRequestControl id="SecureRequestControl1" ImageUrl="images/padlock.gif" AlternateText="Secure" runat="server" />
 		<asp:Panel id="SurveyPanel" runat="server"></asp:Panel>
-		<input type="submit" id="submitSurvey" value="Submit">
+		<asp:Button id="submitSurvey" Text="Submit" runat="server" />
 	</form>
 </body>
 </html>

@@ -1,11 +1,12 @@
 #!/bin/bash
 # Starts the web host: fastcgi-mono-server4 serving both web apps (002, 004) and nginx on 127.0.0.1:8080
-# with hosting/nginx.conf; run files (pids, logs, temp) go to .run/web/ in the repo. Stop with stop-web.sh.
+# with hosting/nginx.conf, and the customer's pages from site/ at /; run files (pids, logs, temp) go to .run/web/
+# in the repo. Stop with stop-web.sh.
 set -e
 HERE=$(cd "$(dirname "$0")" && pwd)
 ROOT=$(dirname "$HERE")
 RUN="$ROOT/.run/web"
-mkdir -p "$RUN/temp"
+mkdir -p "$RUN/temp" "$ROOT/site"
 
 APPS="/VelroRenAgentInterface:$ROOT/002_FenvaLio/,/FenvaLio.VelroRen.WebServices:$ROOT/004_FenvaLioVelroRenWebServices/"
 nohup fastcgi-mono-server4 --applications="$APPS" --socket=tcp:127.0.0.1:9026 \

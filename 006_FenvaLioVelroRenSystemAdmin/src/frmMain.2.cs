@@ -441,6 +441,10 @@ namespace FenvaLio.VelroRen.SystemAdmin
 
 		private void frmMain_Load(object sender, System.EventArgs e)
 		{
+			// The window keeps its fixed size, as scaled to the font when loading (Mono scales the
+			// size but not the limits).
+			MinimumSize = MaximumSize = Size;
+
 			string customConfigFile					= "SystemAdmin.Custom.config";
 			// Values in SystemAdmin.Custom.config take precedence. The URL falls back to the
 			// WebServiceURL app setting only when the custom file has no entry.

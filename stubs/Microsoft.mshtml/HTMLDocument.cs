@@ -1,5 +1,6 @@
 // Stand-in for the IE DOM interfaces of Microsoft.mshtml.dll that VelroRen.exe calls, with a simple
-// in-memory document behind them: it keeps what is written into it and renders nothing.
+// in-memory document behind them: it keeps what is written into it, tells its viewer when that
+// changes, and renders nothing.
 using System;
 using System.Collections;
 using System.Text;
@@ -48,8 +49,30 @@ namespace mshtml
 	/// <summary>The document: a body element and its style sheets; open() empties both.</summary>
 	public class HTMLDocumentClass : IHTMLDocument2, IHTMLStyleSheetsCollection
 	{
-		private HTMLElement m_Body = new HTMLElement("body");
+		private HTMLElement m_Body;
 		private ArrayList m_StyleSheets = new ArrayList();
+
+		/// <summary>Raised when the body's content changes (opened, an element inserted, innerHTML set).</summary>
+		public event EventHandler Changed;
+		/// <summary>Raised when an element of the document is scrolled into view.</summary>
+		public event EventHandler ScrollRequested;
+
+		public HTMLDocumentClass()
+		{
+			m_Body = new HTMLElement("body", this);
+		}
+
+		internal void OnChanged()
+		{
+			if (null != Changed)
+				Changed(this, EventArgs.Empty);
+		}
+
+		internal void OnScrollRequested()
+		{
+			if (null != ScrollRequested)
+				ScrollRequested(this, EventArgs.Empty);
+		}
 
 		public IHTMLElement body { get { return m_Body; } }
 		public IHTMLStyleSheetsCollection styleSheets { get { return this; } }
@@ -66,13 +89,14 @@ namespace mshtml
 
 		public IHTMLElement createElement(string eTag)
 		{
-			return new HTMLElement(eTag);
+			return new HTMLElement(eTag, this);
 		}
 
 		public object open(string url, object name, object features, object replace)
 		{
-			m_Body = new HTMLElement("body");
+			m_Body = new HTMLElement("body", this);
 			m_StyleSheets.Clear();
+			OnChanged();
 			return this;
 		}
 
@@ -97,10 +121,12 @@ namespace mshtml
 		private string m_sTag;
 		private string m_sInnerHTML = "";
 		private ArrayList m_Children = new ArrayList();
+		private HTMLDocumentClass m_Document;
 
-		public HTMLElement(string tag)
+		public HTMLElement(string tag, HTMLDocumentClass document)
 		{
 			m_sTag = tag;
+			m_Document = document;
 		}
 
 		/// <summary>Own text followed by the inserted elements.</summary>
@@ -117,6 +143,7 @@ namespace mshtml
 			{
 				m_sInnerHTML = (null == value) ? "" : value;
 				m_Children.Clear();
+				m_Document.OnChanged();
 			}
 		}
 
@@ -127,6 +154,7 @@ namespace mshtml
 
 		public void scrollIntoView(object varargStart)
 		{
+			m_Document.OnScrollRequested();
 		}
 
 		/// <summary>Only the positions inside the element (AfterBegin, BeforeEnd) are kept.</summary>
@@ -138,6 +166,7 @@ namespace mshtml
 				m_Children.Insert(0, insertedElement);
 			else
 				throw new NotSupportedException("insertAdjacentElement: " + where);
+			m_Document.OnChanged();
 			return insertedElement;
 		}
 	}

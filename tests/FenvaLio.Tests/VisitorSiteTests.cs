@@ -59,6 +59,7 @@ namespace FenvaLio.Tests
 			private Browser Send(HttpWebRequest request, byte[] data)
 			{
 				request.CookieContainer = Cookies;
+				request.UserAgent = "Mozilla/5.0 (X11; Linux x86_64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/120.0 Safari/537.36";
 				request.Timeout = 60000;
 				if (data != null)
 					using (Stream s = request.GetRequestStream())
@@ -243,6 +244,9 @@ namespace FenvaLio.Tests
 			string marker = "Please call me back " + Guid.NewGuid().ToString("N");
 			NameValueCollection form = FillSurvey(page, marker);
 			Assert.Equal(((int)ChatSurveyType.Offline).ToString(), form["surveyType"]);
+			// The submit posts back through the page's script with validation on, so the browser keeps the
+			// form until the required fields are filled.
+			Assert.Contains("WebForm_DoPostback(&quot;submitSurvey&quot;,&quot;&quot;,null,false,true", page);
 
 			Assert.Contains("top.close()", visitor.Post("PreChatSurvey.aspx?siteID=" + siteID + "&queueID=" + queueID, form).Text);
 

@@ -232,6 +232,9 @@ namespace FenvaLio.VelroRen.MachGUI
 
             // Set the toolbars button size dynamically so they actually appear!
             m_tbMain.ButtonSize = new System.Drawing.Size(m_btnAcceptChat.Height + 4, m_btnAcceptChat.Height + 4);
+            // Mono sizes a flat toolbar from its own buttons, and this one holds none (the buttons are
+            // laid over it): in the normal appearance it takes the button size set above.
+            m_tbMain.Appearance = ToolBarAppearance.Normal;
         }
 
         #endregion

@@ -284,6 +284,12 @@ namespace FenvaLio.VelroRen
 			set { lock (m_sync) m_sOperatorLogin = value; }
 		}
 
+		/// <summary>The login, as the client's notices name an operator.</summary>
+		public override string ToString()
+		{
+			return OperatorLogin;
+		}
+
 		public bool IsAccountAdmin
 		{
 			get { lock (m_sync) return m_bIsAccountAdmin; }
