@@ -151,7 +151,7 @@ namespace AxSHDocVw
 		/// browser does; br ends a line, div, p, li and table rows stand on lines of their own, and
 		/// table cells are set apart by a tab.
 		/// </summary>
-		public static string ToText(string html)
+		private static string ToText(string html)
 		{
 			StringBuilder sb = new StringBuilder();
 			foreach (Match m in s_Markup.Matches(html))
