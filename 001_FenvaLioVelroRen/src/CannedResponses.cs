@@ -119,7 +119,7 @@ namespace FenvaLio.VelroRen
 			// at index 2, up swaps 1 and 2, down swaps 2 and 3.
 			if (e.MoveUp) nIndex--; //We are taking the index of the one immediately prior to this
 			//and confirm it is not out of bounds
-			if (nIndex<0)
+			if (nIndex<0 || nIndex+1>=arList.Count)
 				MessageBox.Show("Negative");
 			else
 			{
