@@ -290,9 +290,8 @@ namespace FenvaLio.VelroRen
                 lock(this)
                 {
                     // Reads the segment recorded by the last XfrReqSent in AddSegment. While
-                    // m_nXfrReqSeg is still -1 this indexer throws ArgumentOutOfRangeException
-                    // rather than returning -1.
-                    ChatSegment csSeg = m_arChatSegments[m_nXfrReqSeg] as ChatSegment;
+                    // m_nXfrReqSeg is still -1 this returns -1.
+                    ChatSegment csSeg = (m_nXfrReqSeg >= 0) ? m_arChatSegments[m_nXfrReqSeg] as ChatSegment : null;
 				    if (csSeg != null)
 					    nOpID = csSeg.OperatorID;
                 }
@@ -306,9 +305,9 @@ namespace FenvaLio.VelroRen
 				int nOpID = -1;
                 lock(this)
                 {
-                    // Same index as TransferFromOperatorID, so it also throws while no transfer
+                    // Same index as TransferFromOperatorID, so it also returns -1 while no transfer
                     // request segment has been added.
-                    ChatSegment csSeg = m_arChatSegments[m_nXfrReqSeg] as ChatSegment;
+                    ChatSegment csSeg = (m_nXfrReqSeg >= 0) ? m_arChatSegments[m_nXfrReqSeg] as ChatSegment : null;
 				    if (csSeg != null)
 					    nOpID = csSeg.TargetOperatorID;
                 }
