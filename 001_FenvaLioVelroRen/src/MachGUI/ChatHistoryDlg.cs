@@ -720,7 +720,7 @@ namespace FenvaLio.VelroRen.MachGUI
 			}
 			else
 			{
-				object oIndex = -1;
+				object oIndex = 0;
 				style = (IHTMLStyleSheet) doc.styleSheets.item(ref oIndex);
 				while (style.rules.length > 0)
 				{
