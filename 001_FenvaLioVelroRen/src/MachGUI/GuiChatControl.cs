@@ -1332,7 +1332,7 @@ namespace FenvaLio.VelroRen.MachGUI
 
       private void m_btnPushURL_Click(object sender, System.EventArgs e)
       {
-         if( null == m_Chat )
+         if( null == m_Chat || null == m_CannedResponses )
             return;
 
          lock(m_CannedResponses)
