@@ -191,6 +191,7 @@ namespace FenvaLio.VelroRen.MachGUI
 							+ ws.Url + "\r\n" + se.ToString();
 						SmartEventLog.WriteEntry(EVT_LOG_SOURCE, str, EventLogEntryType.Warning, 1100);
 						System.Diagnostics.Trace.WriteLine(str);
+						sErr = str;
 					}
 					catch(System.Net.WebException we)
 					{
@@ -198,11 +199,13 @@ namespace FenvaLio.VelroRen.MachGUI
 							+ ws.Url + "\r\n\r\nWebException:\r\n" + we.ToString();
 						SmartEventLog.WriteEntry(EVT_LOG_SOURCE, str, EventLogEntryType.Warning, 1101);
 						System.Diagnostics.Trace.WriteLine(str);
+						sErr = str;
 					}
 					catch(Exception ex)
 					{
 						System.Diagnostics.Trace.WriteLine("The web service failed using URL:\r\n"
 							+ ws.Url + "\r\n\r\nException:\r\n" + ex.ToString());
+						sErr = ex.ToString();
 					}
 				}
 			}
@@ -434,7 +437,7 @@ namespace FenvaLio.VelroRen.MachGUI
 				System.Diagnostics.Trace.WriteLine("IMForm.AddIMSegment() - Adding segment from " + sSender + " to " + sReceiver + ": " + seg.HtmlText);
 				
 				// See if this is a new IM or a restarted one
-				if((SegmentAction.systemIMStarted == seg.SegmentAction) && (-1 != m_nIMID))
+				if(SegmentAction.systemIMStarted == seg.SegmentAction)
 				{
 					System.Diagnostics.Trace.WriteLine("   Changing IM ID from " + m_nIMID + " to " + seg.ChatID + " because IM was restarted");
 					m_nIMID = seg.ChatID;
@@ -477,11 +480,11 @@ namespace FenvaLio.VelroRen.MachGUI
 			// Check for change from minimized
 			if((WindowState != FormWindowState.Minimized) && (null != m_arInitialSegments))
 			{
-				// Update the chat window with the incoming text
-				lock(m_arInitialSegments)
+				// Lock the chat window
+				lock(m_ChatCtrl)
 				{
-					// Lock the chat window
-					lock(m_ChatCtrl)
+					// Update the chat window with the incoming text
+					if(null != m_arInitialSegments)
 					{
 						string sBackloggedText = "";
 						foreach(string s in m_arInitialSegments)
@@ -492,10 +495,10 @@ namespace FenvaLio.VelroRen.MachGUI
 						if(m_Options[NotificationType.OperatorIM, NotificationMeans.Flash])
 							Notification.FlashWindowOnce(Handle, false);
 						m_ChatCtrl.SetChatFocus();
-					} // end of locking section of code
-				}
 
-				m_arInitialSegments = null;
+						m_arInitialSegments = null;
+					}
+				} // end of locking section of code
 			}
 		}
 
