@@ -127,9 +127,9 @@ namespace FenvaLio.VelroRen.MachGUI
 		{
 			get
 			{
-				// Exchanging the field with its own value is used as an atomic read, so every
-				// thread sees the latest state.
-				return (UDPManagerState)System.Threading.Interlocked.Exchange (ref this.m_nStatus, this.m_nStatus);
+				// A compare-exchange that never changes the field is used as an atomic read, so
+				// every thread sees the latest state.
+				return (UDPManagerState)System.Threading.Interlocked.CompareExchange (ref this.m_nStatus, 0, 0);
 			}
 			set
 			{
@@ -408,13 +408,15 @@ namespace FenvaLio.VelroRen.MachGUI
 
 					// The socket is bound only once; a re-init keeps the existing local endpoint,
 					// because binding a second time would throw.
-					if (null == m_Socket.LocalEndPoint)
+					bool bNewBind = null == m_Socket.LocalEndPoint;
+					if (bNewBind)
 						m_Socket.Bind (localEP);
 					// Resets the server address to Any, so until Start sets a real one,
 					// IsFromServer accepts datagrams from any sender.
 					this.ServerEP = new System.Net.IPEndPoint (System.Net.IPAddress.Any, 0);
 					System.Net.EndPoint epSender = (System.Net.EndPoint) this.ServerEP;
-					m_Socket.BeginReceiveFrom (m_bufReceive, 0, m_bufReceive.Length, System.Net.Sockets.SocketFlags.None, ref epSender, this.m_ReceiveUDPCallback, null);
+					if (bNewBind)
+						m_Socket.BeginReceiveFrom (m_bufReceive, 0, m_bufReceive.Length, System.Net.Sockets.SocketFlags.None, ref epSender, this.m_ReceiveUDPCallback, null);
 					this.InternalState = UDPManagerState.Initialized;
 				}
 				fl.Unlock();
@@ -563,11 +565,10 @@ namespace FenvaLio.VelroRen.MachGUI
 			{
 				this.m_nPrimeFirewallAttempts++;
 				SendUDP (GUI_PRIME_FIREWALL, "");
-				// When a reply has already moved the state to Connected, this else path sets
-				// FirewallPrimeFailed; the timer has been swapped by then, so this tick is from
-				// the old one.
+				// When a reply has already moved the state to Connected, this tick does nothing;
+				// the timer has been swapped by then, so this tick is from the old one.
 				if (UDPManagerState.FirewallPrimePending == this.InternalState) m_Timer.Start();
-				else this.InternalState = UDPManagerState.FirewallPrimeFailed;
+				else if (UDPManagerState.Connected != this.InternalState && UDPManagerState.SyncPending != this.InternalState) this.InternalState = UDPManagerState.FirewallPrimeFailed;
 			}
 			else
 			this.InternalState = UDPManagerState.FirewallPrimeFailed;
