@@ -455,7 +455,14 @@ namespace FenvaLio.VelroRen.MachGUI
 
                 // InviteChat returns null on success. Any other string is an error text that is
                 // shown to the user.
-                sErrorMsg = ws.InviteChat(m_OperatorMe.ClientGuiGuid, nAcctID, nSiteID, InvitedSessionGuid, nOperatorID);
+                try
+                {
+                    sErrorMsg = ws.InviteChat(m_OperatorMe.ClientGuiGuid, nAcctID, nSiteID, InvitedSessionGuid, nOperatorID);
+                }
+                catch (Exception except)
+                {
+                    System.Diagnostics.Trace.WriteLine(except.ToString());
+                }
             }
 
             if (sErrorMsg != null)
