@@ -571,17 +571,17 @@ namespace FenvaLio.VelroRen.MachGUI
 									// same or laterwaiting and it is later waiting, then go with it.
 									if (bGoToNext)
 									{
-										// Both directions keep the chat with the later timestamp,
-										// so "previous" and "next" choose the same node.
+										// "Next" keeps the chat with the later timestamp and
+										// "previous" keeps the one with the earlier timestamp.
 										if (nextChat.ChatTimestamp > bestChat.ChatTimestamp)
 											nodeBestChoice	= chatNode;
 									}
 
 									// If the callers wants the previous waiting chat and
-									// this one is later waiting, then go with it.
+									// this one is earlier waiting, then go with it.
 									else
 									{
-										if (nextChat.ChatTimestamp > bestChat.ChatTimestamp)
+										if (nextChat.ChatTimestamp < bestChat.ChatTimestamp)
 											nodeBestChoice	= chatNode;
 									}
 								}
