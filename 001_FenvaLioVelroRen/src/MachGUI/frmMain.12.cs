@@ -196,10 +196,10 @@ namespace FenvaLio.VelroRen.MachGUI
 
 							m_miSystemCannedResponses.MenuItems.Add(miSRP);
 							// Jumping i to Count ends the loop after the item at index
-							// MaxShortcuts has been added, so the menu holds at most MaxShortcuts
-							// + 1 entries. With the default of 12 that is 13 items, each key one
+							// MaxShortcuts - 1 has been added, so the menu holds at most MaxShortcuts
+							// entries. With the default of 12 that is 12 items, each key one
 							// step past the one before.
-							if (i >= m_CannedResponses.MaxShortcuts) i = cansysctrls.Count; // can add more canned respons than 10 (we limit shortcuts to 10)
+							if (i >= m_CannedResponses.MaxShortcuts - 1) i = cansysctrls.Count; // can add more canned respons than 10 (we limit shortcuts to 10)
 						}
 						m_miSystemCannedResponses.Enabled = true;
 					}
@@ -219,9 +219,9 @@ namespace FenvaLio.VelroRen.MachGUI
 							MenuItem miOPR = new MenuItem(r.ResponseName , new EventHandler(OnSelectShortcut), nOpKey++ );
 							miOPR.ShowShortcut = true;
 							m_miOperatorCannedResponses.MenuItems.Add(miOPR);
-							// Same cap as the system menu: at most MaxShortcuts + 1 menu items,
+							// Same cap as the system menu: at most MaxShortcuts menu items,
 							// and later responses get no menu entry.
-							if (i >= m_CannedResponses.MaxShortcuts) i = canopctrls.Count; // can add more canned respons than 10 (we limit shortcuts to 10)
+							if (i >= m_CannedResponses.MaxShortcuts - 1) i = canopctrls.Count; // can add more canned respons than 10 (we limit shortcuts to 10)
 						}
 						m_miOperatorCannedResponses.Enabled = true;
 					}
