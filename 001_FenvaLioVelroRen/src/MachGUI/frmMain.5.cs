@@ -331,7 +331,7 @@ namespace FenvaLio.VelroRen.MachGUI
 					css = doc.createStyleSheet("style.css", 0);
 				else
 				{
-					object index = -1;
+					object index = 0;
 					css = (IHTMLStyleSheet)doc.styleSheets.item(ref index);
 					// The existing rules are removed one by one so the new set replaces the old
 					// one instead of being added to it.
