@@ -70,14 +70,19 @@ namespace FenvaLio.VelroRen.MachGUI {
 					// Set only after the first sync has been applied to the views.
 					this.OurConnectionState = ServerConnectionState.Connected;
 					FullLock oLock = new FullLock("frmMain.OnServerConnected()", true, true, false, LOCK_TIMEOUT, new Object[] {m_DataMgr, m_OperatorMe, m_tvSites, m_tvOperators, m_tvChats});
+					try
+					{
 					// Expanding and the queue warning are skipped when the lock times out or there
 					// are no sites, but the login still counts as successful.
 					if (oLock.IsLocked && m_tvSites.Nodes.Count > 0)
 					{
 						// Set the root nodes of the various TV's as expanded.
-						m_tvSites.ExpandAll();
-						m_tvOperators.ExpandAll();
-						m_tvChats.ExpandAll();
+						BeginInvoke(new MethodInvoker(delegate
+						{
+							m_tvSites.ExpandAll();
+							m_tvOperators.ExpandAll();
+							m_tvChats.ExpandAll();
+						}));
 
 						// Notify the operator of all the queues in which the operator is not logged in.
 						StringCollection sc = new StringCollection();
@@ -109,8 +114,12 @@ namespace FenvaLio.VelroRen.MachGUI {
 							BeginInvoke(delegNotify, new object[] {VelroRenNotifications.NotSignedIntoQueues, "You are not signed\r\ninto these queues:", strNames, true, 300*1000});
 						}
 					}
-					// Unlock is called even when IsLocked is false, so FullLock must tolerate it.
-					oLock.Unlock();
+					}
+					finally
+					{
+						// Unlock is called even when IsLocked is false, so FullLock must tolerate it.
+						oLock.Unlock();
+					}
 					SmartEventLog.WriteEntry(EVT_LOG_SOURCE, "VelroRen initial data sync completed. The operator GUI is now fully logged in.", EventLogEntryType.Information, 1203);
 					bWSLoginFailed = false;
 				}
@@ -583,11 +592,21 @@ namespace FenvaLio.VelroRen.MachGUI {
 						// Save the HTML as a member in case the operator wants to switch back and forth between chats or
 						//	   login versions of the VelroRen GUI.
 						sessOrig.ChatHistory = strChatHistoryReply;
-						// SelectedItems[0] throws when nothing is selected; the catch below
-						// absorbs it after the history has already been cached.
-						GuiSiteSession sessSelected = m_lvSessions.SelectedItems[0].Tag as GuiSiteSession;
-						if (sessSelected == sessOrig)
-							LoadBrowserHTML(m_ChatHistory, sessOrig.ChatHistory);
+						// SelectedItems[0] throws when nothing is selected; the catch in the
+						// call run on the UI thread absorbs it after the history has already been cached.
+						this.BeginInvoke(new MethodInvoker(delegate
+						{
+							try
+							{
+								GuiSiteSession sessSelected = m_lvSessions.SelectedItems[0].Tag as GuiSiteSession;
+								if (sessSelected == sessOrig)
+									LoadBrowserHTML(m_ChatHistory, sessOrig.ChatHistory);
+							}
+							catch(Exception excGui)
+							{
+								Trace.WriteLine(excGui.ToString());
+							}
+						}));
 					}				
 				}
 				catch(Exception exc)
