@@ -68,9 +68,6 @@ namespace FenvaLio.VelroRen.MachGUI
 					if( GuiChatStatus.WaitingToRemoveChat == ch.Status )
 					{
 						tnRemovedNode= RemoveChatFromChatTV( ch );
-						// Forgets the remembered selection once its node leaves the tree, so the
-						// later branches never treat a detached node as selected.
-						if( tnRemovedNode==tnSelected ) tnSelected = null;
 						// Before the chat tree has been loaded once, the removal finds no node, so
 						// a fresh node is built in its place. That lets the session row and the
 						// notification below still be processed.
@@ -111,6 +108,9 @@ namespace FenvaLio.VelroRen.MachGUI
 								m_btnXFRChat.Enabled=false;
 								m_btnEndChat.Enabled=false;
 							}
+							// Forgets the remembered selection once its node leaves the tree, so the
+							// later branches never treat a detached node as selected.
+							if( tnRemovedNode==tnSelected ) tnSelected = null;
 							NotifyOperator( VelroRenNotifications.ChatFinished,
 								"Chat ended",
 								"Chat '"+ch.ChatName+"' has just finished",
@@ -130,7 +130,7 @@ namespace FenvaLio.VelroRen.MachGUI
 						// Image index 7 is the transfer icon. The check keeps the node, the chat
 						// and the session row from being updated again when the chat is already
 						// showing it.
-						if( tn.ImageIndex != 7 /*CHAT_TRANSFER*/ )
+						if( null != tn && tn.ImageIndex != 7 /*CHAT_TRANSFER*/ )
 						{
 							tn.ImageIndex = tn.SelectedImageIndex = 7 /*CHAT_TRANSFER*/;
 							if( null!=ch && 7 /*CHAT_TRANSFER*/ != ch.ImageIndex )
@@ -171,7 +171,7 @@ namespace FenvaLio.VelroRen.MachGUI
 						if( ch.TargetOperatorID == m_OperatorMe.OperatorID )
 						{	// this is a transfer request to me personally
 							// so open the node
-							tn.Expand();
+							if( null != tn ) tn.Expand();
 							Trace.WriteLine("Sending out an XfrAccept");
 							SendSystemChatSegment( ch , SegmentAction.XfrAccept , false ,
 								m_OperatorMe ); // hidden chatseg to all
