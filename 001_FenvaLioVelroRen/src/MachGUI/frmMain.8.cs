@@ -524,9 +524,13 @@ namespace FenvaLio.VelroRen.MachGUI
 		public void ReLoadOperatorsTV()
 		{
 			FullLock l = new FullLock("frmMain.ReLoadOperatorsTV()", true, true, false, LOCK_TIMEOUT, m_DataMgr, m_tvOperators);
+			try
+			{
 			if (l.IsLocked)
 			{
 				m_tvOperators.SuspendLayout();
+				try
+				{
 
 				UnLoadOperatorsTV();
 				
@@ -595,10 +599,17 @@ namespace FenvaLio.VelroRen.MachGUI
 						}
 					}
 				}
-				m_tvOperators.ResumeLayout();
+				}
+				finally
+				{
+					m_tvOperators.ResumeLayout();
+				}
 			}
-
-			l.Unlock();
+			}
+			finally
+			{
+				l.Unlock();
+			}
 		}
 		#endregion
 		#region Chats Tree View Manipulators
