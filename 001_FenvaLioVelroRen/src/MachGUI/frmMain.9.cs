@@ -488,9 +488,9 @@ namespace FenvaLio.VelroRen.MachGUI
 
 		private void OnBeforeNavigate2(object sender, AxSHDocVw.DWebBrowserEvents2_BeforeNavigate2Event e)
 		{
-			// The headers are assumed to arrive as a string. If they are null, IndexOf below
-			// throws inside the event handler.
-			string	sHeaders	= e.headers as string;
+			// The headers are assumed to arrive as a string. If they are null, an empty
+			// string is used instead.
+			string	sHeaders	= (e.headers as string) ?? "";
 			string	sURL		= e.uRL as string;
 			object	headers		= sHeaders;
 
@@ -766,6 +766,9 @@ namespace FenvaLio.VelroRen.MachGUI
 
 			FullLock	fullLock	= new FullLock("frmMain.GetSelectedChatTVSiteIDContext()", true, true, false, LOCK_TIMEOUT, m_tvChats);
 
+			try
+			{
+
 			if (fullLock.IsLocked)
 			{
 				// Determine which was clicked
@@ -784,7 +787,11 @@ namespace FenvaLio.VelroRen.MachGUI
 				}
 			}
 
-			fullLock.Unlock();
+			}
+			finally
+			{
+				fullLock.Unlock();
+			}
 
 			return nSiteID;
 
