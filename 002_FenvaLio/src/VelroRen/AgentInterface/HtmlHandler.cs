@@ -104,6 +104,9 @@ namespace FenvaLio.VelroRen.AgentInterface
 				newSegment = newSegment.Replace("\\","\\\\");
 				newSegment = newSegment.Replace("\"","\\\"");
 				newSegment = newSegment.Replace("'","\\'");
+				newSegment = newSegment.Replace("\r","\\r");
+				newSegment = newSegment.Replace("\n","\\n");
+				newSegment = newSegment.Replace("</","<\\/");
 				
 				chatPage.Append(string.Format("parent.VelroRen_AddMsg(\"{0}\");\r\n",newSegment));
 				if(SegmentAction.endChat == segment.SegmentAction)
