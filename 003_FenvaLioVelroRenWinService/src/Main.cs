@@ -66,7 +66,7 @@ namespace FenvaLio.VelroRen.WinService
                 Svc.Init();
                 //Enable listening of remote calls (to make the service accessible to clients)
                 var prov = new BinaryServerFormatterSinkProvider();
-                prov.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
+                prov.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Low;
                 IDictionary properties = new Hashtable();
                 properties["port"] = Svc.ServerSettings.RemotingListenerPort;
                 properties["rejectRemoteRequests"] = true;

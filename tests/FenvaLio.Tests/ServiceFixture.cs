@@ -24,7 +24,7 @@ namespace FenvaLio.Tests
 			Svc.Init(license);
 
 			BinaryServerFormatterSinkProvider prov = new BinaryServerFormatterSinkProvider();
-			prov.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
+			prov.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Low;
 			IDictionary properties = new Hashtable();
 			properties["port"] = Svc.ServerSettings.RemotingListenerPort;
 			properties["rejectRemoteRequests"] = true;
