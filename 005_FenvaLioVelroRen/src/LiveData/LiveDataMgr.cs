@@ -343,9 +343,8 @@ namespace FenvaLio.VelroRen.LiveData
 				if(System.DBNull.Value == oChatStyle)	oChatStyle	= "";
 
 				// These casts below assume the column types that Init checked. Site, queue, ACD
-				// type and image columns are not null-replaced, so a DBNull in one of them throws
-				// InvalidCastException while building the message, before the null check further
-				// down.
+				// type and image columns are not null-replaced, so the message passes them uncast
+				// when null and the null check further down rejects the row.
 				System.Diagnostics.Trace.WriteLine(
 					   "oSiteID is " + oSiteID.GetType() + "\n" +
 					   "oQueueID is " + oQueueID.GetType() + "\n" +
@@ -361,10 +360,10 @@ namespace FenvaLio.VelroRen.LiveData
 
 				// setup the display message
 				string sConfirmation = string.Format("Site ID: {0},  Queue ID: {1},  Description: {2},  ACD Group: {3},  Email: {4}",
-					(int)		oSiteID,
-					(int)		oQueueID,
+					oSiteID,
+					oQueueID,
 					((string)	(oDescription)).Length == 0 ?  "<GENERIC>" :  (string) oDescription,
-					(ACDType)	oACDType,
+					System.DBNull.Value == oACDType ? oACDType : (object) (ACDType) oACDType,
 					(string)		oEmail);
 
 				// A queue needs an email, a chat style and all four status images. Rows missing
@@ -1403,9 +1402,9 @@ namespace FenvaLio.VelroRen.LiveData
 			Operator op;
 			
 			// do not need a siteMgr lock here
-			lock(_chatMgr)
+			lock(_operatorMgrs.SyncRoot)
 			{
-				lock(_operatorMgrs.SyncRoot)
+				lock(_chatMgr)
 				{
 					WinService.OperatorManager om = (WinService.OperatorManager) _operatorMgrs[nAccountID];
 					if (om == null) throw new ArgumentException("Invalid account ID: " + nAccountID, "nAccountID");
@@ -1816,9 +1815,9 @@ namespace FenvaLio.VelroRen.LiveData
 			int chatID = 0;
 
 			// do need an operator manager lock for when we check for operator availability
-			lock (_siteMgrs)
+			lock(_operatorMgrs.SyncRoot)
 			{
-				lock(_operatorMgrs.SyncRoot)
+				lock (_siteMgrs.SyncRoot)
 				{
 					// queue manager lock because we're adding the chat object to it
 					lock (_chatMgr)
