@@ -724,8 +724,10 @@ namespace FenvaLio.VelroRen.WinService {
                         form = Svc.LiveDataManager.GetSurveyFromQueue( this.m_nSiteID, this.m_nQueueID, type );
                         // Add throws if the key exists. This is reached only when the lookup found
                         // no usable form, so the key is normally absent. A null from the queue is
-                        // stored as the value, and the next lookup still sees null.
-                        m_htSurveyForm.Add(type, form);
+                        // not stored, so the next lookup asks the queue again.
+                        if( null != form ) {
+                            m_htSurveyForm.Add(type, form);
+                        }
                     }
                 }
             }
@@ -1358,10 +1360,12 @@ namespace FenvaLio.VelroRen.WinService {
                         //  a new segment was created
                         //
                         if( false == seg.IsPrivate) {
-                            // This loops over the visitors while holding the operators and
-                            // segments locks but not the visitors lock.
-                            foreach( SiteSession session in m_arVisitors ) {
-                                session.AddChatSegment( seg );
+                            // This loops over the visitors while holding the operators,
+                            // segments and visitors locks.
+                            lock( m_arVisitors.SyncRoot ) {
+                                foreach( SiteSession session in m_arVisitors ) {
+                                    session.AddChatSegment( seg );
+                                }
                             }
                         } // End Non-private chat
                     } // End Chat segment collection
