@@ -179,6 +179,8 @@ namespace FenvaLio.VelroRen.WinService
 						case ConnectionStateType.Disconnected:
 							{
 								Svc.SvcOneSecondTimerEvent				-= new Svc.SvcOneSecondTimerEventHandler(OneSecondTimer);
+								_operator.NewChatSegments -= new Operator.NewChatSegmentEventHandler( OnNewChatSegments );
+								_operator.NotifyClientGuiOfOperatorStatusChange -= new Operator.NotifyClientGuiOfOperatorStatusChangeEventHandler( OnNotifyClientGuiOfOperatorStatusChange );
 								OnGuiDisconnected( new GuiDisconnectedEventArgs( _guiGuid,
 																					new SiteMgr.SessionDataChangedEventHandler( OnSessionDataChanged ),
 																					new SiteMgr.SessionNewPageEventHandler( OnSessionNewPage ),
@@ -491,8 +493,8 @@ namespace FenvaLio.VelroRen.WinService
 						break;
 					case ConnectionStateType.Deleted:
 						// While the operator is deleted, logout happens once the last web check-in
-						// is less than two minutes old. It runs without the operator list update.
-						if( TimeSpan.FromMinutes(2) > (DateTime.Now - LastWebMethodClientCheckin) )
+						// is at least two minutes old. It runs without the operator list update.
+						if( TimeSpan.FromMinutes(2) <= (DateTime.Now - LastWebMethodClientCheckin) )
 							Logout(false);
 						break;
 				}
@@ -713,8 +715,9 @@ namespace FenvaLio.VelroRen.WinService
 
 		public void Logout( bool bUpdateOperators )
 		{
-			// This locks the operator rather than this object. The Disconnected state setter then
-			// takes this object's lock inside it.
+			// This locks this object and then the operator, the same order the timer uses. The
+			// Disconnected state setter takes this object's lock again inside it.
+			lock(this)
 			lock(_operator)
 			{
 				_operator.Availability		= OperatorAvailability.Offline;
