@@ -318,21 +318,32 @@ namespace FenvaLio.VelroRen.WinService
 				if (connection != null)
 				{
 					// ROLLBACK
-					if (transaction != null)
+					try
 					{
-						// This means an exception was thrown after the call to BeginTransaction
-						if (!bCommitted)
+						if (transaction != null)
 						{
-							transaction.Rollback();
+							// This means an exception was thrown after the call to BeginTransaction
+							if (!bCommitted)
+							{
+								transaction.Rollback();
+							}
+
+							// Reset the transaction context on the 
+							// connection to not mess up connection pooling
+							transaction = connection.BeginTransaction(IsolationLevel.ReadCommitted);
+							transaction.Commit();
 						}
-
-						// Reset the transaction context on the 
-						// connection to not mess up connection pooling
-						transaction = connection.BeginTransaction(IsolationLevel.ReadCommitted);
-						transaction.Commit();
 					}
-
-					connection.Close();
+					catch
+					{
+						// Without a commit an earlier error is already propagating; keep that one
+						if (bCommitted)
+							throw;
+					}
+					finally
+					{
+						connection.Close();
+					}
 				}
 
 			}
@@ -470,21 +481,32 @@ namespace FenvaLio.VelroRen.WinService
 				if (connection != null)
 				{
 					// ROLLBACK
-					if (transaction != null)
+					try
 					{
-						// This means an exception was thrown after the call to BeginTransaction
-						if (!bCommitted)
+						if (transaction != null)
 						{
-							transaction.Rollback();
+							// This means an exception was thrown after the call to BeginTransaction
+							if (!bCommitted)
+							{
+								transaction.Rollback();
+							}
+
+							// Reset the transaction context on the 
+							// connection to not mess up connection pooling
+							transaction = connection.BeginTransaction(IsolationLevel.ReadCommitted);
+							transaction.Commit();
 						}
-
-						// Reset the transaction context on the 
-						// connection to not mess up connection pooling
-						transaction = connection.BeginTransaction(IsolationLevel.ReadCommitted);
-						transaction.Commit();
 					}
-
-					connection.Close();
+					catch
+					{
+						// Without a commit an earlier error is already propagating; keep that one
+						if (bCommitted)
+							throw;
+					}
+					finally
+					{
+						connection.Close();
+					}
 				}
 			}
 
@@ -617,21 +639,32 @@ namespace FenvaLio.VelroRen.WinService
 				if (connection != null)
 				{
 					// ROLLBACK
-					if (transaction != null)
+					try
 					{
-						// This means an exception was thrown after the call to BeginTransaction
-						if (!bCommitted)
+						if (transaction != null)
 						{
-							transaction.Rollback();
+							// This means an exception was thrown after the call to BeginTransaction
+							if (!bCommitted)
+							{
+								transaction.Rollback();
+							}
+
+							// Reset the transaction context on the 
+							// connection to not mess up connection pooling
+							transaction = connection.BeginTransaction(IsolationLevel.ReadCommitted);
+							transaction.Commit();
 						}
-
-						// Reset the transaction context on the 
-						// connection to not mess up connection pooling
-						transaction = connection.BeginTransaction(IsolationLevel.ReadCommitted);
-						transaction.Commit();
 					}
-
-					connection.Close();
+					catch
+					{
+						// Without a commit an earlier error is already propagating; keep that one
+						if (bCommitted)
+							throw;
+					}
+					finally
+					{
+						connection.Close();
+					}
 				}
 
 			}
