@@ -223,20 +223,19 @@ namespace FenvaLio.VelroRen.WinService
 
 			try
 			{
-				bool connectionReset = false;										// true when gui has closed connection/port causing UDP ICMP response
-				int nBytesReceived;
+				bool connectionReset = false;										// true when the receive failed, e.g. gui has closed connection/port causing UDP ICMP response
+				int nBytesReceived = 0;
 				try
 				{
 					nBytesReceived = _notificationSocket.EndReceiveFrom(result,ref tempRemote);// get the data from the receive buffer
 				}
 				catch (SocketException e)
 				{
-					if (10054 == e.ErrorCode)  // connection reset occurs (UDP ICMP port closed in response to our noop)
-						connectionReset = true;
-					else
-						throw;
+					if (10054 != e.ErrorCode)  // anything other than connection reset (UDP ICMP port closed in response to our noop) is traced
+						Trace.WriteLine("ReceiveDone() - Exception: " + e.ToString() + "\r\n   from " + tempRemote.ToString());
+					connectionReset = true;
 				}
-				string data = _asciiEncoding.GetString(_receiveBuffer);
+				string data = _asciiEncoding.GetString(_receiveBuffer, 0, nBytesReceived);
 				
 				_notificationSocket.BeginReceiveFrom(_receiveBuffer,0,_receiveBuffer.Length,SocketFlags.None,
 					ref tempSender,
