@@ -17,7 +17,7 @@ namespace FenvaLio.VelroRen.WinService
 
 		public PersistentDataManager()
 		{
-			_jobQueue = new Queue();
+			_jobQueue = Queue.Synchronized(new Queue());
 
 			// connect to the DBaccessor completion routine & register our 1sec timer
 			_dbAccessCompletedDelegate = new AsyncCallback(this.OnDBAccessCompeted);
