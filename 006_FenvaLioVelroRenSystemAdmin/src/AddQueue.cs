@@ -524,30 +524,38 @@ namespace FenvaLio.VelroRen.SystemAdmin
 
 		private void buttonImageOnlineModify_Click(object sender, System.EventArgs e)
 		{
-			// Cancelling or picking a rejected file returns null. This clears the previous
-			// picture, disabling View and, with defaults off, Add.
-			_ImageOnline = AquireImageFromUser();
+			// Cancelling or picking a rejected file returns null, and the previous picture is
+			// then kept.
+			System.Drawing.Image image = AquireImageFromUser();
+			if (image != null)
+				_ImageOnline = image;
 			SyncView();
 		}
 
 
 		private void buttonImageBackIn5Modify_Click(object sender, System.EventArgs e)
 		{
-			_ImageBackIn5 = AquireImageFromUser();
+			System.Drawing.Image image = AquireImageFromUser();
+			if (image != null)
+				_ImageBackIn5 = image;
 			SyncView();
 		}
 
 
 		private void buttonImageOutForLunchModify_Click(object sender, System.EventArgs e)
 		{
-			_ImageOutForLunch = AquireImageFromUser();
+			System.Drawing.Image image = AquireImageFromUser();
+			if (image != null)
+				_ImageOutForLunch = image;
 			SyncView();
 		}
 
 
 		private void buttonImageAwayModify_Click(object sender, System.EventArgs e)
 		{
-			_ImageAway = AquireImageFromUser();
+			System.Drawing.Image image = AquireImageFromUser();
+			if (image != null)
+				_ImageAway = image;
 			SyncView();
 		}
 
