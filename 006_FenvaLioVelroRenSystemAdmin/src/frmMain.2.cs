@@ -469,6 +469,7 @@ namespace FenvaLio.VelroRen.SystemAdmin
 			if(DialogResult.OK != result)
 			{
 				this.Close();
+				return;
 			}
 			else
 			{
