@@ -106,13 +106,11 @@ namespace mshtml
 
 		int IHTMLStyleSheetsCollection.length { get { return m_StyleSheets.Count; } }
 
-		/// <summary>An index outside the collection (the callers pass -1) gives the first sheet.</summary>
+		/// <summary>An index outside the collection gives null.</summary>
 		object IHTMLStyleSheetsCollection.item(ref object pvarIndex)
 		{
-			if (0 == m_StyleSheets.Count)
-				return null;
 			int n = Convert.ToInt32(pvarIndex);
-			return m_StyleSheets[(n < 0 || n >= m_StyleSheets.Count) ? 0 : n];
+			return (n < 0 || n >= m_StyleSheets.Count) ? null : m_StyleSheets[n];
 		}
 	}
 
