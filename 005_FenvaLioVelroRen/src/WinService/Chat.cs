@@ -1462,7 +1462,7 @@ namespace FenvaLio.VelroRen.WinService {
         
         /// <summary>
         /// This reads the operator ID from the segment recorded when the transfer was requested, so
-        /// its value is only meaningful after a Transfer segment has set m_nXfrReqSeg.
+        /// it is -1 until a Transfer segment has set m_nXfrReqSeg.
         /// </summary>
         public int TransferFromOperatorID {
             get {
@@ -1471,7 +1471,7 @@ namespace FenvaLio.VelroRen.WinService {
 
                 lock( m_arChatSegments.SyncRoot ) {
 
-                    ChatSegment seg = m_arChatSegments[m_nXfrReqSeg] as ChatSegment;
+                    ChatSegment seg = (m_nXfrReqSeg >= 0) ? m_arChatSegments[m_nXfrReqSeg] as ChatSegment : null;
 
                     if( null != seg ) { 
                         nOpID = seg.OperatorID;
@@ -1494,7 +1494,7 @@ namespace FenvaLio.VelroRen.WinService {
 
                 lock( m_arChatSegments.SyncRoot ) {
 
-                    ChatSegment seg = m_arChatSegments[m_nXfrReqSeg] as ChatSegment;
+                    ChatSegment seg = (m_nXfrReqSeg >= 0) ? m_arChatSegments[m_nXfrReqSeg] as ChatSegment : null;
 
                     if( null != seg ) {
                         nOpID = seg.TargetOperatorID;
