@@ -4,10 +4,12 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Net;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using FenvaLio.VelroRen.SystemAdmin;
+using FenvaLio.VelroRen.WinService;
 using Xunit;
 
 namespace FenvaLio.Tests
@@ -144,6 +146,30 @@ namespace FenvaLio.Tests
 				if (opID.Equals(dr["OperatorID"]) && queueID.Equals(dr["QueueID"]) && siteID.Equals(dr["SiteID"]))
 					inQueue = true;
 			Assert.True(inQueue);
+		}
+
+		[Fact]
+		public void DeletedOperatorIsToldAtItsNextSync()
+		{
+			int demo = DemoID(Login());
+			string name = "gone" + Sfx;
+			Assert.True(Run(() => Operator.Modify(false, demo, 0, name, name, false, 100)));
+			int opID = (int)Row(Login().Tables[Operators], "Operator", name)["OperatorID"];
+			int siteID = (int)Row(Login().Tables[Sites], "SiteName", "Demo Site")["SiteID"];
+			Operator op = new Operator(new Account(demo, "Demo", new TreeNode()), opID, name, name, false);
+			Assert.True(Run(() => op.ModifySiteMemberShip(false, opID, siteID, false)));
+
+			WebSvcMgr svc = new WebSvcMgr();
+			DataSet ds;
+			svc.OperatorLogin("0.0.0.0", "Demo", name, name, new IPEndPoint(IPAddress.Loopback, 9), out ds);
+			Guid gui = (Guid)ds.Tables["Authentication"].Rows[0]["GuiGuid"];
+			svc.GuiConnected(gui, out ds);
+			Svc.LiveDataManager.ClientGuiManager[gui].ReportGuiUDPCheckin(new IPEndPoint(IPAddress.Loopback, 9));
+
+			Assert.True(Run(() => Operator.Modify(true, demo, opID, null, null, false, 100)));
+			ServiceTests.TickLater(TimeSpan.Zero);	// the service's next tick keeps the polling GUI logged in
+			Assert.NotNull(svc.SyncGui(gui).Tables["You'reFired!"]);
+			svc.OperatorLogout(gui, opID, null);
 		}
 
 		[Fact]
