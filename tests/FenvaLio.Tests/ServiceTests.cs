@@ -67,6 +67,20 @@ namespace FenvaLio.Tests
 		}
 
 		[Fact]
+		public void StartSkipsAQueueRowWithoutACDType()
+		{
+			DataTable queues = new DataTable("Queues");
+			foreach (string column in new string[] { "SiteID", "QueueID", "Description", "ACDType", "Email",
+				"ImageOnline", "ImageAway", "ImageBackIn5", "ImageLunch", "ChatStyle" })
+				queues.Columns.Add(column, typeof(object));
+			byte[] image = new byte[1];
+			queues.Rows.Add(1, 99, "Sales", DBNull.Value, "sales@localhost", image, image, image, image, "body {}");
+			// what Init does with the queues the database hands back; a row it cannot load is logged and left out
+			typeof(FenvaLio.VelroRen.LiveData.LiveDataMgr).GetMethod("LoadQueuesIntoSites", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(FenvaLio.VelroRen.WinService.Svc.LiveDataManager, new object[] { queues });
+		}
+
+		[Fact]
 		public void WrongPasswordIsRefused()
 		{
 			DataSet ds;
