@@ -983,7 +983,7 @@ namespace FenvaLio.VelroRen.LiveData
 								int nActiveQueueOrdinal	= dtMySitesAndQueues.Columns["ActiveQueue"].Ordinal;
 								int nValidatedOrdinal = dtMySitesAndQueues.Columns["Validated"].Ordinal;
 
-								ArrayList arProcessedSites = new ArrayList();
+								ArrayList arProcessedQueues = new ArrayList();
 								foreach(DataRow dr in dtMySitesAndQueues.Rows)
 								{
 									int nSiteID = (int) dr[nSiteIDOrdinal];
@@ -1007,7 +1007,7 @@ namespace FenvaLio.VelroRen.LiveData
 									// Each queue is added to the operator only once, even if
 									// several rows list it. A row with a null QueueID grants the
 									// site but no queue.
-									if(System.DBNull.Value != oQueueID && false == arProcessedSites.Contains((int) oQueueID))
+									if(System.DBNull.Value != oQueueID && false == arProcessedQueues.Contains((int) oQueueID))
 									{
 										// A non-null ActiveQueue value means the operator was
 										// already signed into this queue, so the queue context
@@ -1015,7 +1015,7 @@ namespace FenvaLio.VelroRen.LiveData
 										ssc.AddQueueSC(op.OperatorID, (int) oQueueID, System.DBNull.Value != oActiveQueueID);
 										sm.AddOperatorToQueue((int) oQueueID, op);
 											
-										arProcessedSites.Add((int) oQueueID);
+										arProcessedQueues.Add((int) oQueueID);
 
 										// keep track of the sites that the operator was signed into queues
 										if(System.DBNull.Value != oActiveQueueID)

@@ -175,30 +175,30 @@ namespace FenvaLio.VelroRen.WinService {
                 //
                 //  Save out the survey result items
                 //
-                SqlCommand cmdPrecxSurvey = conn.CreateCommand();
-                cmdPrecxSurvey.Transaction = transaction;
-                cmdPrecxSurvey.CommandType = CommandType.StoredProcedure;
-                cmdPrecxSurvey.CommandText = "sp_add_survey_response_item";
-                cmdPrecxSurvey.Parameters.Add("@ChatID", SqlDbType.Int);
-                cmdPrecxSurvey.Parameters.Add("@SurveyType", SqlDbType.Int);
-                cmdPrecxSurvey.Parameters.Add("@FieldType", SqlDbType.Int);
-                cmdPrecxSurvey.Parameters.Add("@SurveyItemID", SqlDbType.Int);
-                cmdPrecxSurvey.Parameters.Add("@CheckBoxID", SqlDbType.Int);
-                cmdPrecxSurvey.Parameters.Add("@RadioButtonID", SqlDbType.Int);
-                cmdPrecxSurvey.Parameters.Add("@DropDownOrListID", SqlDbType.Int);
-                cmdPrecxSurvey.Parameters.Add("@Data", SqlDbType.VarChar);
+                SqlCommand cmdSaveSurvey = conn.CreateCommand();
+                cmdSaveSurvey.Transaction = transaction;
+                cmdSaveSurvey.CommandType = CommandType.StoredProcedure;
+                cmdSaveSurvey.CommandText = "sp_add_survey_response_item";
+                cmdSaveSurvey.Parameters.Add("@ChatID", SqlDbType.Int);
+                cmdSaveSurvey.Parameters.Add("@SurveyType", SqlDbType.Int);
+                cmdSaveSurvey.Parameters.Add("@FieldType", SqlDbType.Int);
+                cmdSaveSurvey.Parameters.Add("@SurveyItemID", SqlDbType.Int);
+                cmdSaveSurvey.Parameters.Add("@CheckBoxID", SqlDbType.Int);
+                cmdSaveSurvey.Parameters.Add("@RadioButtonID", SqlDbType.Int);
+                cmdSaveSurvey.Parameters.Add("@DropDownOrListID", SqlDbType.Int);
+                cmdSaveSurvey.Parameters.Add("@Data", SqlDbType.VarChar);
 
 
                 // The ordinals are looked up once so that the loop can reset each parameter by
                 // index for every row on the single reused command.
-                int nChatID = cmdPrecxSurvey.Parameters.IndexOf("@ChatID");
-                int nSurveyType = cmdPrecxSurvey.Parameters.IndexOf("@SurveyType");
-                int nFieldType = cmdPrecxSurvey.Parameters.IndexOf("@FieldType");
-                int nSurveyItemID = cmdPrecxSurvey.Parameters.IndexOf("@SurveyItemID");
-                int nCheckBoxID = cmdPrecxSurvey.Parameters.IndexOf("@CheckBoxID");
-                int nRadioButtonID = cmdPrecxSurvey.Parameters.IndexOf("@RadioButtonID");
-                int nDropDownOrListID = cmdPrecxSurvey.Parameters.IndexOf("@DropDownOrListID");
-                int nData = cmdPrecxSurvey.Parameters.IndexOf("@Data");
+                int nChatIDOrdinal = cmdSaveSurvey.Parameters.IndexOf("@ChatID");
+                int nSurveyTypeOrdinal = cmdSaveSurvey.Parameters.IndexOf("@SurveyType");
+                int nFieldTypeOrdinal = cmdSaveSurvey.Parameters.IndexOf("@FieldType");
+                int nSurveyItemIDOrdinal = cmdSaveSurvey.Parameters.IndexOf("@SurveyItemID");
+                int nCheckBoxIDOrdinal = cmdSaveSurvey.Parameters.IndexOf("@CheckBoxID");
+                int nRadioButtonIDOrdinal = cmdSaveSurvey.Parameters.IndexOf("@RadioButtonID");
+                int nDropDownOrListIDOrdinal = cmdSaveSurvey.Parameters.IndexOf("@DropDownOrListID");
+                int nDataOrdinal = cmdSaveSurvey.Parameters.IndexOf("@Data");
 
                 foreach( DictionaryEntry entry in m_htSurveyForm ) {
 
@@ -216,16 +216,16 @@ namespace FenvaLio.VelroRen.WinService {
                             //
                             SurveyForm.SurveyLabel lbl = formItem as SurveyForm.SurveyLabel;
 
-                            cmdPrecxSurvey.Parameters[nChatID].Value = objChatID;
-                            cmdPrecxSurvey.Parameters[nSurveyType].Value = form.SurveyType;
-                            cmdPrecxSurvey.Parameters[nFieldType].Value = lbl.TypeEnumValue;
-                            cmdPrecxSurvey.Parameters[nSurveyItemID].Value = lbl.DatabaseID;
-                            cmdPrecxSurvey.Parameters[nCheckBoxID].Value = DBNull.Value;
-                            cmdPrecxSurvey.Parameters[nRadioButtonID].Value = DBNull.Value;
-                            cmdPrecxSurvey.Parameters[nDropDownOrListID].Value = DBNull.Value;
-                            cmdPrecxSurvey.Parameters[nData].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nChatIDOrdinal].Value = objChatID;
+                            cmdSaveSurvey.Parameters[nSurveyTypeOrdinal].Value = form.SurveyType;
+                            cmdSaveSurvey.Parameters[nFieldTypeOrdinal].Value = lbl.TypeEnumValue;
+                            cmdSaveSurvey.Parameters[nSurveyItemIDOrdinal].Value = lbl.DatabaseID;
+                            cmdSaveSurvey.Parameters[nCheckBoxIDOrdinal].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nRadioButtonIDOrdinal].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nDropDownOrListIDOrdinal].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nDataOrdinal].Value = DBNull.Value;
 
-                            cmdPrecxSurvey.ExecuteNonQuery();
+                            cmdSaveSurvey.ExecuteNonQuery();
 
                         }
                         else if( formItem is SurveyForm.SurveyTextBox ) {
@@ -234,16 +234,16 @@ namespace FenvaLio.VelroRen.WinService {
                             //
                             SurveyForm.SurveyTextBox txt = formItem as SurveyForm.SurveyTextBox;
 
-                            cmdPrecxSurvey.Parameters[nChatID].Value = objChatID;
-                            cmdPrecxSurvey.Parameters[nSurveyType].Value = form.SurveyType;
-                            cmdPrecxSurvey.Parameters[nFieldType].Value = txt.TypeEnumValue;
-                            cmdPrecxSurvey.Parameters[nSurveyItemID].Value = txt.DatabaseID;
-                            cmdPrecxSurvey.Parameters[nCheckBoxID].Value = DBNull.Value;
-                            cmdPrecxSurvey.Parameters[nRadioButtonID].Value = DBNull.Value;
-                            cmdPrecxSurvey.Parameters[nDropDownOrListID].Value = DBNull.Value;
-                            cmdPrecxSurvey.Parameters[nData].Value = txt.Value;
+                            cmdSaveSurvey.Parameters[nChatIDOrdinal].Value = objChatID;
+                            cmdSaveSurvey.Parameters[nSurveyTypeOrdinal].Value = form.SurveyType;
+                            cmdSaveSurvey.Parameters[nFieldTypeOrdinal].Value = txt.TypeEnumValue;
+                            cmdSaveSurvey.Parameters[nSurveyItemIDOrdinal].Value = txt.DatabaseID;
+                            cmdSaveSurvey.Parameters[nCheckBoxIDOrdinal].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nRadioButtonIDOrdinal].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nDropDownOrListIDOrdinal].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nDataOrdinal].Value = txt.Value;
 
-                            cmdPrecxSurvey.ExecuteNonQuery();
+                            cmdSaveSurvey.ExecuteNonQuery();
 
                         }
                         else if( formItem is SurveyForm.SurveyTextArea ) {
@@ -252,16 +252,16 @@ namespace FenvaLio.VelroRen.WinService {
                             //
                             SurveyForm.SurveyTextArea ta = formItem as SurveyForm.SurveyTextArea;
 
-                            cmdPrecxSurvey.Parameters[nChatID].Value = objChatID;
-                            cmdPrecxSurvey.Parameters[nSurveyType].Value = form.SurveyType;
-                            cmdPrecxSurvey.Parameters[nFieldType].Value = ta.TypeEnumValue;
-                            cmdPrecxSurvey.Parameters[nSurveyItemID].Value = ta.DatabaseID;
-                            cmdPrecxSurvey.Parameters[nCheckBoxID].Value = DBNull.Value;
-                            cmdPrecxSurvey.Parameters[nRadioButtonID].Value = DBNull.Value;
-                            cmdPrecxSurvey.Parameters[nDropDownOrListID].Value = DBNull.Value;
-                            cmdPrecxSurvey.Parameters[nData].Value = ta.Value;
+                            cmdSaveSurvey.Parameters[nChatIDOrdinal].Value = objChatID;
+                            cmdSaveSurvey.Parameters[nSurveyTypeOrdinal].Value = form.SurveyType;
+                            cmdSaveSurvey.Parameters[nFieldTypeOrdinal].Value = ta.TypeEnumValue;
+                            cmdSaveSurvey.Parameters[nSurveyItemIDOrdinal].Value = ta.DatabaseID;
+                            cmdSaveSurvey.Parameters[nCheckBoxIDOrdinal].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nRadioButtonIDOrdinal].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nDropDownOrListIDOrdinal].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nDataOrdinal].Value = ta.Value;
 
-                            cmdPrecxSurvey.ExecuteNonQuery();
+                            cmdSaveSurvey.ExecuteNonQuery();
                         }
                         else if( formItem is SurveyForm.SurveyCheckBox ) {
                             //
@@ -269,20 +269,20 @@ namespace FenvaLio.VelroRen.WinService {
                             //
                             SurveyForm.SurveyCheckBox chk = formItem as SurveyForm.SurveyCheckBox;
 
-                            cmdPrecxSurvey.Parameters[nChatID].Value = objChatID;
-                            cmdPrecxSurvey.Parameters[nSurveyType].Value = form.SurveyType;
-                            cmdPrecxSurvey.Parameters[nFieldType].Value = chk.TypeEnumValue;
-                            cmdPrecxSurvey.Parameters[nSurveyItemID].Value = chk.DatabaseID;
-                            cmdPrecxSurvey.Parameters[nCheckBoxID].Value = DBNull.Value;
-                            cmdPrecxSurvey.Parameters[nRadioButtonID].Value = DBNull.Value;
-                            cmdPrecxSurvey.Parameters[nDropDownOrListID].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nChatIDOrdinal].Value = objChatID;
+                            cmdSaveSurvey.Parameters[nSurveyTypeOrdinal].Value = form.SurveyType;
+                            cmdSaveSurvey.Parameters[nFieldTypeOrdinal].Value = chk.TypeEnumValue;
+                            cmdSaveSurvey.Parameters[nSurveyItemIDOrdinal].Value = chk.DatabaseID;
+                            cmdSaveSurvey.Parameters[nCheckBoxIDOrdinal].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nRadioButtonIDOrdinal].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nDropDownOrListIDOrdinal].Value = DBNull.Value;
                             // An unchecked box stores NULL Data, and a checked box stores the
                             // literal "selected". The survey table built in PreChatSurveyResponse
                             // uses the same convention.
-                            cmdPrecxSurvey.Parameters[nData].Value =
+                            cmdSaveSurvey.Parameters[nDataOrdinal].Value =
                                 (chk.Checked ? (object)"selected" : (object)DBNull.Value);
 
-                            cmdPrecxSurvey.ExecuteNonQuery();
+                            cmdSaveSurvey.ExecuteNonQuery();
                         }
                         else if( formItem is SurveyForm.SurveyRadioButtonGroup ) {
                             //
@@ -290,17 +290,17 @@ namespace FenvaLio.VelroRen.WinService {
                             //
                             SurveyForm.SurveyRadioButtonGroup grp = formItem as SurveyForm.SurveyRadioButtonGroup;
 
-                            cmdPrecxSurvey.Parameters[nChatID].Value = objChatID;
-                            cmdPrecxSurvey.Parameters[nSurveyType].Value = form.SurveyType;
-                            cmdPrecxSurvey.Parameters[nFieldType].Value = grp.TypeEnumValue;
-                            cmdPrecxSurvey.Parameters[nSurveyItemID].Value = grp.ID;
-                            cmdPrecxSurvey.Parameters[nCheckBoxID].Value = DBNull.Value;
-                            cmdPrecxSurvey.Parameters[nRadioButtonID].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nChatIDOrdinal].Value = objChatID;
+                            cmdSaveSurvey.Parameters[nSurveyTypeOrdinal].Value = form.SurveyType;
+                            cmdSaveSurvey.Parameters[nFieldTypeOrdinal].Value = grp.TypeEnumValue;
+                            cmdSaveSurvey.Parameters[nSurveyItemIDOrdinal].Value = grp.ID;
+                            cmdSaveSurvey.Parameters[nCheckBoxIDOrdinal].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nRadioButtonIDOrdinal].Value = DBNull.Value;
                             // The DropDownOrListID parameter is not reset here. It keeps whatever
                             // value the previous row set, which on this command is always DBNull.
-                            cmdPrecxSurvey.Parameters[nData].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nDataOrdinal].Value = DBNull.Value;
 
-                            cmdPrecxSurvey.ExecuteNonQuery();
+                            cmdSaveSurvey.ExecuteNonQuery();
 
                             //
                             //  Each radio element is one row in our database
@@ -310,17 +310,17 @@ namespace FenvaLio.VelroRen.WinService {
                                 SurveyForm.SurveyRadioButtonGroup.SurveyRadioButton radioButton =
                                     radio as SurveyForm.SurveyRadioButtonGroup.SurveyRadioButton;
 
-                                cmdPrecxSurvey.Parameters[nChatID].Value = objChatID;
-                                cmdPrecxSurvey.Parameters[nSurveyType].Value = form.SurveyType;
-                                cmdPrecxSurvey.Parameters[nFieldType].Value = radioButton.TypeEnumValue;
+                                cmdSaveSurvey.Parameters[nChatIDOrdinal].Value = objChatID;
+                                cmdSaveSurvey.Parameters[nSurveyTypeOrdinal].Value = form.SurveyType;
+                                cmdSaveSurvey.Parameters[nFieldTypeOrdinal].Value = radioButton.TypeEnumValue;
                                 // Member rows carry the button's own ID in the RadioButtonID
                                 // column, with SurveyItemID left NULL.
-                                cmdPrecxSurvey.Parameters[nSurveyItemID].Value = DBNull.Value;
-                                cmdPrecxSurvey.Parameters[nRadioButtonID].Value = radioButton.DatabaseID;
-                                cmdPrecxSurvey.Parameters[nData].Value =
+                                cmdSaveSurvey.Parameters[nSurveyItemIDOrdinal].Value = DBNull.Value;
+                                cmdSaveSurvey.Parameters[nRadioButtonIDOrdinal].Value = radioButton.DatabaseID;
+                                cmdSaveSurvey.Parameters[nDataOrdinal].Value =
                                     (radioButton.Checked ? (object)"selected" : (object)DBNull.Value);
 
-                                cmdPrecxSurvey.ExecuteNonQuery();
+                                cmdSaveSurvey.ExecuteNonQuery();
                             }
                         }
                         else if( formItem is SurveyForm.SurveyCheckBoxGroup ) {
@@ -329,16 +329,16 @@ namespace FenvaLio.VelroRen.WinService {
                             //
                             SurveyForm.SurveyCheckBoxGroup grp = formItem as SurveyForm.SurveyCheckBoxGroup;
 
-                            cmdPrecxSurvey.Parameters[nChatID].Value = objChatID;
-                            cmdPrecxSurvey.Parameters[nSurveyType].Value = form.SurveyType;
-                            cmdPrecxSurvey.Parameters[nFieldType].Value = grp.TypeEnumValue;
-                            cmdPrecxSurvey.Parameters[nSurveyItemID].Value = grp.ID;
-                            cmdPrecxSurvey.Parameters[nCheckBoxID].Value = DBNull.Value;
-                            cmdPrecxSurvey.Parameters[nRadioButtonID].Value = DBNull.Value;
-                            cmdPrecxSurvey.Parameters[nDropDownOrListID].Value = DBNull.Value;
-                            cmdPrecxSurvey.Parameters[nData].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nChatIDOrdinal].Value = objChatID;
+                            cmdSaveSurvey.Parameters[nSurveyTypeOrdinal].Value = form.SurveyType;
+                            cmdSaveSurvey.Parameters[nFieldTypeOrdinal].Value = grp.TypeEnumValue;
+                            cmdSaveSurvey.Parameters[nSurveyItemIDOrdinal].Value = grp.ID;
+                            cmdSaveSurvey.Parameters[nCheckBoxIDOrdinal].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nRadioButtonIDOrdinal].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nDropDownOrListIDOrdinal].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nDataOrdinal].Value = DBNull.Value;
 
-                            cmdPrecxSurvey.ExecuteNonQuery();
+                            cmdSaveSurvey.ExecuteNonQuery();
 
                             //
                             //  Each check box element is one row in our database
@@ -347,15 +347,15 @@ namespace FenvaLio.VelroRen.WinService {
 
                                 SurveyForm.SurveyCheckBox checkBox = chk as SurveyForm.SurveyCheckBox;
 
-                                cmdPrecxSurvey.Parameters[nChatID].Value = objChatID;
-                                cmdPrecxSurvey.Parameters[nSurveyType].Value = form.SurveyType;
-                                cmdPrecxSurvey.Parameters[nFieldType].Value = checkBox.TypeEnumValue;
-                                cmdPrecxSurvey.Parameters[nSurveyItemID].Value = DBNull.Value;
-                                cmdPrecxSurvey.Parameters[nCheckBoxID].Value = checkBox.DatabaseID;
-                                cmdPrecxSurvey.Parameters[nData].Value =
+                                cmdSaveSurvey.Parameters[nChatIDOrdinal].Value = objChatID;
+                                cmdSaveSurvey.Parameters[nSurveyTypeOrdinal].Value = form.SurveyType;
+                                cmdSaveSurvey.Parameters[nFieldTypeOrdinal].Value = checkBox.TypeEnumValue;
+                                cmdSaveSurvey.Parameters[nSurveyItemIDOrdinal].Value = DBNull.Value;
+                                cmdSaveSurvey.Parameters[nCheckBoxIDOrdinal].Value = checkBox.DatabaseID;
+                                cmdSaveSurvey.Parameters[nDataOrdinal].Value =
                                     (checkBox.Checked ? (object)"selected" : (object)DBNull.Value);
 
-                                cmdPrecxSurvey.ExecuteNonQuery();
+                                cmdSaveSurvey.ExecuteNonQuery();
                             }
                         }
                         else if( formItem is SurveyForm.SurveyVisitorName ) {
@@ -365,16 +365,16 @@ namespace FenvaLio.VelroRen.WinService {
                             //
                             SurveyForm.SurveyVisitorName vn = formItem as SurveyForm.SurveyVisitorName;
 
-                            cmdPrecxSurvey.Parameters[nChatID].Value = objChatID;
-                            cmdPrecxSurvey.Parameters[nSurveyType].Value = form.SurveyType;
-                            cmdPrecxSurvey.Parameters[nFieldType].Value = vn.TypeEnumValue;
-                            cmdPrecxSurvey.Parameters[nSurveyItemID].Value = vn.DatabaseID;
-                            cmdPrecxSurvey.Parameters[nCheckBoxID].Value = DBNull.Value;
-                            cmdPrecxSurvey.Parameters[nRadioButtonID].Value = DBNull.Value;
-                            cmdPrecxSurvey.Parameters[nDropDownOrListID].Value = DBNull.Value;
-                            cmdPrecxSurvey.Parameters[nData].Value = vn.Value;
+                            cmdSaveSurvey.Parameters[nChatIDOrdinal].Value = objChatID;
+                            cmdSaveSurvey.Parameters[nSurveyTypeOrdinal].Value = form.SurveyType;
+                            cmdSaveSurvey.Parameters[nFieldTypeOrdinal].Value = vn.TypeEnumValue;
+                            cmdSaveSurvey.Parameters[nSurveyItemIDOrdinal].Value = vn.DatabaseID;
+                            cmdSaveSurvey.Parameters[nCheckBoxIDOrdinal].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nRadioButtonIDOrdinal].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nDropDownOrListIDOrdinal].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nDataOrdinal].Value = vn.Value;
 
-                            cmdPrecxSurvey.ExecuteNonQuery();
+                            cmdSaveSurvey.ExecuteNonQuery();
 
                         }
                         else if( formItem is SurveyForm.SurveyVisitorEmailAddress ) {
@@ -384,16 +384,16 @@ namespace FenvaLio.VelroRen.WinService {
                             //
                             SurveyForm.SurveyVisitorEmailAddress vea = formItem as SurveyForm.SurveyVisitorEmailAddress;
 
-                            cmdPrecxSurvey.Parameters[nChatID].Value = objChatID;
-                            cmdPrecxSurvey.Parameters[nSurveyType].Value = form.SurveyType;
-                            cmdPrecxSurvey.Parameters[nFieldType].Value = vea.TypeEnumValue;
-                            cmdPrecxSurvey.Parameters[nSurveyItemID].Value = vea.DatabaseID;
-                            cmdPrecxSurvey.Parameters[nCheckBoxID].Value = DBNull.Value;
-                            cmdPrecxSurvey.Parameters[nRadioButtonID].Value = DBNull.Value;
-                            cmdPrecxSurvey.Parameters[nDropDownOrListID].Value = DBNull.Value;
-                            cmdPrecxSurvey.Parameters[nData].Value = vea.Value;
+                            cmdSaveSurvey.Parameters[nChatIDOrdinal].Value = objChatID;
+                            cmdSaveSurvey.Parameters[nSurveyTypeOrdinal].Value = form.SurveyType;
+                            cmdSaveSurvey.Parameters[nFieldTypeOrdinal].Value = vea.TypeEnumValue;
+                            cmdSaveSurvey.Parameters[nSurveyItemIDOrdinal].Value = vea.DatabaseID;
+                            cmdSaveSurvey.Parameters[nCheckBoxIDOrdinal].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nRadioButtonIDOrdinal].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nDropDownOrListIDOrdinal].Value = DBNull.Value;
+                            cmdSaveSurvey.Parameters[nDataOrdinal].Value = vea.Value;
 
-                            cmdPrecxSurvey.ExecuteNonQuery();
+                            cmdSaveSurvey.ExecuteNonQuery();
                         }
                     }
                 }
@@ -567,12 +567,12 @@ namespace FenvaLio.VelroRen.WinService {
         /// </summary>
         public int AddVisitor( SiteSession session ) {
 
-            int nCount = 0;
+            int nIndex = 0;
             lock( m_arVisitors.SyncRoot ) {
-                nCount = m_arVisitors.Add(session);
+                nIndex = m_arVisitors.Add(session);
             }
 
-            return nCount;
+            return nIndex;
         }
 
  		/// <summary>
@@ -768,7 +768,7 @@ namespace FenvaLio.VelroRen.WinService {
             int nRadioButtonCol = cols.Add("RadioButtonLabel", typeof(System.String)).Ordinal;
             int nDataCol = cols.Add("Data", typeof(System.String)).Ordinal;
 
-            int nChatType = (int)form.SurveyType;
+            int nSurveyType = (int)form.SurveyType;
 
             // Each group adds one row for itself, then one row per member. For example, a radio
             // group with three buttons adds four rows. Members get their label in the check box or
@@ -788,7 +788,7 @@ namespace FenvaLio.VelroRen.WinService {
                     //  Save out the label
                     //
                     SurveyForm.SurveyLabel lbl = formItem as SurveyForm.SurveyLabel;
-                    row[nSurveyTypeCol] = nChatType;
+                    row[nSurveyTypeCol] = nSurveyType;
                     row[nFieldTypeCol] = lbl.TypeEnumValue;
                     row[nLableCol] = lbl.Value;
                     row[nCheckBoxCol] = DBNull.Value;
@@ -801,7 +801,7 @@ namespace FenvaLio.VelroRen.WinService {
                     //  Save out the check box
                     //
                     SurveyForm.SurveyCheckBox chk = formItem as SurveyForm.SurveyCheckBox;
-                    row[nSurveyTypeCol] = nChatType;
+                    row[nSurveyTypeCol] = nSurveyType;
                     row[nFieldTypeCol] = chk.TypeEnumValue;
                     row[nLableCol] = chk.Label;
                     row[nCheckBoxCol] = DBNull.Value;
@@ -815,7 +815,7 @@ namespace FenvaLio.VelroRen.WinService {
                     //
                     SurveyForm.SurveyCheckBoxGroup grp = formItem as SurveyForm.SurveyCheckBoxGroup;
 
-                    row[nSurveyTypeCol] = nChatType;
+                    row[nSurveyTypeCol] = nSurveyType;
                     row[nFieldTypeCol] = grp.TypeEnumValue;
                     row[nLableCol] = grp.GroupLabel;
                     row[nCheckBoxCol] = DBNull.Value;
@@ -833,7 +833,7 @@ namespace FenvaLio.VelroRen.WinService {
                         SurveyForm.SurveyCheckBox checkBox = chk as SurveyForm.SurveyCheckBox;
 
                         row[nChatIDCol] = this.ChatID;
-                        row[nSurveyTypeCol] = nChatType;
+                        row[nSurveyTypeCol] = nSurveyType;
                         row[nFieldTypeCol] = checkBox.TypeEnumValue;
                         row[nLableCol] = DBNull.Value;
                         row[nCheckBoxCol] = checkBox.Label;
@@ -849,7 +849,7 @@ namespace FenvaLio.VelroRen.WinService {
                     //  Save out the text box
                     //
                     SurveyForm.SurveyTextBox txt = formItem as SurveyForm.SurveyTextBox;
-                    row[nSurveyTypeCol] = nChatType;
+                    row[nSurveyTypeCol] = nSurveyType;
                     row[nFieldTypeCol] = txt.TypeEnumValue;
                     row[nLableCol] = txt.Label;
                     row[nCheckBoxCol] = DBNull.Value;
@@ -862,7 +862,7 @@ namespace FenvaLio.VelroRen.WinService {
                     //  Save out the visitor name
                     //
                     SurveyForm.SurveyVisitorName vn = formItem as SurveyForm.SurveyVisitorName;
-                    row[nSurveyTypeCol] = nChatType;
+                    row[nSurveyTypeCol] = nSurveyType;
                     row[nFieldTypeCol] = vn.TypeEnumValue;
                     row[nLableCol] = vn.Label;
                     row[nCheckBoxCol] = DBNull.Value;
@@ -875,7 +875,7 @@ namespace FenvaLio.VelroRen.WinService {
                     //  Save out the visitor e-mail address
                     //
                     SurveyForm.SurveyVisitorEmailAddress vea = formItem as SurveyForm.SurveyVisitorEmailAddress;
-                    row[nSurveyTypeCol] = nChatType;
+                    row[nSurveyTypeCol] = nSurveyType;
                     row[nFieldTypeCol] = vea.TypeEnumValue;
                     row[nLableCol] = vea.Label;
                     row[nCheckBoxCol] = DBNull.Value;
@@ -888,7 +888,7 @@ namespace FenvaLio.VelroRen.WinService {
                     //  Save out the text area
                     //
                     SurveyForm.SurveyTextArea ta = formItem as SurveyForm.SurveyTextArea;
-                    row[nSurveyTypeCol] = nChatType;
+                    row[nSurveyTypeCol] = nSurveyType;
                     row[nFieldTypeCol] = ta.TypeEnumValue;
                     row[nLableCol] = ta.Label;
                     row[nCheckBoxCol] = DBNull.Value;
@@ -902,7 +902,7 @@ namespace FenvaLio.VelroRen.WinService {
                     //
                     SurveyForm.SurveyRadioButtonGroup grp = formItem as SurveyForm.SurveyRadioButtonGroup;
 
-                    row[nSurveyTypeCol] = nChatType;
+                    row[nSurveyTypeCol] = nSurveyType;
                     row[nFieldTypeCol] = grp.TypeEnumValue;
                     row[nLableCol] = grp.GroupLabel;
                     row[nCheckBoxCol] = DBNull.Value;
@@ -921,7 +921,7 @@ namespace FenvaLio.VelroRen.WinService {
                             radio as SurveyForm.SurveyRadioButtonGroup.SurveyRadioButton;
 
                         row[nChatIDCol] = this.ChatID;
-                        row[nSurveyTypeCol] = nChatType;
+                        row[nSurveyTypeCol] = nSurveyType;
                         row[nFieldTypeCol] = radioButton.TypeEnumValue;
                         row[nLableCol] = DBNull.Value;
                         row[nCheckBoxCol] = DBNull.Value;
@@ -1238,7 +1238,7 @@ namespace FenvaLio.VelroRen.WinService {
                             else if( ChatState.ReadyForSegments == InternalState ) {
 
                                 string sSystem = null;
-                                Guid xfrmSessionID = Guid.Empty;
+                                Guid guidVisitorSession = Guid.Empty;
 
                                 // An empty session cookie means an operator sent the Leave;
                                 // otherwise a visitor did. A system message is built for an
@@ -1261,13 +1261,13 @@ namespace FenvaLio.VelroRen.WinService {
                                     // The visitor's cookie is carried on the system segment, so
                                     // the persisted and relayed notice can be tied back to the
                                     // leaving visitor.
-                                    xfrmSessionID = segNew.SessionCookie;
+                                    guidVisitorSession = segNew.SessionCookie;
                                 }
 
 
                                 if( null != sSystem ) {
                                     segSystem = new ChatSegment( segNew.ChatID, segNew.ChatName, 
-                                        segNew.OperatorID, xfrmSessionID, false, SegmentAction.System,
+                                        segNew.OperatorID, guidVisitorSession, false, SegmentAction.System,
                                         sSystem, segNew.TargetOperatorID, segNew.TargetQueue, ChatAudio.Normal );
                                 }
                             }
@@ -1396,15 +1396,15 @@ namespace FenvaLio.VelroRen.WinService {
         public DataTable ChatSurveyItems {
             get {
 
-                DataTable dtCopy = null;
+                DataTable dtSurveys = null;
 
                 lock( this.m_dtSurveys ) {
 
-                    dtCopy = m_dtSurveys;
-                    dtCopy.TableName = "ChatSurveys";
+                    dtSurveys = m_dtSurveys;
+                    dtSurveys.TableName = "ChatSurveys";
                 }
 
-                return dtCopy;
+                return dtSurveys;
             }
         }
 

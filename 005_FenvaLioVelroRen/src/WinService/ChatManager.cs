@@ -324,13 +324,13 @@ namespace FenvaLio.VelroRen.WinService
 
         public void ChatTimedOut(Chat chat)
         {
-			ChatSegment s_seg = new ChatSegment(chat.ChatID, chat.ChatName, -1,
+			ChatSegment seg = new ChatSegment(chat.ChatID, chat.ChatName, -1,
 				Guid.Empty, false, SegmentAction.EndChat,
 				ChatSegment.FormatSystemSegment("The chat timed out after " +
 				m_tsHeartbeatTimeout.TotalSeconds.ToString() + " seconds"),
                 0, 0, ChatAudio.On);
 
-			chat.NewChatSegment(s_seg);
+			chat.NewChatSegment(seg);
         }
 
         public void NewOperatorChatSegment(Operator op, ChatSegment seg)

@@ -54,7 +54,7 @@ namespace FenvaLio.VelroRen.WinService
         private string                  m_sLicenseTimeout = "";
 
 		private bool					_operatorDeleted;
-		private GuiDisconnectedEventHandler		e;
+		private GuiDisconnectedEventHandler		_guiDisconnected;
 
 
 		public ClientGui(ref Operator op, IPEndPoint remoteEndPoint, Guid guiGuid, TimeSpan ConnectionInitTimeout, TimeSpan ConnectionInactivityTimeout, TimeSpan Interval)
@@ -253,7 +253,7 @@ namespace FenvaLio.VelroRen.WinService
 				// make this thread safe
 				lock(this)
 				{
-					e += value;
+					_guiDisconnected += value;
 				}
 			}
 			remove
@@ -261,14 +261,14 @@ namespace FenvaLio.VelroRen.WinService
 				// make this thread safe
 				lock(this)
 				{
-					e -= value;
+					_guiDisconnected -= value;
 				}
 			}
 		}
 		private void OnGuiDisconnected( GuiDisconnectedEventArgs args )
 		{
-			if( null != e )
-				e( this, args );
+			if( null != _guiDisconnected )
+				_guiDisconnected( this, args );
 		}
 		public delegate void GuiDisconnectedEventHandler( object sender, GuiDisconnectedEventArgs args );
 		public sealed class GuiDisconnectedEventArgs : EventArgs
@@ -538,7 +538,7 @@ namespace FenvaLio.VelroRen.WinService
 						    //
 						    // register for the client gui disconnect event
 						    //
-						    e += sender.GuiDisconnectedDelegate;
+						    _guiDisconnected += sender.GuiDisconnectedDelegate;
                         }
 					}
 				}

@@ -145,9 +145,9 @@ namespace FenvaLio.VelroRen.WinService
 				op = m_htOperators[nOperatorID] as Operator;
 				if (null != op)
 				{
-					string sOperatorLogin2 = op.OperatorLogin;
+					string sExistingLogin = op.OperatorLogin;
 					op = null;
-					throw new Exception("Operator " + sOperatorLogin2 + " is already logged in\r\n");
+					throw new Exception("Operator " + sExistingLogin + " is already logged in\r\n");
 				}
 
 				op = new Operator(nOperatorID,bIMAvail,nAccountID,sAccountName,bIsAccountAdmin,sOperatorLogin);

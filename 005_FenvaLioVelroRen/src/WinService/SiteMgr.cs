@@ -350,13 +350,13 @@ namespace FenvaLio.VelroRen.WinService
 		// ------------------------------------------------------
 		public void CheckForTimedOutSessions(DateTime currentTime)
 		{
-			Queue changeOperators;
+			Queue changedSessions;
 			SiteSession session;
 			SessionStateType formerState;
 			lock(this)
 			{
 
-				changeOperators = new Queue();
+				changedSessions = new Queue();
 
 				// Changed sessions are collected first and removed afterwards, because a Hashtable
 				// cannot be modified while it is being enumerated.
@@ -371,11 +371,11 @@ namespace FenvaLio.VelroRen.WinService
 						// IsSessionTimedOut returns the session's new state; any difference from
 						// the former state counts as a change.
 						if (formerState != session.IsSessionTimedOut(currentTime))
-							changeOperators.Enqueue(session);
+							changedSessions.Enqueue(session);
 					}
 				}
 
-				foreach(SiteSession item in changeOperators)
+				foreach(SiteSession item in changedSessions)
 				{
 					// Inactive sessions are removed and persisted before the event, and the event
 					// is still raised for them so operators see the final state.

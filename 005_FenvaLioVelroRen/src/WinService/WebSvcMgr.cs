@@ -233,11 +233,11 @@ namespace FenvaLio.VelroRen.WinService {
             Assembly ass = Assembly.GetExecutingAssembly();
             AssemblyName assName = ass.GetName();
             System.Version assVersion = assName.Version;
-            string[] parts2 = assVersion.ToString().Split('.');
-            int nSvrMajor = int.Parse(parts2[0]);
-            int nSvrMinor = int.Parse(parts2[1]);
-            int nSvrBuild = int.Parse(parts2[2]);
-            int nSvrRevision = int.Parse(parts2[3]);
+            string[] svrParts = assVersion.ToString().Split('.');
+            int nSvrMajor = int.Parse(svrParts[0]);
+            int nSvrMinor = int.Parse(svrParts[1]);
+            int nSvrBuild = int.Parse(svrParts[2]);
+            int nSvrRevision = int.Parse(svrParts[3]);
 
             if (nGuiMajor != nSvrMajor || nGuiMinor != nSvrMinor)
                 throw new System.Exception(string.Format("The operator GUI's version ({0}) does will not work with this version ({1}) of the server", sGuiVersion, assVersion.ToString()));
@@ -357,9 +357,9 @@ namespace FenvaLio.VelroRen.WinService {
             parmQueueID.Value = ((queueID != null) ? queueID : System.DBNull.Value);
             parmAcceptingOperatorID.Value = ((acceptingOperatorID != null) ? acceptingOperatorID : System.DBNull.Value);
 
-            SqlDataAdapter banAdapter = new SqlDataAdapter(cmd);
+            SqlDataAdapter sAdapter = new SqlDataAdapter(cmd);
             DataSet retDS = new DataSet();
-            Svc.DataBaseAccessor.DataAdapterFill(banAdapter, retDS, false, System.Data.IsolationLevel.Unspecified);
+            Svc.DataBaseAccessor.DataAdapterFill(sAdapter, retDS, false, System.Data.IsolationLevel.Unspecified);
             if (retDS.Tables.Count == 0) {
                 throw new System.Exception("No chat sumarray results returned.");
             }
@@ -393,9 +393,9 @@ namespace FenvaLio.VelroRen.WinService {
         }
 
         private void PersistOperatorCannedResponses(int nOperatorID, DataSet ds) {
-            DataTable dtDelete = (ds == null) ? null : ds.Tables["OperatorCannedResponses"];
+            DataTable dtResponses = (ds == null) ? null : ds.Tables["OperatorCannedResponses"];
             DataTable dtAssoc = (ds == null) ? null : ds.Tables["AcctCanRespAssoc"];
-            if (ds == null || (dtDelete == null && dtAssoc == null))
+            if (ds == null || (dtResponses == null && dtAssoc == null))
                 return;
 
             SqlCommand cmdOp = new SqlCommand("sp_set_operator_canned_responses_pending_delete");
@@ -407,15 +407,15 @@ namespace FenvaLio.VelroRen.WinService {
                 Trace.WriteLine("WSM - PersistOperatorCannedResponses() - Exception:\r\n" + e);
                 throw new System.Exception("Failed to save operator canned responses to the database");
             }
-            int nIndex, nAssocIndex, nAssocSeqIndex, nSeqIndex, nShortcutIndex, nURLIndex;
+            int nOpIDIndex, nNameIndex, nTextIndex, nAssocIndex, nSeqIndex, nShortcutIndex, nURLIndex;
             SqlParameter parmOpID, parmName, parmText, parmSeq, parmShortcutParam, parmURLParam, parmResponseIDParam;
-            if (dtDelete != null) {
-                nIndex = dtDelete.Columns["OperatorID"].Ordinal;
-                nAssocIndex = dtDelete.Columns["ResponseName"].Ordinal;
-                nAssocSeqIndex = dtDelete.Columns["ResponseText"].Ordinal;
-                nSeqIndex = dtDelete.Columns["Sequence"].Ordinal;
-                nShortcutIndex = dtDelete.Columns["Shortcut"].Ordinal;
-                nURLIndex = dtDelete.Columns["IsURL"].Ordinal;
+            if (dtResponses != null) {
+                nOpIDIndex = dtResponses.Columns["OperatorID"].Ordinal;
+                nNameIndex = dtResponses.Columns["ResponseName"].Ordinal;
+                nTextIndex = dtResponses.Columns["ResponseText"].Ordinal;
+                nSeqIndex = dtResponses.Columns["Sequence"].Ordinal;
+                nShortcutIndex = dtResponses.Columns["Shortcut"].Ordinal;
+                nURLIndex = dtResponses.Columns["IsURL"].Ordinal;
                 cmdOp = new SqlCommand("sp_add_operator_canned_response");
                 cmdOp.CommandType = CommandType.StoredProcedure;
                 parmOpID = cmdOp.Parameters.Add("@OperatorID", SqlDbType.Int);
@@ -424,10 +424,10 @@ namespace FenvaLio.VelroRen.WinService {
                 parmSeq = cmdOp.Parameters.Add("@Sequence", SqlDbType.Int);
                 parmShortcutParam = cmdOp.Parameters.Add("@Shortcut", SqlDbType.Bit);
                 parmURLParam = cmdOp.Parameters.Add("@IsURL", SqlDbType.Bit);
-                foreach (DataRow row in dtDelete.Rows) {
-                    parmOpID.Value = (int)row[nIndex];
-                    parmName.Value = (string)row[nAssocIndex];
-                    parmText.Value = (string)row[nAssocSeqIndex];
+                foreach (DataRow row in dtResponses.Rows) {
+                    parmOpID.Value = (int)row[nOpIDIndex];
+                    parmName.Value = (string)row[nNameIndex];
+                    parmText.Value = (string)row[nTextIndex];
                     parmSeq.Value = (int)row[nSeqIndex];
                     parmShortcutParam.Value = (bool)row[nShortcutIndex];
                     parmURLParam.Value = (bool)row[nURLIndex];
@@ -435,12 +435,12 @@ namespace FenvaLio.VelroRen.WinService {
                         Svc.DataBaseAccessor.ExecuteNonQuery(cmdOp, true, System.Data.IsolationLevel.RepeatableRead);
                     } catch (Exception e) {
                         Trace.WriteLine("WSM - PersistOperatorCannedResponses() - Exception:\r\n" + e);
-                        throw new System.Exception("Failed to save operator canned response" + (string)row[nAssocIndex] + " to the database");
+                        throw new System.Exception("Failed to save operator canned response" + (string)row[nNameIndex] + " to the database");
                     }
                 }
             }
             if (dtAssoc != null) {
-                nIndex = dtAssoc.Columns["OperatorID"].Ordinal;
+                nOpIDIndex = dtAssoc.Columns["OperatorID"].Ordinal;
                 nAssocIndex = dtAssoc.Columns["AcctResponseID"].Ordinal;
                 nSeqIndex = dtAssoc.Columns["Sequence"].Ordinal;
                 cmdOp = new SqlCommand("sp_associate_account_canned_response");
@@ -449,7 +449,7 @@ namespace FenvaLio.VelroRen.WinService {
                 parmResponseIDParam = cmdOp.Parameters.Add("@AcctResponseID", SqlDbType.Int);
                 parmSeq = cmdOp.Parameters.Add("@Sequence", SqlDbType.Int);
                 foreach (DataRow row in dtAssoc.Rows) {
-                    parmOpID.Value = (int)row[nIndex];
+                    parmOpID.Value = (int)row[nOpIDIndex];
                     parmResponseIDParam.Value = (int)row[nAssocIndex];
                     parmSeq.Value = (int)row[nSeqIndex];
                     Trace.WriteLine("   OperatorID " + parmOpID.Value + ",  DBID " + parmResponseIDParam.Value +
@@ -908,9 +908,9 @@ namespace FenvaLio.VelroRen.WinService {
             cmd.CommandType = System.Data.CommandType.StoredProcedure;
             cmd.Parameters.Add("@QueueID", SqlDbType.Int);
             cmd.Parameters["@QueueID"].Value = queueID;
-            SqlDataAdapter accountAdapter = new SqlDataAdapter(cmd);
+            SqlDataAdapter sAdapter = new SqlDataAdapter(cmd);
             DataSet myDataSet = new DataSet();
-            Svc.DataBaseAccessor.DataAdapterFill(accountAdapter, myDataSet, false, System.Data.IsolationLevel.Unspecified);
+            Svc.DataBaseAccessor.DataAdapterFill(sAdapter, myDataSet, false, System.Data.IsolationLevel.Unspecified);
             if (myDataSet.Tables.Count == 0) {
                 throw new System.ApplicationException("No queue images returned");
             }
@@ -1103,10 +1103,10 @@ namespace FenvaLio.VelroRen.WinService {
                 iNameIndex = dt.Columns.Add("chatName", typeof(string)).Ordinal;
                 iStyleIndex = dt.Columns.Add("chatStyle", typeof(string)).Ordinal;
 
-                string sAudio;
+                string sChatStyle;
                 foreach (ChatSegment seg in chatSegments) {
-                    if (seg.ChatStyle == null || seg.ChatStyle.Length == 0) sAudio = "";
-                    else sAudio = seg.ChatStyle;
+                    if (seg.ChatStyle == null || seg.ChatStyle.Length == 0) sChatStyle = "";
+                    else sChatStyle = seg.ChatStyle;
                     DataRow row = dt.NewRow();
                     row[chatIDIndex] = seg.ChatID;
                     row[opIDIndex] = seg.OperatorID;
@@ -1119,7 +1119,7 @@ namespace FenvaLio.VelroRen.WinService {
                     row[targetQIndex] = seg.TargetQueue;
                     row[audioIndex] = seg.Audio;
                     row[iNameIndex] = seg.ChatName;
-                    row[iStyleIndex] = sAudio;
+                    row[iStyleIndex] = sChatStyle;
                     dt.Rows.Add(row);
                 }
                 dsRet.Tables.Add(dt);
