@@ -1189,7 +1189,7 @@ namespace FenvaLio.VelroRen.LiveData
 		{
 			// The same default ACD type is returned for every account and queue, whatever is
 			// passed in.
-			return default(ACDType);
+			return ACDType.NoACD;
 		}
 
 		/// <summary>

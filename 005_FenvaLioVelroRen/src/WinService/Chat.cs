@@ -1285,16 +1285,14 @@ namespace FenvaLio.VelroRen.WinService {
                     if (SegmentAction.Visitor == segNew.SegmentAction &&
                         null != segNew.ChatStyle) {
 
-                        // The ternary yields the same string either way; an empty style is still
-                        // stored and only adds an extra trace line.
-                        string sChatStyle = ("" == segNew.ChatStyle ? "" : segNew.ChatStyle);
+                        // An empty style is still stored and only adds an extra trace line.
                         if ("" == segNew.ChatStyle) {
 
                             Trace.WriteLine("   No chat style for chat " + m_sChatName + " (" + 
                                 m_nChatID + ")");
                         }
 
-                        m_sChatStyle = sChatStyle;
+                        m_sChatStyle = segNew.ChatStyle;
                     }
 
 
@@ -1553,7 +1551,7 @@ namespace FenvaLio.VelroRen.WinService {
         /// </summary>
         public SegmentAction LastAction {
             get {
-                SegmentAction nAction = new SegmentAction();
+                SegmentAction nAction = SegmentAction.None;
                 
                 lock( m_arChatSegments.SyncRoot ) {
                     //

@@ -73,8 +73,7 @@ namespace FenvaLio.VelroRen.WinService
 					if(im == null)
 						throw new Exception("Tried to send an IM segment but the IM session was not found.");
 
-					SegmentFormat format = SegmentFormat.segmentNormal;
-					sMessage = ChatSegment.FormatSegment(sOpFromLogin, sMessage, format);
+					sMessage = ChatSegment.FormatSegment(sOpFromLogin, sMessage, SegmentFormat.segmentNormal);
 	
 					segment = new ChatSegment(nIMID, nOpFromID, nOpToID, action, sMessage, dtTimestamp);
 				}
@@ -102,8 +101,7 @@ namespace FenvaLio.VelroRen.WinService
 		/// </summary>
 		private int GetNextIMID()
 		{
-			int nNextID = System.Threading.Interlocked.Increment(ref m_nNextIMID);
-			return nNextID;
+			return System.Threading.Interlocked.Increment(ref m_nNextIMID);
 		}
 
 		private void OnClientGuiDisconnected(object sender, ClientGui.GuiDisconnectedEventArgs args)

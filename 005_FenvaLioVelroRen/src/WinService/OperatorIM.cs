@@ -61,7 +61,7 @@ namespace FenvaLio.VelroRen.WinService
                     SqlParameter paramErrMsg = paramCollection.Add("@ErrMsg",SqlDbType.VarChar,256);
                     paramOpFrom.Value = m_guiFrom.LoggedInOperator.OperatorID;
                     paramOpTo.Value = m_guiTo.LoggedInOperator.OperatorID;
-                    paramTypeOfChat.Value = 0;
+                    paramTypeOfChat.Value = (int)ChatType.IM;
 
                     // get begin & end time of session from first and last IM segments
                     ChatSegment segStart = m_arSegments[0] as ChatSegment;

@@ -479,8 +479,6 @@ namespace FenvaLio.VelroRen.WinService
 
                 SqlCommand cmd = new SqlCommand("sp_modify_active_queues");
                 cmd.CommandType = CommandType.StoredProcedure;
-                SqlParameterCollection cmdCollection = cmd.Parameters;
-
                 cmd.Parameters.Add("@SiteID",SqlDbType.Int).Value = nSiteID;
                 cmd.Parameters.Add("@QueueID",SqlDbType.Int).Value = nQueueID;
                 cmd.Parameters.Add("@OperatorID",SqlDbType.Int).Value = op.OperatorID;

@@ -73,7 +73,6 @@ namespace FenvaLio.VelroRen.WinService
 		/// <param name="result">the async result of the db access</param>
 		private void OnDBAccessCompeted(IAsyncResult result)
 		{
-			DBAccessorAsyncResult dbAccessResult = result as DBAccessorAsyncResult;
 			try
 			{
 				_dbAccessor.EndDBAccess(result);

@@ -59,7 +59,6 @@ namespace FenvaLio.VelroRen.WinService {
 
         private DataSet AuthenticateOperator(string sAccount, string sOperatorLogin, string sPassword) {
             DataSet ds = new DataSet();
-            DataSet ret = null;
             string sLogInfo = string.Format("Account: {0} - OperatorLogin: {1}", sAccount, sOperatorLogin);
             SqlCommand cmdAuth = new SqlCommand("sp_authenticate_operator");
             cmdAuth.CommandType = CommandType.StoredProcedure;
@@ -99,8 +98,7 @@ namespace FenvaLio.VelroRen.WinService {
             mySitesQueues.TableName = "MySitesAndQueues";
             otherSitesQueues.TableName = "OtherOperatorsSitesAndQueues";
             cannedResponses.TableName = "CannedResponses";
-            ret = ds;
-            return ret;
+            return ds;
         }
 
         public bool OperatorLogin(string sGuiVersion, string sAccount, string sUserName, string sPassWord,
@@ -555,11 +553,9 @@ namespace FenvaLio.VelroRen.WinService {
         }
 
         public bool AddTempSurveyToChatQueue(Guid guiGuid, int siteID, int queueID, ChatSurveyType type, DataSet tempSurvey) {
-            bool bSuccess = false;
             ClientGui gui = Svc.LiveDataManager.ClientGuiManager[guiGuid];
             if (gui == null) throw new Exception("Client Gui " + guiGuid + " is not logged in");
-            bSuccess = gui.AddTempSurveyToChatQueue(siteID, queueID, type, tempSurvey);
-            return bSuccess;
+            return gui.AddTempSurveyToChatQueue(siteID, queueID, type, tempSurvey);
         }
 
         public void RemoveTempSurveyFromChatQueue(Guid GuiGuid, int siteID, int queueID, ChatSurveyType type) {
