@@ -65,7 +65,7 @@ namespace FenvaLio.VelroRen.AgentInterface
 
 			this._sessionGuid = newSessionGuid;
 
-			HttpCookie sessionCookie = new HttpCookie("FenvaLioSession",this._sessionGuid.ToString());
+			HttpCookie sessionCookie = new HttpCookie(_sessionCookieName,this._sessionGuid.ToString());
 			sessionCookie.Path = "/";
 			this._response.Cookies.Add(sessionCookie);
 

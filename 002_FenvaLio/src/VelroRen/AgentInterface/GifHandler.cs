@@ -30,11 +30,11 @@ namespace FenvaLio.VelroRen.AgentInterface
 			response.ContentType = "image/gif";
 			response.Cache.SetCacheability(HttpCacheability.NoCache);
 
-			String requestVerb = request.Url.AbsolutePath.ToLower();
+			String path = request.Url.AbsolutePath.ToLower();
 
 			RemotedChatInterface server = new RemotedChatInterface();
 
-			switch(requestVerb.ToLower().Substring(requestVerb.LastIndexOf("/")+1))
+			switch(path.Substring(path.LastIndexOf("/")+1))
 			{
 				case "commandmonitor.smgif":	
 
@@ -81,22 +81,22 @@ namespace FenvaLio.VelroRen.AgentInterface
 
 		private void ReportEndedChat(RemotedChatInterface server, HttpRequest request, HttpResponse response)
 		{
-			Guid chatID;
-			int siteID;
+			Guid sessionID;
+			int chatID;
 
-			Global.GetSessionAndChatIDs(request,out siteID,out chatID);
+			Global.GetSessionAndChatIDs(request,out chatID,out sessionID);
  
-			server.ReportChatEnded(siteID, chatID);
+			server.ReportChatEnded(chatID, sessionID);
 		}
 
 		private void ProcessPreChatMonitorImage(RemotedChatInterface server, HttpRequest request, HttpResponse response)
 		{
 			Guid sessionID;
-			int sitedID;
+			int chatID;
 
-			Global.GetSessionAndChatIDs(request,out sitedID,out sessionID);
+			Global.GetSessionAndChatIDs(request,out chatID,out sessionID);
 
-			server.ReportChatHeartBeat(sitedID,sessionID);
+			server.ReportChatHeartBeat(chatID,sessionID);
 		}
 
 		private void GetChatStatus(RemotedChatInterface server, HttpRequest request, HttpResponse response)
@@ -134,12 +134,12 @@ namespace FenvaLio.VelroRen.AgentInterface
 		private void HasOperatorAccepted(RemotedChatInterface server,HttpRequest request, HttpResponse response)
 		{
 			Guid sessionID;
-			int siteID;
+			int chatID;
 
-			Global.GetSessionAndChatIDs(request,out siteID,out sessionID);
+			Global.GetSessionAndChatIDs(request,out chatID,out sessionID);
 
 			Stream imageFile;
-			if(server.HasOperatorAcceptedChat(siteID,sessionID))
+			if(server.HasOperatorAcceptedChat(chatID,sessionID))
 			{
 				imageFile = this.GetResourceFile(((int)GifResponses.operatorAccepted).ToString() + ".gif");
 			}
@@ -156,10 +156,10 @@ namespace FenvaLio.VelroRen.AgentInterface
 		{
 			// Try to get the session guid and site id
 			int siteID;
-			Guid browserGuid;
+			Guid sessionGuid;
 			try
 			{
-				Global.GetSiteandSessionIDs(request,out siteID, out browserGuid);
+				Global.GetSiteandSessionIDs(request,out siteID, out sessionGuid);
 			}
 			catch(NullReferenceException)
 			{
@@ -182,24 +182,24 @@ namespace FenvaLio.VelroRen.AgentInterface
 				switch(sInviteResponse)
 				{
 					case "accepted":
-						server.ReportChatInvitationResponse(siteID,browserGuid,true);
+						server.ReportChatInvitationResponse(siteID,sessionGuid,true);
 						break;
 
 					case "declined":
-						server.ReportChatInvitationResponse(siteID,browserGuid,false);
+						server.ReportChatInvitationResponse(siteID,sessionGuid,false);
 						break;
 				}
 			}
 			else
 			{
-				monitorCommand = server.CheckSessionForMonitorCommands(siteID,browserGuid);
-				if(!server.ReportSiteSessionActivity(siteID,browserGuid))
+				monitorCommand = server.CheckSessionForMonitorCommands(siteID,sessionGuid);
+				if(!server.ReportSiteSessionActivity(siteID,sessionGuid))
 				{
 					monitorCommand = MonitorCommand.mNoAction;
 				}
 				this.SendImageResponse(response,(int)monitorCommand);
 
-				Trace.WriteLine("GifHandler.SendCommandImage() - Session "+browserGuid+" on site "+siteID+" with a response of: "+monitorCommand);
+				Trace.WriteLine("GifHandler.SendCommandImage() - Session "+sessionGuid+" on site "+siteID+" with a response of: "+monitorCommand);
 			}
 		}
 
@@ -238,10 +238,10 @@ namespace FenvaLio.VelroRen.AgentInterface
 			sTitle     = context.Server.UrlDecode(sTitle);
 
 			int siteID;
-			Guid browserGuid;
+			Guid sessionGuid;
 			try
 			{
-				Global.GetSiteandSessionIDs(request,out siteID, out browserGuid);
+				Global.GetSiteandSessionIDs(request,out siteID, out sessionGuid);
 			}
 			catch(NullReferenceException)
 			{
@@ -254,7 +254,7 @@ namespace FenvaLio.VelroRen.AgentInterface
 				return;
 			}
 
-			if(!server.UpdateSessionDetails(siteID,browserGuid,sScreenRes,sCurrentPage,sReferrer,sTitle,cookies,sQueryString))
+			if(!server.UpdateSessionDetails(siteID,sessionGuid,sScreenRes,sCurrentPage,sReferrer,sTitle,cookies,sQueryString))
 			{
 				monitorCommand = MonitorCommand.mNoAction;
 			}
@@ -278,8 +278,8 @@ namespace FenvaLio.VelroRen.AgentInterface
 		{
 			// Try to get the session guid and site id
 			int siteID;
-			Guid browserGuid;
-			Global.GetSiteandSessionIDs(context.Request,out siteID, out browserGuid);
+			Guid sessionGuid;
+			Global.GetSiteandSessionIDs(context.Request,out siteID, out sessionGuid);
 			
 			HttpServerUtility server = context.Server;
 

@@ -31,13 +31,13 @@ namespace FenvaLio.VelroRen.AgentInterface
 
 			RemotedChatInterface server = new RemotedChatInterface();;
 
-			string requestVerb = request.Url.AbsolutePath.ToLower();
+			string path = request.Url.AbsolutePath.ToLower();
 			
-			if(requestVerb.EndsWith("init.smhtml"))
+			if(path.EndsWith("init.smhtml"))
 			{
 				response.Write("<html><head></head><body></body></html>");
 			}
-			else if(requestVerb.EndsWith("processchat.smhtml"))
+			else if(path.EndsWith("processchat.smhtml"))
 			{
 				this.ProcessChat(server,context);
 			}
@@ -68,12 +68,12 @@ namespace FenvaLio.VelroRen.AgentInterface
 			chatPage.Append("function process(){\r\n");
 			chatPage.Append("parent.VelroRen_SuspendLayout();\r\n");
 
-			NameValueCollection formData = request.QueryString;
-			foreach(string key in formData.Keys)
+			NameValueCollection queryString = request.QueryString;
+			foreach(string key in queryString.Keys)
 			{
 				if(key!=null && key.StartsWith("M"))
 				{
-					string message = formData[key];
+					string message = queryString[key];
 					message = context.Server.HtmlEncode(message);
 					message = message.Replace("\r\n","<BR>");
 					message = message.Replace("\r","<BR>");

@@ -74,7 +74,7 @@ namespace FenvaLio.VelroRen.AgentInterface
 			int chatId;
 	
 			Global.GetSessionAndChatIDs( request, out chatId, out sessionGuid );			
-			string pcsScript = GetScriptFromResouceFile( "PreChatSurvey.js" );
+			string pcsScript = GetScriptFromResourceFile( "PreChatSurvey.js" );
 			
 			pcsScript = pcsScript.Replace( "%%chatID%%", chatId.ToString() );
 			pcsScript = pcsScript.Replace( "%%sessionID%%", sessionGuid.ToString() );
@@ -89,7 +89,7 @@ namespace FenvaLio.VelroRen.AgentInterface
 
 			Global.GetSiteAndSessionAndChatIDs( request, out siteID, out chatID, out sessionGuid );
 			DateTime serverTime = DateTime.Now;
-			string chatEngineScript = GetScriptFromResouceFile( "ChatEngine.js" );
+			string chatEngineScript = GetScriptFromResourceFile( "ChatEngine.js" );
             string styleString, visitorName;
 		
 			server.GetChatEngineValues( chatID, sessionGuid, out styleString, out visitorName );
@@ -124,7 +124,7 @@ namespace FenvaLio.VelroRen.AgentInterface
 			Global.GetSiteAndSessionAndChatIDs( request, out siteID, out chatID, out sessionGuid );
 			
 
-			string waitEngineScript = GetScriptFromResouceFile( "WaitingForOperator.js" );
+			string waitEngineScript = GetScriptFromResourceFile( "WaitingForOperator.js" );
 			
 
 			waitEngineScript = waitEngineScript.Replace( "%%sessionID%%", sessionGuid.ToString() );
@@ -157,7 +157,7 @@ namespace FenvaLio.VelroRen.AgentInterface
 				Trace.WriteLine("JSHandler.\tGenerateMonitorScript() - Co-Browse traffic ignoring");
 				return;				
 			}
-			bool notInQueue = true;
+			bool hasDefaultQueue = true;
 			string siteIDString = request.QueryString["siteID"];
 			string queueIDString = request.QueryString["queueID"];
 			int siteID, queueID=0;
@@ -167,16 +167,16 @@ namespace FenvaLio.VelroRen.AgentInterface
 				return;
 			}
 
-			// A missing queueID sets notInQueue to false, so queueID stays 0 and 0 is what the
+			// A missing queueID sets hasDefaultQueue to false, so queueID stays 0 and 0 is what the
 			// script receives.
 			if ( queueIDString == null )
-				notInQueue = false;
+				hasDefaultQueue = false;
 			
 			try 
 			{
 				siteID = int.Parse(siteIDString);
 
-				if ( notInQueue )
+				if ( hasDefaultQueue )
 					queueID = int.Parse( queueIDString );
 			}
 			catch ( FormatException ) {
@@ -190,20 +190,20 @@ namespace FenvaLio.VelroRen.AgentInterface
 
 			// Start with the monitor engine
 			
-			string trackingScript = GetScriptFromResouceFile( "MonitorEngine.js" );
+			string trackingScript = GetScriptFromResourceFile( "MonitorEngine.js" );
 			CookieGuidManager mgr = new CookieGuidManager( request, response );
 			
 			// When GetGuids returns true a new session is always created. Otherwise the existing
 			// session is renewed, and if the server refuses the renewal, a new session guid is
 			// issued and a session is created under the same browser guid.
-			bool shouldProcess = mgr.GetGuids();
+			bool isNewSession = mgr.GetGuids();
 
-			if ( shouldProcess)  
+			if ( isNewSession)  
 			{
 				string remoteIP = request.UserHostAddress;
 				BrowserCapabilities bc = new BrowserCapabilities( request.Browser.AOL, request.Browser.Beta, request.Browser.Browser,
 					request.Browser.Cookies, request.Browser.Crawler, request.UserAgent );				
-				server.CreateNewSession( siteID, notInQueue, mgr.BrowserGuid, mgr.SessionGuid, remoteIP, bc, DateTime.UtcNow );
+				server.CreateNewSession( siteID, hasDefaultQueue, mgr.BrowserGuid, mgr.SessionGuid, remoteIP, bc, DateTime.UtcNow );
 			} 
 			else 
 			{
@@ -213,7 +213,7 @@ namespace FenvaLio.VelroRen.AgentInterface
 					string remoteIP = request.UserHostAddress;					
 					BrowserCapabilities bc = new BrowserCapabilities( request.Browser.AOL, request.Browser.Beta, request.Browser.Browser,
 						request.Browser.Cookies, request.Browser.Crawler, request.UserAgent );				
-					server.CreateNewSession( siteID, notInQueue, mgr.BrowserGuid, mgr.SessionGuid, remoteIP, bc, DateTime.UtcNow );					
+					server.CreateNewSession( siteID, hasDefaultQueue, mgr.BrowserGuid, mgr.SessionGuid, remoteIP, bc, DateTime.UtcNow );					
 				}
 			}
 
@@ -245,7 +245,7 @@ namespace FenvaLio.VelroRen.AgentInterface
 		/// Returns the first manifest resource whose name ends with scriptName, ignoring case. It
 		/// returns null if none matches, and the callers' Replace then throws.
 		/// </summary>
-		private string GetScriptFromResouceFile( string scriptName )
+		private string GetScriptFromResourceFile( string scriptName )
 		{
 			scriptName = scriptName.ToLower();
 			Assembly assembly = this.GetType().Assembly;
