@@ -1232,7 +1232,7 @@ namespace FenvaLio.VelroRen.MachGUI
             oStyle = doc.createStyleSheet("style.css", 0);
          else
          {
-            Object oZero = -1;
+            Object oZero = 0;
             oStyle = (IHTMLStyleSheet) doc.styleSheets.item(ref oZero);
             while(0 < oStyle.rules.length)
                oStyle.removeRule(0);
