@@ -145,12 +145,12 @@ namespace FenvaLio.VelroRen.SystemAdmin
 			
 			// Relies on the account node's child order: index 1 holds operators and index 2 holds
 			// sites. GetNodeCount(false) counts direct children only.
-			string numOperators = selectedTree.Nodes[1].GetNodeCount(false).ToString();
-			string numSites = selectedTree.Nodes[2].GetNodeCount(false).ToString();
+			string numOperators = selectedTree.Nodes[(int)TreeViewNodes.OperatorNodeIndex].GetNodeCount(false).ToString();
+			string numSites = selectedTree.Nodes[(int)TreeViewNodes.SiteNodeIndex].GetNodeCount(false).ToString();
 			int numQueues=0;
 			// Queues are the children of each site node. For example, two sites with 3 and 1
 			// queues give 4.
-			foreach(TreeNode siteNode in selectedTree.Nodes[2].Nodes)
+			foreach(TreeNode siteNode in selectedTree.Nodes[(int)TreeViewNodes.SiteNodeIndex].Nodes)
 				numQueues += siteNode.GetNodeCount(false);
 
 			frmMain.MainForm.m_lvCurrent.Items.Add(

@@ -132,12 +132,12 @@ namespace FenvaLio.VelroRen.SystemAdmin
 			if(DialogResult.Yes == rc)
 			{				
 				// Create a list of responses the user wants to remove
-				ArrayList deletedAreas = new ArrayList();
+				ArrayList responsesToDelete = new ArrayList();
 				foreach(ListViewItem lvItem in frmMain.MainForm.m_lvCurrent.SelectedItems)
-					deletedAreas.Add(lvItem.Tag);
+					responsesToDelete.Add(lvItem.Tag);
 
 				// For each selected item, delete it from the database
-				foreach(AccountCannedResponse selected in deletedAreas)
+				foreach(AccountCannedResponse selected in responsesToDelete)
 					if(!Modify(true,selected.ID,selected.AccountID,null,null))
 						break;
 

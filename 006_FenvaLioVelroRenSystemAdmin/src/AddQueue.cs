@@ -153,15 +153,12 @@ namespace FenvaLio.VelroRen.SystemAdmin
 		/// </summary>
 		private Byte[] ImageToBytes(System.Drawing.Image image)
 		{
-			Byte[] imageArray = null;
 			MemoryStream imageStream = new MemoryStream();
 
 			// Requires a non-null image. Add only enables with all four images set or with
 			// defaults ticked, and the defaults are loaded on Add.
 			image.Save(imageStream, image.RawFormat);
-			imageArray = imageStream.ToArray();
-
-			return imageArray;
+			return imageStream.ToArray();
 		}
 
 
@@ -629,23 +626,23 @@ namespace FenvaLio.VelroRen.SystemAdmin
 
 		public Image GetImageEmbeddedImage(string FileName)
 		{
-			Image functionReturnValue = null;
+			Image embeddedImage = null;
 			// Manifest resource names carry a prefix, so the match is a case-insensitive suffix
 			// test. The first name in enumeration order that ends with the file name wins. Null is
 			// returned when none matches.
 			FileName = FileName.ToLower();
-			Assembly _assembly = GetType().Assembly;
-			Stream _imageStream;
-			foreach (string sRes in _assembly.GetManifestResourceNames())
+			Assembly assembly = GetType().Assembly;
+			Stream imageStream;
+			foreach (string sRes in assembly.GetManifestResourceNames())
 			{
 				if (sRes.ToLower().EndsWith(FileName))
 				{
-					_imageStream = _assembly.GetManifestResourceStream(sRes);
-					functionReturnValue = Image.FromStream(_imageStream);
+					imageStream = assembly.GetManifestResourceStream(sRes);
+					embeddedImage = Image.FromStream(imageStream);
 					break;
 				}
 			}
-			return functionReturnValue;
+			return embeddedImage;
 		}
 	}
 }

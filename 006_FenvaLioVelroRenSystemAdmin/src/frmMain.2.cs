@@ -134,11 +134,10 @@ namespace FenvaLio.VelroRen.SystemAdmin
 			try
 			{
 				WebSvcMgr		svcMgr	= new WebSvcMgr();
-				DataSet ds	= svcMgr.AuthenticateSysAdmin(m_sSysAdminLogin, m_sSysAdminPwd);
-				LoadCurrent(ds);
+				LoadCurrent(svcMgr.AuthenticateSysAdmin(m_sSysAdminLogin, m_sSysAdminPwd));
 				// The tree has a single root, Accounts, at index 0. Selecting it fires
 				// AfterSelect, which fills the list view.
-				m_tvInfo.SelectedNode		= m_tvInfo.Nodes[0];
+				m_tvInfo.SelectedNode		= m_tvInfo.Nodes[ACCOUNT_NODE_INDEX];
 				UpdateLicenseSummary();
 			}
 			catch(System.Net.Sockets.SocketException)
@@ -484,9 +483,8 @@ namespace FenvaLio.VelroRen.SystemAdmin
 
 				// Uses the DataSet returned by the login dialog instead of calling SyncData, which
 				// would authenticate a second time.
-				DataSet ds					= lf.DataSetInit;
-				LoadCurrent(ds);
-				m_tvInfo.SelectedNode		= m_tvInfo.Nodes[0];
+				LoadCurrent(lf.DataSetInit);
+				m_tvInfo.SelectedNode		= m_tvInfo.Nodes[ACCOUNT_NODE_INDEX];
 
 			}
 			UpdateLicenseSummary();
@@ -924,7 +922,7 @@ namespace FenvaLio.VelroRen.SystemAdmin
 								// text order: Canned Responses, Operators, Sites. So index 2 is
 								// the Sites group and index 1 is Operators. Renaming any of the
 								// three labels shifts these indices here and in the loaders below.
-								tn.Nodes[2].Nodes.Add(siteNode);
+								tn.Nodes[(int)TreeViewNodes.SiteNodeIndex].Nodes.Add(siteNode);
 							}
 						}
 					}
@@ -965,7 +963,7 @@ namespace FenvaLio.VelroRen.SystemAdmin
 						{
 							if(((Account)tn.Tag).ID == acct.ID)
 							{
-								foreach(TreeNode siteNode in tn.Nodes[2].Nodes)
+								foreach(TreeNode siteNode in tn.Nodes[(int)TreeViewNodes.SiteNodeIndex].Nodes)
 								{
 									if(q.Site.ID == ((WebSite)siteNode.Tag).ID)
 									{
@@ -1010,14 +1008,14 @@ namespace FenvaLio.VelroRen.SystemAdmin
 				int iAcctID		= dtAcctAdmins.Columns["AccountID"].Ordinal;
 				int iOpID		= dtAcctAdmins.Columns["OperatorID"].Ordinal;
 				int iLogin		= dtAcctAdmins.Columns["Operator"].Ordinal;
-				int iPvd		= dtAcctAdmins.Columns["Password"].Ordinal;
+				int iPwd		= dtAcctAdmins.Columns["Password"].Ordinal;
 
 				foreach(DataRow dr in dtAcctAdmins.Rows)
 				{
 					object oAcctID		= dr[iAcctID];
 					object oOpID		= dr[iOpID];
 					object oLogin		= dr[iLogin];
-					object oPwd			= dr[iPvd];
+					object oPwd			= dr[iPwd];
 					if(DBNull.Value == oAcctID || DBNull.Value == oOpID || DBNull.Value == oLogin || DBNull.Value == oPwd)
 						Trace.WriteLine("Invalid database entry for acct admin");
 					else
@@ -1041,7 +1039,7 @@ namespace FenvaLio.VelroRen.SystemAdmin
 
 							TreeNode opNode				= new TreeNode(op.Name);
 							opNode.Tag					= op;
-							acctNode.Nodes[1].Nodes.Add(opNode);
+							acctNode.Nodes[(int)TreeViewNodes.OperatorNodeIndex].Nodes.Add(opNode);
 						}
 					}
 				}//end of foreach loop
@@ -1109,7 +1107,7 @@ namespace FenvaLio.VelroRen.SystemAdmin
 
 								TreeNode opNode					= new TreeNode(op.Name);
 								opNode.Tag						= op;
-								acctNode.Nodes[1].Nodes.Add(opNode);
+								acctNode.Nodes[(int)TreeViewNodes.OperatorNodeIndex].Nodes.Add(opNode);
 							}
 							else
 								op			= (Operator)oOp;
@@ -1303,7 +1301,7 @@ namespace FenvaLio.VelroRen.SystemAdmin
 
 		private void m_tvInfo_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			if((int)MouseButtons.Right == (int)e.Button)
+			if(MouseButtons.Right == e.Button)
 			{
 				Point hitPoint				= new Point(e.X, e.Y);
 				TreeNode hitNode			= m_tvInfo.GetNodeAt(hitPoint);
@@ -1442,12 +1440,10 @@ namespace FenvaLio.VelroRen.SystemAdmin
 		{
 			bool retVal		= false;
 			bool lastCharWasWhiteSpace	= false;
-			char thisChar;
 
 			foreach(char c in value)
 			{
-				thisChar		= c;
-				if(Char.IsWhiteSpace(thisChar))
+				if(Char.IsWhiteSpace(c))
 				{
 					if(lastCharWasWhiteSpace)
 					{
@@ -1455,7 +1451,7 @@ namespace FenvaLio.VelroRen.SystemAdmin
 						break;
 					}
 				}
-				lastCharWasWhiteSpace	= Char.IsWhiteSpace(thisChar);
+				lastCharWasWhiteSpace	= Char.IsWhiteSpace(c);
 			}
 			return retVal;
 		}

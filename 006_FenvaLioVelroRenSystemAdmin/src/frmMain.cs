@@ -80,15 +80,15 @@ namespace FenvaLio.VelroRen.SystemAdmin
             "Operator name", 200, HorizontalAlignment.Left); 
          frmMain.MainForm.m_lvCurrent.Columns.Add(
             "Account administrator", 120, HorizontalAlignment.Left); 
-         Operator operTest; 
+         Operator op; 
          // Rows come from the child nodes here, not a global table, so operators missing from the
          // tree are not listed.
          foreach(TreeNode node in operNode.Nodes)
          {
-            operTest = (Operator) node.Tag; 
-            string [] sa = {operTest.Name,  operTest.AcctAdmin?"Yes":"No"}; 
+            op = (Operator) node.Tag; 
+            string [] sa = {op.Name,  op.AcctAdmin?"Yes":"No"}; 
             ListViewItem lvi = new ListViewItem(sa); 
-            lvi.Tag          = operTest; 
+            lvi.Tag          = op; 
             frmMain.MainForm.m_lvCurrent.Items.Add(lvi); 
          }
         }
