@@ -84,7 +84,7 @@ namespace FenvaLio.VelroRen.MachGUI
             this.m_StatusBar.Location = new System.Drawing.Point(0, 552);
             this.m_StatusBar.Name = "m_StatusBar";
             this.m_StatusBar.ShowPanels = true;
-            this.m_StatusBar.Size = new System.Drawing.Size(792, IMG_OPERATOR_AVAIL_NOT_IN_Q);
+            this.m_StatusBar.Size = new System.Drawing.Size(792, 22);
             this.m_StatusBar.TabIndex = 2;
             // 
             // m_TabPages
@@ -104,7 +104,7 @@ namespace FenvaLio.VelroRen.MachGUI
             // 
             // m_tpChat
             // 
-            this.m_tpChat.Location = new System.Drawing.Point(4, IMG_OPERATOR_AVAIL_NOT_IN_Q);
+            this.m_tpChat.Location = new System.Drawing.Point(4, 22);
             this.m_tpChat.Name = "m_tpChat";
             this.m_tpChat.Size = new System.Drawing.Size(298, 214);
             this.m_tpChat.TabIndex = 1;
@@ -118,7 +118,7 @@ namespace FenvaLio.VelroRen.MachGUI
             this.m_tpSessionPages.Controls.Add(this.m_panelPageDetails);
             this.m_tpSessionPages.Controls.Add(this.m_splitterPageDetails);
             this.m_tpSessionPages.Controls.Add(this.m_lvPages);
-            this.m_tpSessionPages.Location = new System.Drawing.Point(4, IMG_OPERATOR_AVAIL_NOT_IN_Q);
+            this.m_tpSessionPages.Location = new System.Drawing.Point(4, 22);
             this.m_tpSessionPages.Name = "m_tpSessionPages";
             this.m_tpSessionPages.Size = new System.Drawing.Size(303, 214);
             this.m_tpSessionPages.TabIndex = 0;
@@ -167,7 +167,7 @@ namespace FenvaLio.VelroRen.MachGUI
             // 
             // m_tpCoBrowse
             // 
-            this.m_tpCoBrowse.Location = new System.Drawing.Point(4, IMG_OPERATOR_AVAIL_NOT_IN_Q);
+            this.m_tpCoBrowse.Location = new System.Drawing.Point(4, 22);
             this.m_tpCoBrowse.Name = "m_tpCoBrowse";
             this.m_tpCoBrowse.Size = new System.Drawing.Size(303, 214);
             this.m_tpCoBrowse.TabIndex = 3;
@@ -176,7 +176,7 @@ namespace FenvaLio.VelroRen.MachGUI
             // 
             // m_tpChatHistory
             // 
-            this.m_tpChatHistory.Location = new System.Drawing.Point(4, IMG_OPERATOR_AVAIL_NOT_IN_Q);
+            this.m_tpChatHistory.Location = new System.Drawing.Point(4, 22);
             this.m_tpChatHistory.Name = "m_tpChatHistory";
             this.m_tpChatHistory.Size = new System.Drawing.Size(303, 214);
             this.m_tpChatHistory.TabIndex = 4;
@@ -186,13 +186,13 @@ namespace FenvaLio.VelroRen.MachGUI
             // m_tbMain
             // 
             this.m_tbMain.Appearance = System.Windows.Forms.ToolBarAppearance.Flat;
-            this.m_tbMain.ButtonSize = new System.Drawing.Size(IMG_OPERATOR_AVAIL_IN_Q, IMG_CO_BROWSE_TAB);
+            this.m_tbMain.ButtonSize = new System.Drawing.Size(23, 24);
             this.m_tbMain.Divider = false;
             this.m_tbMain.DropDownArrows = true;
             this.m_tbMain.Location = new System.Drawing.Point(0, 0);
             this.m_tbMain.Name = "m_tbMain";
             this.m_tbMain.ShowToolTips = true;
-            this.m_tbMain.Size = new System.Drawing.Size(792, IMG_FIREFOX_BROWSER);
+            this.m_tbMain.Size = new System.Drawing.Size(792, 28);
             this.m_tbMain.TabIndex = 38;
             this.m_tbMain.TextAlign = System.Windows.Forms.ToolBarTextAlign.Right;
             this.m_tbMain.Wrappable = false;
@@ -208,7 +208,7 @@ namespace FenvaLio.VelroRen.MachGUI
             this.m_lvSessions.FullRowSelect = true;
             this.m_lvSessions.HideSelection = false;
             this.m_lvSessions.LabelWrap = false;
-            this.m_lvSessions.Location = new System.Drawing.Point(242, IMG_FIREFOX_BROWSER);
+            this.m_lvSessions.Location = new System.Drawing.Point(242, 28);
             this.m_lvSessions.MultiSelect = false;
             this.m_lvSessions.Name = "m_lvSessions";
             this.m_lvSessions.Size = new System.Drawing.Size(306, 278);
@@ -233,7 +233,7 @@ namespace FenvaLio.VelroRen.MachGUI
             this.taskPanelSessionDetails.Controls.Add(this.m_taskBoxDetails);
             this.taskPanelSessionDetails.Dock = System.Windows.Forms.DockStyle.Right;
             this.taskPanelSessionDetails.DockPadding.All = 2;
-            this.taskPanelSessionDetails.Location = new System.Drawing.Point(556, IMG_FIREFOX_BROWSER);
+            this.taskPanelSessionDetails.Location = new System.Drawing.Point(556, 28);
             this.taskPanelSessionDetails.Name = "taskPanelSessionDetails";
             this.taskPanelSessionDetails.Size = new System.Drawing.Size(236, 524);
             this.taskPanelSessionDetails.TabIndex = 43;
@@ -267,7 +267,7 @@ namespace FenvaLio.VelroRen.MachGUI
             this.taskPanelSitesAndChats.DockPadding.Left = 2;
             this.taskPanelSitesAndChats.DockPadding.Right = 2;
             this.taskPanelSitesAndChats.DockPadding.Top = 2;
-            this.taskPanelSitesAndChats.Location = new System.Drawing.Point(0, IMG_FIREFOX_BROWSER);
+            this.taskPanelSitesAndChats.Location = new System.Drawing.Point(0, 28);
             this.taskPanelSitesAndChats.Name = "taskPanelSitesAndChats";
             this.taskPanelSitesAndChats.Size = new System.Drawing.Size(236, 524);
             this.taskPanelSitesAndChats.TabIndex = 47;
@@ -287,7 +287,7 @@ namespace FenvaLio.VelroRen.MachGUI
             this.m_taskPanelChats.Location = new System.Drawing.Point(2, 304);
             this.m_taskPanelChats.Name = "m_taskPanelChats";
             this.m_taskPanelChats.Size = new System.Drawing.Size(232, 218);
-            this.m_taskPanelChats.TabIndex = H_SCROLLBAR_MARGIN;
+            this.m_taskPanelChats.TabIndex = 40;
             this.m_taskPanelChats.Resize += new System.EventHandler(this.m_taskPanelChats_Resize);
             // 
             // m_tvChats
@@ -316,7 +316,7 @@ namespace FenvaLio.VelroRen.MachGUI
             this.m_btnGoToLongestWaitingChat.ImageAlign = System.Drawing.ContentAlignment.TopLeft;
             this.m_btnGoToLongestWaitingChat.Location = new System.Drawing.Point(4, 182);
             this.m_btnGoToLongestWaitingChat.Name = "m_btnGoToLongestWaitingChat";
-            this.m_btnGoToLongestWaitingChat.Size = new System.Drawing.Size(224, IMG_SAFARI_BROWSER);
+            this.m_btnGoToLongestWaitingChat.Size = new System.Drawing.Size(224, 32);
             this.m_btnGoToLongestWaitingChat.TabIndex = 38;
             this.m_btnGoToLongestWaitingChat.Text = "Accept Longest Waiting";
             this.m_btnGoToLongestWaitingChat.Click += new System.EventHandler(this.OnAcceptNextChat);
@@ -401,7 +401,7 @@ namespace FenvaLio.VelroRen.MachGUI
             this.m_tvSites.SelectedImageIndex = -1;
             this.m_tvSites.Size = new System.Drawing.Size(224, 118);
             this.m_tvSites.Sorted = true;
-            this.m_tvSites.TabIndex = IMG_NETSCAPE_BROWSER;
+            this.m_tvSites.TabIndex = 30;
             this.m_tvSites.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.OnSelectSitesTV);
             // 
             // m_mnuMain
@@ -445,7 +445,7 @@ namespace FenvaLio.VelroRen.MachGUI
             this.m_cSplitterDetails.ControlToHide = this.taskPanelSessionDetails;
             this.m_cSplitterDetails.Dock = System.Windows.Forms.DockStyle.Right;
             this.m_cSplitterDetails.ExpandParentForm = false;
-            this.m_cSplitterDetails.Location = new System.Drawing.Point(548, IMG_FIREFOX_BROWSER);
+            this.m_cSplitterDetails.Location = new System.Drawing.Point(548, 28);
             this.m_cSplitterDetails.Name = "m_cSplitterDetails";
             this.m_cSplitterDetails.TabIndex = 49;
             this.m_cSplitterDetails.TabStop = false;
@@ -454,7 +454,7 @@ namespace FenvaLio.VelroRen.MachGUI
             // 
             // splitter1
             // 
-            this.splitter1.Location = new System.Drawing.Point(236, IMG_FIREFOX_BROWSER);
+            this.splitter1.Location = new System.Drawing.Point(236, 28);
             this.splitter1.Name = "splitter1";
             this.splitter1.Size = new System.Drawing.Size(6, 524);
             this.splitter1.TabIndex = 50;
@@ -471,7 +471,7 @@ namespace FenvaLio.VelroRen.MachGUI
             // 
             // frmMain
             // 
-            this.AutoScaleBaseSize = new System.Drawing.Size(5, IMG_ACCT_ADMIN_AVAIL_IN_Q);
+            this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
             this.ClientSize = new System.Drawing.Size(792, 574);
             this.Controls.Add(this.m_lvSessions);
             this.Controls.Add(this.splitter2);
@@ -489,7 +489,7 @@ namespace FenvaLio.VelroRen.MachGUI
             this.MinimumSize = new System.Drawing.Size(800, 600);
             this.Name = "frmMain";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-            this.Text = EVT_LOG_SOURCE;
+            this.Text = "VelroRen";
             this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.frmMain_KeyDown);
             this.Resize += new System.EventHandler(this.frmMain_Resize);
             this.Closing += new System.ComponentModel.CancelEventHandler(this.frmMain_Closing);

@@ -480,8 +480,8 @@ namespace FenvaLio.VelroRen.MachGUI
 		{
 			const int LEFT = 5;
 			int iTop = 5;
-			int iOffset =	IMG_OPERATOR_NOT_AVAIL_NOT_IN_Q;
-			int iITEM_HEIGHT =	IMG_SITE_ADMIN_NOT_AVAIL_NOT_IN_Q;
+			int iOffset =	20;
+			int iITEM_HEIGHT =	15;
 			int iITEM_WIDTH =	120;
 			
 			// The panel's original TabIndex is read before it is overwritten, and the child
@@ -573,8 +573,8 @@ namespace FenvaLio.VelroRen.MachGUI
 		{
 			const int LEFT = 5;
 			int iTop = 5;
-			int iOffset =	IMG_OPERATOR_NOT_AVAIL_NOT_IN_Q;
-			int iITEM_HEIGHT =	IMG_SITE_ADMIN_NOT_AVAIL_NOT_IN_Q;
+			int iOffset =	20;
+			int iITEM_HEIGHT =	15;
 			int iITEM_WIDTH =	120;
 			
 			int iTabIndex = m_panelPageDetails.TabIndex;

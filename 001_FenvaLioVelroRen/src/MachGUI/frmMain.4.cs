@@ -165,12 +165,12 @@ namespace FenvaLio.VelroRen.MachGUI
             m_btnEndChat.TextAlign = ContentAlignment.MiddleLeft;
             
             // Size
-            m_btnAcceptChat.Size = new Size(74, IMG_SAFARI_BROWSER);
-            m_btnAcceptNextChat.Size = new Size(100, IMG_SAFARI_BROWSER);
-            m_btnJoinChat.Size = new Size(60, IMG_SAFARI_BROWSER);
-            m_btnJoinChatAsCoach.Size = new Size(72, IMG_SAFARI_BROWSER);
-            m_btnXFRChat.Size = new Size(82, IMG_SAFARI_BROWSER);
-            m_btnEndChat.Size = new Size(60, IMG_SAFARI_BROWSER);
+            m_btnAcceptChat.Size = new Size(74, 32);
+            m_btnAcceptNextChat.Size = new Size(100, 32);
+            m_btnJoinChat.Size = new Size(60, 32);
+            m_btnJoinChatAsCoach.Size = new Size(72, 32);
+            m_btnXFRChat.Size = new Size(82, 32);
+            m_btnEndChat.Size = new Size(60, 32);
             
             // Location
             int nLeftMargin = 2;
@@ -392,8 +392,7 @@ namespace FenvaLio.VelroRen.MachGUI
             if (m_lvPages.Columns.Count == 0)
             {            
                 m_lvPages.Clear();
-                // The # column's width comes from H_SCROLLBAR_MARGIN rather than a literal.
-                m_lvPages.Columns.Add("#", H_SCROLLBAR_MARGIN, HorizontalAlignment.Left);
+                m_lvPages.Columns.Add("#", 40, HorizontalAlignment.Left);
                 m_lvPages.Columns.Add("Referrer", 150, HorizontalAlignment.Left);
                 m_lvPages.Columns.Add("Page", 150, HorizontalAlignment.Left);
             }

@@ -215,7 +215,7 @@ namespace FenvaLio.VelroRen.MachGUI
 
 							if (dtCannedResponses != null)
 							{
-								m_CannedResponses = new CannedResponses(dtCannedResponses, Shortcut.CtrlShiftF1, Shortcut.CtrlF1, IMG_ACCT_ADMIN_AVAIL_NOT_IN_Q);
+								m_CannedResponses = new CannedResponses(dtCannedResponses, Shortcut.CtrlShiftF1, Shortcut.CtrlF1, 12);
 								m_ChatCtrl.Responses	= m_CannedResponses;
 								LoadCannedResponseMenu();
 							}
