@@ -429,11 +429,11 @@ namespace FenvaLio.VelroRen.MachGUI
                     m_DataMgr.GetSiteID(InvitedSessionGuid, out nSiteID);
 
                     // Set it visually
-                    Font Previous = li.SubItems[1].Font;
+                    Font Previous = li.SubItems[S_HOST_NAME].Font;
                     // Bolds the session's second column to mark it as invited. The font is rebuilt
                     // from the previous family name, size and unit.
                     Font CommittedFont = new Font(Previous.FontFamily.Name + " Bold", Previous.SizeInPoints, FontStyle.Bold, Previous.Unit);
-                    li.SubItems[1].Font = CommittedFont;
+                    li.SubItems[S_HOST_NAME].Font = CommittedFont;
                     UpdateVisitorInfo(null, null, null, null, null,
                         null, null, null, null,
                         "Yes", null, null);
@@ -725,8 +725,8 @@ namespace FenvaLio.VelroRen.MachGUI
                         else
                         {
                             // Index 7 is the transfer icon in the tree's image list.
-                            m_tvChats.SelectedNode.ImageIndex = 7;  //IMG_TRANSFER_CHAT;
-                            m_tvChats.SelectedNode.SelectedImageIndex = 7;  //IMG_TRANSFER_CHAT;
+                            m_tvChats.SelectedNode.ImageIndex = IMG16_XFR_CHAT;
+                            m_tvChats.SelectedNode.SelectedImageIndex = IMG16_XFR_CHAT;
                             System.Diagnostics.Trace.WriteLine("Changing to transfer icon");
                         }
                     }

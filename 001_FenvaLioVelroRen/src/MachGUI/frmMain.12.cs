@@ -296,9 +296,9 @@ namespace FenvaLio.VelroRen.MachGUI
 			if (chat == null) return -1;
 
 			// The null branch here can never be reached because of the early return above. Image
-			// indices: 5 means not yet accepted, 7 means transferring, 8 means waiting to be
-			// removed, and 6 means any other state.
-			return (chat == null ? (int)OperatorImage.OP_TV : !chat.BeenAccepted ? 5 : chat.CurrentlyTransferring ? 7 : GuiChatStatus.WaitingToRemoveChat == chat.Status ? 8 : 6);
+			// indices: new (not yet accepted), transferring, ended (waiting to be removed), and
+			// the plain chat image for any other state.
+			return (chat == null ? IMG_BLANK : !chat.BeenAccepted ? IMG_NEW_CHAT : chat.CurrentlyTransferring ? IMG16_XFR_CHAT : GuiChatStatus.WaitingToRemoveChat == chat.Status ? IMG_CHAT_ENDED : IMG_CHAT);
 		}
 
 		private ListViewItem GetListViewItem(ListView lv, Guid SessionGuid)
@@ -392,10 +392,10 @@ namespace FenvaLio.VelroRen.MachGUI
 					// The overlay is a separate form, so its position has to be recalculated in
 					// screen coordinates whenever the main form moves.
 					m_frmGlassBarrier.Location = m_tpCoBrowse.PointToScreen(m_tpCoBrowse.ClientRectangle.Location);
-					// The width leaves 18 pixels uncovered and the height leaves
+					// The width leaves V_SCROLLBAR_MARGIN uncovered and the height leaves
 					// H_SCROLLBAR_MARGIN, which keeps the tab's scrollbars reachable beneath the
 					// overlay.
-					m_frmGlassBarrier.Size = new Size(m_tpCoBrowse.ClientSize.Width - 18, m_tpCoBrowse.ClientSize.Height - H_SCROLLBAR_MARGIN);
+					m_frmGlassBarrier.Size = new Size(m_tpCoBrowse.ClientSize.Width - V_SCROLLBAR_MARGIN, m_tpCoBrowse.ClientSize.Height - H_SCROLLBAR_MARGIN);
 				}
 				f.Unlock();
 			}
@@ -409,7 +409,7 @@ namespace FenvaLio.VelroRen.MachGUI
 				if (f.IsLocked)
 				{
 					m_frmGlassBarrier.Location = m_tpCoBrowse.PointToScreen(m_tpCoBrowse.ClientRectangle.Location);
-					m_frmGlassBarrier.Size = new Size(m_tpCoBrowse.ClientSize.Width - 18, m_tpCoBrowse.ClientSize.Height - H_SCROLLBAR_MARGIN);
+					m_frmGlassBarrier.Size = new Size(m_tpCoBrowse.ClientSize.Width - V_SCROLLBAR_MARGIN, m_tpCoBrowse.ClientSize.Height - H_SCROLLBAR_MARGIN);
 				}
 				f.Unlock();
 			}
@@ -436,7 +436,7 @@ namespace FenvaLio.VelroRen.MachGUI
 						{
 							// Update the location of the glass barrier form.
 							m_frmGlassBarrier.Location = m_tpCoBrowse.PointToScreen(m_tpCoBrowse.ClientRectangle.Location);
-							m_frmGlassBarrier.Size = new Size(m_tpCoBrowse.ClientSize.Width - 18, m_tpCoBrowse.ClientSize.Height - H_SCROLLBAR_MARGIN);
+							m_frmGlassBarrier.Size = new Size(m_tpCoBrowse.ClientSize.Width - V_SCROLLBAR_MARGIN, m_tpCoBrowse.ClientSize.Height - H_SCROLLBAR_MARGIN);
 							m_frmGlassBarrier.Visible = true;
 						}
 						else

@@ -197,12 +197,12 @@ namespace FenvaLio.VelroRen.MachGUI
             m_btnEndChat.ImageList = m_img24x24;
             // These indices must match the image order in m_img24x24. Reordering that list changes
             // which icon each button shows.
-            m_btnAcceptChat.ImageIndex = 0;
-            m_btnAcceptNextChat.ImageIndex = 1;
-            m_btnJoinChat.ImageIndex = 2;
-            m_btnJoinChatAsCoach.ImageIndex = 3;
-            m_btnXFRChat.ImageIndex = 4;
-            m_btnEndChat.ImageIndex = 5;
+            m_btnAcceptChat.ImageIndex = IMG24_ACCEPT_CHAT;
+            m_btnAcceptNextChat.ImageIndex = IMG24_ACCEPT_NEXT_CHAT;
+            m_btnJoinChat.ImageIndex = IMG24_JOIN_CHAT;
+            m_btnJoinChatAsCoach.ImageIndex = IMG24_JOIN_CHAT_AS_COACH;
+            m_btnXFRChat.ImageIndex = IMG24_XFR_CHAT;
+            m_btnEndChat.ImageIndex = IMG24_END_CHAT;
             
             // Event Handlers
             m_btnAcceptChat.Click += new EventHandler(OnAcceptChat);
@@ -387,7 +387,7 @@ namespace FenvaLio.VelroRen.MachGUI
                                                           typeof(ListViewIPAddressSort),            // IP Address
                                                           typeof(ListViewTextCaseInsensitiveSort)});// Screen
             // The list starts sorted by the first column, Site for sessions and # for pages.
-            m_SessionSorter.Sort(0);
+            m_SessionSorter.Sort(S_SITE_NAME);
 
             if (m_lvPages.Columns.Count == 0)
             {            
@@ -403,7 +403,7 @@ namespace FenvaLio.VelroRen.MachGUI
                                                       typeof(ListViewTextCaseInsensitiveSort),  // Referrer
                                                       typeof(ListViewTextCaseInsensitiveSort)});// Page
             
-            m_PageSorter.Sort(0);
+            m_PageSorter.Sort(R_PAGE_NUM);
 
             // These pages displayed in the visitor details tab
             InitVisitorDetails();

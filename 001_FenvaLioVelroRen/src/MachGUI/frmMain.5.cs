@@ -304,7 +304,7 @@ namespace FenvaLio.VelroRen.MachGUI
 			//
 			// m_TabPages
 			//
-			m_tpChat.ImageIndex = 6; // IMG_COMMUNICATE
+			m_tpChat.ImageIndex = IMG_CHAT_TAB;
 			m_tpSessionPages.ImageIndex = IMG_PAGE_DETAILS_TAB; 
 			m_tpCoBrowse.ImageIndex = IMG_CO_BROWSE_TAB;
 			m_tpChatHistory.ImageIndex = IMG_CHAT_HISTORY_TAB;
@@ -574,16 +574,16 @@ namespace FenvaLio.VelroRen.MachGUI
 				if(tsSinceLastAnimation > m_tsAnimationDelay)
 				{
 					m_dtLastAnimation = DateTime.UtcNow;
-					// The icon alternates between 1 and 2. It is recorded only if setting it
+					// The icon alternates between traffic in and out. It is recorded only if setting it
 					// succeeded, so a failed change is tried again on a later tick.
-					Int32 nNewIcon = (m_LastServerTrafficIcon == 1) ? 2 : 1;
+					Int32 nNewIcon = (m_LastServerTrafficIcon == IMG_SERVER_TRAFFIC_IN) ? IMG_SERVER_TRAFFIC_OUT : IMG_SERVER_TRAFFIC_IN;
 					if(SetStatusBarIcon(StatusBarPanels.Server, nNewIcon, false))
 						m_LastServerTrafficIcon = nNewIcon;
 				}
 			}
-			else if(m_LastServerTrafficIcon != 3)
+			else if(m_LastServerTrafficIcon != IMG_SERVER_NO_TRAFFIC)
 			{
-				m_LastServerTrafficIcon = 3;
+				m_LastServerTrafficIcon = IMG_SERVER_NO_TRAFFIC;
 				SetStatusBarIcon(StatusBarPanels.Server, m_LastServerTrafficIcon);
 			}
 		}
@@ -608,9 +608,9 @@ namespace FenvaLio.VelroRen.MachGUI
 				
 			// Column 4 must exist. It is written only when the text changes, and the return value
 			// tells the caller whether any new strings were made.
-			if(lvi.SubItems[4].Text != sActiveDurationAndLastActivity)
+			if(lvi.SubItems[S_TIME_ON_SITE].Text != sActiveDurationAndLastActivity)
 			{
-				lvi.SubItems[4].Text = sActiveDurationAndLastActivity;
+				lvi.SubItems[S_TIME_ON_SITE].Text = sActiveDurationAndLastActivity;
 				bDidWork = true;
 			}
 			if(lvi.Selected)

@@ -210,14 +210,14 @@ namespace FenvaLio.VelroRen.MachGUI {
 					m_lvSessions.Items.Add(lvItem);
 					// The icons are set after the item is added to the list view, because
 					// ListViewHelper works on an item that already belongs to a list.
-					ListViewHelper.SetSubItemIcon(lvItem, 2, GetBrowserImage(sess.UserAgent));
+					ListViewHelper.SetSubItemIcon(lvItem, S_BROWSER, GetBrowserImage(sess.UserAgent));
 					// The chat's ImageIndex is cached so the update pass only redraws the icon
 					// when the state changes.
 					int imgInd = GetChatImageIndexFromState(currChat);
 					if (null != currChat)
 					{
 						currChat.ImageIndex = imgInd;
-						ListViewHelper.SetSubItemIcon(lvItem, 5, imgInd);
+						ListViewHelper.SetSubItemIcon(lvItem, S_CURRENT_CHAT, imgInd);
 					}
 					System.Diagnostics.Trace.WriteLine(string.Format("Adding session: {0}\r\n   Site Name:    {1}\r\n   Host Name:    {2}\r\n   Time:         {3}\r\n   Cur Page:     {4}\r\n   Chat:         {5}\r\n   # Prev:       {6}\r\n   Client IP:    {7}\r\n   Screen Res:   {8}\r\n   User Agent:   {9}\r\n",
 						sess.SessionGuid,
@@ -284,29 +284,29 @@ namespace FenvaLio.VelroRen.MachGUI {
 
 								// Ensure the old data is replaced by the new data.
 								// E.g. if a potential client gets a new IP address...
-								if (!currItem.SubItems[0].Text.Equals(strSiteName))
-									currItem.SubItems[0].Text = strSiteName;
-								if (!currItem.SubItems[1].Text.Equals(sess.ClientHostName))
-									currItem.SubItems[1].Text = sess.ClientHostName;
-								if (!currItem.SubItems[3].Text.Equals(sess.CurrentTarget))
-									currItem.SubItems[3].Text = sess.CurrentTarget;
+								if (!currItem.SubItems[S_SITE_NAME].Text.Equals(strSiteName))
+									currItem.SubItems[S_SITE_NAME].Text = strSiteName;
+								if (!currItem.SubItems[S_HOST_NAME].Text.Equals(sess.ClientHostName))
+									currItem.SubItems[S_HOST_NAME].Text = sess.ClientHostName;
+								if (!currItem.SubItems[S_CURRENT_PAGE].Text.Equals(sess.CurrentTarget))
+									currItem.SubItems[S_CURRENT_PAGE].Text = sess.CurrentTarget;
 								// No need to update currItem.SubItems[4] because we're sorting by the DateTime.Now - start time.
-								if (!currItem.SubItems[5].Text.Equals(strChatName))
-									currItem.SubItems[5].Text = strChatName;
+								if (!currItem.SubItems[S_CURRENT_CHAT].Text.Equals(strChatName))
+									currItem.SubItems[S_CURRENT_CHAT].Text = strChatName;
 
 								int imgInd = GetChatImageIndexFromState(currChat);
 								if (null != currChat && imgInd != currChat.ImageIndex)
 								{
 									currChat.ImageIndex = imgInd;
-									ListViewHelper.SetSubItemIcon(currItem, 5, imgInd);
+									ListViewHelper.SetSubItemIcon(currItem, S_CURRENT_CHAT, imgInd);
 								}
 								string strHistChats = sess.HistoricalChatIDs.Count.ToString();
-								if (!currItem.SubItems[6].Text.Equals(strHistChats))
-									currItem.SubItems[6].Text = strHistChats;
-								if (!currItem.SubItems[7].Text.Equals(sess.ClientIP))
-									currItem.SubItems[7].Text = sess.ClientIP;
-								if (!currItem.SubItems[8].Text.Equals(sess.ScreenRes))
-									currItem.SubItems[8].Text = sess.ScreenRes;
+								if (!currItem.SubItems[S_NUM_PREV_CHATS].Text.Equals(strHistChats))
+									currItem.SubItems[S_NUM_PREV_CHATS].Text = strHistChats;
+								if (!currItem.SubItems[S_CLIENT_IP].Text.Equals(sess.ClientIP))
+									currItem.SubItems[S_CLIENT_IP].Text = sess.ClientIP;
+								if (!currItem.SubItems[S_SCREEN_RESOLUTION].Text.Equals(sess.ScreenRes))
+									currItem.SubItems[S_SCREEN_RESOLUTION].Text = sess.ScreenRes;
 							}
 						}
 					}

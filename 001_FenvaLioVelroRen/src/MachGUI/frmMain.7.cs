@@ -88,8 +88,8 @@ namespace FenvaLio.VelroRen.MachGUI
 								{
 									// Column 5 of a session row shows the chat text and icon. Icon
 									// 0 marks the session as having no chat.
-									lvItem.SubItems[5].Text=""; // no chats matching
-									ListViewHelper.SetSubItemIcon( lvItem , 5 , 0 );
+									lvItem.SubItems[S_CURRENT_CHAT].Text=""; // no chats matching
+									ListViewHelper.SetSubItemIcon( lvItem , S_CURRENT_CHAT , IMG_BLANK );
 									break;
 								}
 							}
@@ -130,15 +130,15 @@ namespace FenvaLio.VelroRen.MachGUI
 						// Image index 7 is the transfer icon. The check keeps the node, the chat
 						// and the session row from being updated again when the chat is already
 						// showing it.
-						if( null != tn && tn.ImageIndex != 7 /*CHAT_TRANSFER*/ )
+						if( null != tn && tn.ImageIndex != IMG16_XFR_CHAT )
 						{
-							tn.ImageIndex = tn.SelectedImageIndex = 7 /*CHAT_TRANSFER*/;
-							if( null!=ch && 7 /*CHAT_TRANSFER*/ != ch.ImageIndex )
+							tn.ImageIndex = tn.SelectedImageIndex = IMG16_XFR_CHAT;
+							if( null!=ch && IMG16_XFR_CHAT != ch.ImageIndex )
 							{
-								ch.ImageIndex = 7 /*CHAT_TRANSFER*/;
+								ch.ImageIndex = IMG16_XFR_CHAT;
 								ListViewItem lvi = GetListViewItem( m_lvSessions , ch.SessionGuid );
 								if( null != lvi )
-								ListViewHelper.SetSubItemIcon( lvi , 5 , 7 );
+								ListViewHelper.SetSubItemIcon( lvi , S_CURRENT_CHAT , IMG16_XFR_CHAT );
 							}
 							Trace.WriteLine( "Changing to transfer icon" );
 						}
@@ -230,7 +230,7 @@ namespace FenvaLio.VelroRen.MachGUI
 								tnToSelect.Text = treeNodeText;
 
 								tnToSelect.ImageIndex = tnToSelect.SelectedImageIndex =
-									6 /*CHAT_ACTIVE*/;
+									IMG_CHAT;
 								ch.Status=GuiChatStatus.MovedAcceptedChat;
 
 								if( bIsYourChat )
@@ -272,7 +272,7 @@ namespace FenvaLio.VelroRen.MachGUI
 								if( 1 == ch.ParticipatingOperatorsIDs.Count )
 								{	// last operator
 									ch.Status = GuiChatStatus.MovedAcceptedChat;
-									tnToSelect.ImageIndex = tnToSelect.SelectedImageIndex = 6 /*CHAT_ACTIVE*/;
+									tnToSelect.ImageIndex = tnToSelect.SelectedImageIndex = IMG_CHAT;
 								}
 								else
 								{	// more operators left in the chat
@@ -303,8 +303,8 @@ namespace FenvaLio.VelroRen.MachGUI
 										!ops.Contains( ch.TransferFromOperatorID ))
 									{	// the transferring operator has successfully left
 										// put the normal icon back as a sign of success
-										tnToSelect.ImageIndex = 6 /*CHAT_ACTIVE*/;
-										tnToSelect.SelectedImageIndex = 6 /*CHAT_ACTIVE*/;
+										tnToSelect.ImageIndex = IMG_CHAT;
+										tnToSelect.SelectedImageIndex = IMG_CHAT;
 										ch.Status = GuiChatStatus.MovedAcceptedChat;
 										Trace.WriteLine( "Changing the icon back from transferring" );
 									}
@@ -354,15 +354,15 @@ namespace FenvaLio.VelroRen.MachGUI
 										// The session row is updated only when its text differs.
 										// The icon is set only when the state image changed, so
 										// unchanged rows are not repainted.
-										if( it.SubItems[5].Text != tnToSelect.Text )
+										if( it.SubItems[S_CURRENT_CHAT].Text != tnToSelect.Text )
 										{
-											it.SubItems[5].Text = tnToSelect.Text;
+											it.SubItems[S_CURRENT_CHAT].Text = tnToSelect.Text;
 											int imageIndex = GetChatImageIndexFromState( ch );
 											if( null!= ch
 												&& imageIndex != ch.ImageIndex )
 											{
 												ch.ImageIndex = imageIndex;
-												ListViewHelper.SetSubItemIcon( it , 5 , imageIndex );
+												ListViewHelper.SetSubItemIcon( it , S_CURRENT_CHAT , imageIndex );
 											}
 										}
 										break;
@@ -531,7 +531,7 @@ namespace FenvaLio.VelroRen.MachGUI
 					if( child.Tag is Site )
 					{
 						Site s = (Site)child.Tag;
-						child.ImageIndex = child.SelectedImageIndex = s.Validated?2:3;
+						child.ImageIndex = child.SelectedImageIndex = s.Validated ? (int)TvImage.SITE_VALID : (int)TvImage.SITE_INVALID;
 					}
 				}
 			this.m_tvSites.Invalidate();
@@ -541,7 +541,7 @@ namespace FenvaLio.VelroRen.MachGUI
 				if( child.Tag is Site )
 				{
 					Site s = (Site)child.Tag;
-					child.ImageIndex = child.SelectedImageIndex = s.Validated?2:3;
+					child.ImageIndex = child.SelectedImageIndex = s.Validated ? (int)TvImage.SITE_VALID : (int)TvImage.SITE_INVALID;
 				}
 			}
 			this.m_tvChats.Invalidate();
@@ -551,7 +551,7 @@ namespace FenvaLio.VelroRen.MachGUI
 			foreach( TreeNode child in this.m_tvChats.Nodes )
 			{
 				Site s = child.Tag as Site;
-				child.ImageIndex = child.SelectedImageIndex = s.Validated?2:3;
+				child.ImageIndex = child.SelectedImageIndex = s.Validated ? (int)TvImage.SITE_VALID : (int)TvImage.SITE_INVALID;
 			}
 			this.m_tvChats.Invalidate();
 		}
@@ -569,7 +569,7 @@ namespace FenvaLio.VelroRen.MachGUI
 				sChatName = chat.ChatName + "  " + this.FormatOperatorNamesInChat( chat.ParticipatingOperatorsIDs );
 			else
 				sChatName = "  "+chat.ChatName;
-			int imageIndex = chat.CurrentlyTransferring?7/*CHAT_TRANSFER*/:(chat.BeenAccepted?6/*CHAT_ACTIVE*/:5/*CHAT_WAITING*/);
+			int imageIndex = chat.CurrentlyTransferring?IMG16_XFR_CHAT:(chat.BeenAccepted?IMG_CHAT:IMG_NEW_CHAT);
 			tn = new TreeNode( sChatName , imageIndex , imageIndex );
 			tn.Tag = chat;
 			chat.ChatNode = tn;

@@ -645,7 +645,7 @@ namespace FenvaLio.VelroRen.MachGUI
 				// Load each active site into the Chat Queue Tree View control
 				foreach (Site s in arSites)
 				{
-					int iIconIndex = s.Validated ? 2 : 3; // globe/warning icon
+					int iIconIndex = s.Validated ? (int)TvImage.SITE_VALID : (int)TvImage.SITE_INVALID;
 					TreeNode tns = new TreeNode(s.SiteName, iIconIndex, iIconIndex);
 					tns.Tag = s;
 

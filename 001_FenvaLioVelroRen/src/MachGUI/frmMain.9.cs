@@ -600,7 +600,7 @@ namespace FenvaLio.VelroRen.MachGUI
 			if (!op.Online)
 			{
 				if (op.IsAccountAdmin)
-					return 9;
+					return IMG_ACCT_ADMIN_OFFLINE;
 				else if (op.IsSiteAdmin(nSiteID))
 					return IMG_SITE_ADMIN_OFFLINE;
 				else
@@ -617,7 +617,7 @@ namespace FenvaLio.VelroRen.MachGUI
 				else if (op.IsSiteAdmin(nSiteID))
 				{
 					if (op.IMAvail)
-						return 18;
+						return IMG_SITE_ADMIN_AVAIL_IN_Q;
 					else
 						return IMG_SITE_ADMIN_NOT_AVAIL_IN_Q;
 					
@@ -637,23 +637,23 @@ namespace FenvaLio.VelroRen.MachGUI
 					if (op.IsAccountAdmin)
 					{
 						if (op.IMAvail)
-							return 13;
+							return IMG_ACCT_ADMIN_AVAIL_IN_Q;
 						else
-							return 11;
+							return IMG_ACCT_ADMIN_NOT_AVAIL_IN_Q;
 					}
 					else if (op.IsSiteAdmin(nSiteID))
 					{
 						if (op.IMAvail)
-							return 18;
+							return IMG_SITE_ADMIN_AVAIL_IN_Q;
 						else
-							return 16;
+							return IMG_SITE_ADMIN_NOT_AVAIL_IN_Q;
 					}
 					else
 					{
 						if (op.IMAvail)
-							return 23;
+							return IMG_OPERATOR_AVAIL_IN_Q;
 						else
-							return 21;
+							return IMG_OPERATOR_NOT_AVAIL_IN_Q;
 					}
 				}
 				else
@@ -661,23 +661,23 @@ namespace FenvaLio.VelroRen.MachGUI
 					if (op.IsAccountAdmin)
 					{
 						if (op.IMAvail)
-							return 12;
+							return IMG_ACCT_ADMIN_AVAIL_NOT_IN_Q;
 						else
-							return 10;
+							return IMG_ACCT_ADMIN_NOT_AVAIL_NOT_IN_Q;
 					}
 					else if (op.IsSiteAdmin(nSiteID))
 					{
 						if (op.IMAvail)
-							return 17;
+							return IMG_SITE_ADMIN_AVAIL_NOT_IN_Q;
 						else
-							return 15;
+							return IMG_SITE_ADMIN_NOT_AVAIL_NOT_IN_Q;
 					}
 					else
 					{
 						if (op.IMAvail)
-							return 22;
+							return IMG_OPERATOR_AVAIL_NOT_IN_Q;
 						else
-							return 20;
+							return IMG_OPERATOR_NOT_AVAIL_NOT_IN_Q;
 					}
 				}
 			}
