@@ -632,8 +632,8 @@ namespace FenvaLio.VelroRen
       }
       foreach (CannedResponse resp in m_CannedResponses.SystemResponsesNoSC)
       {
-        string[] sSub1 = { resp.ResponseName, "", resp.ResponseText };
-        li = new ListViewItem(sSub1);
+        string[] sSub = { resp.ResponseName, "", resp.ResponseText };
+        li = new ListViewItem(sSub);
         li.Tag = resp;
         m_lvSystemCannedResponses.Items.Add(li);
       }
@@ -644,18 +644,16 @@ namespace FenvaLio.VelroRen
         li = new ListViewItem(sSub);
         li.Checked = true;
         li.Tag = resp;
-        Color cForeColor = resp.IsURL ? Color.Blue : SystemColors.WindowText;
-        li.ForeColor = cForeColor;
+        li.ForeColor = resp.IsURL ? Color.Blue : SystemColors.WindowText;
         shiftOperator++;
         m_lvOperatorCannedResponses.Items.Add(li);
       }
       foreach (CannedResponse resp in m_CannedResponses.OperatorResponsesNoSC)
       {
-        string[] sSub2 = { resp.ResponseName, "", resp.ResponseText };
-        li = new ListViewItem(sSub2);
+        string[] sSub = { resp.ResponseName, "", resp.ResponseText };
+        li = new ListViewItem(sSub);
         li.Tag = resp;
-        Color cForeColor = resp.IsURL ? Color.Blue : SystemColors.WindowText;
-        li.ForeColor = cForeColor;
+        li.ForeColor = resp.IsURL ? Color.Blue : SystemColors.WindowText;
         m_lvOperatorCannedResponses.Items.Add(li);
       }
 
@@ -855,9 +853,9 @@ namespace FenvaLio.VelroRen
     /// the text box. Each true call adds another handler, so it must follow a matching false call
     /// or events fire twice.
     /// </summary>
-    private void EnableCheckAndSelect(ListView lv, bool b)
+    private void EnableCheckAndSelect(ListView lv, bool bEnable)
     {
-      if (b)
+      if (bEnable)
       {
         lv.ItemCheck += new ItemCheckEventHandler(OnItemCheck);  
         lv.SelectedIndexChanged += new EventHandler(OnSelectedIndexChangedResponseLV);
@@ -1042,7 +1040,7 @@ namespace FenvaLio.VelroRen
 			m_btnDelete.Enabled = m_lvOperatorCannedResponses.SelectedItems.Count > 0;
 			ListView lv = sender as ListView;
 			TextBox txt;
-			int l = lv.SelectedItems.Count;
+			int nSelected = lv.SelectedItems.Count;
 			bool bSystem = (lv == m_lvSystemCannedResponses);
       bool bMouseOrKeyDown;
 			if (bSystem)
@@ -1058,8 +1056,8 @@ namespace FenvaLio.VelroRen
 			// An empty selection clears the text box only when it was not caused by a mouse button
 			// or key currently held in that list. During user interaction the last shown text is
 			// kept.
-			if ((l == 0 && !bMouseOrKeyDown) || l > 0)
-				if (l > 0)
+			if ((nSelected == 0 && !bMouseOrKeyDown) || nSelected > 0)
+				if (nSelected > 0)
 					txt.Text = lv.SelectedItems[0].SubItems[2].Text;
 				else
 					txt.Text = "";
@@ -1127,12 +1125,12 @@ namespace FenvaLio.VelroRen
 				// every shortcut item sorts ahead of every non-shortcut item.
 				for (int i = 0; i < lvSource.Items.Count; i++)
 				{
-					ListViewItem li2 = lvSource.Items[i];
-					CannedResponse resp2 = li2.Tag as CannedResponse;
-					if (resp2.Shortcut)
+					ListViewItem liRow = lvSource.Items[i];
+					CannedResponse respRow = liRow.Tag as CannedResponse;
+					if (respRow.Shortcut)
 					{
-						if (li2.SubItems[1].Text != shiftOperator.ToString())
-							li2.SubItems[1].Text = shiftOperator.ToString();
+						if (liRow.SubItems[1].Text != shiftOperator.ToString())
+							liRow.SubItems[1].Text = shiftOperator.ToString();
 					}
 					else
 						break;
@@ -1362,8 +1360,7 @@ namespace FenvaLio.VelroRen
         CannedResponse resp = li.Tag as CannedResponse;
 				// URL responses are shown in blue, the same as in Init.
 				resp.IsURL = !resp.IsURL;
-        Color cForeColor = resp.IsURL ? Color.Blue : SystemColors.WindowText;
-        li.ForeColor = cForeColor;
+        li.ForeColor = resp.IsURL ? Color.Blue : SystemColors.WindowText;
 			}
 		}
 	}

@@ -512,13 +512,13 @@ namespace FenvaLio.VelroRen
 				lock(m_sTarget)
 				{
 					string s = m_sTarget.Replace("http://", "");
-					string[] a  = s.Split('/');
+					string[] arParts  = s.Split('/');
 					string sPageLink = "";
-					if (0 < a.Length)
+					if (0 < arParts.Length)
 					{
-						sPageLink = a[a.Length - 1];
-						a = sPageLink.Split('?');
-						sPageLink = a[0];
+						sPageLink = arParts[arParts.Length - 1];
+						arParts = sPageLink.Split('?');
+						sPageLink = arParts[0];
 					}
 					return(sPageLink);
 				}

@@ -232,7 +232,7 @@ namespace FenvaLio.VelroRen
 			this.m_chkSpellCheckChat.Size = new System.Drawing.Size(280, 16);
 			this.m_chkSpellCheckChat.TabIndex = 0;
 			this.m_chkSpellCheckChat.Text = "Spell Check before sending chat segments";
-			this.m_chkSpellCheckChat.CheckedChanged += new System.EventHandler(this.checkBox1_CheckedChanged);
+			this.m_chkSpellCheckChat.CheckedChanged += new System.EventHandler(this.m_chkSpellCheckChat_CheckedChanged);
 			// 
 			// m_btnApply
 			// 
@@ -376,7 +376,7 @@ namespace FenvaLio.VelroRen
 			}
 		}
 
-		private void checkBox1_CheckedChanged(object sender, System.EventArgs e)
+		private void m_chkSpellCheckChat_CheckedChanged(object sender, System.EventArgs e)
 		{
 		
 		}

@@ -697,7 +697,7 @@ namespace FenvaLio.VelroRen.MachGUI
 			{
 				int					nOpIDCol, nOpLoginCol, nIMAvailCol, nAvailCol,
 										nPrevAvailCol, nIsAcctAdmCol, 
-											nSiteIDCol, nQID, nActiveCol,
+											nSiteIDCol, nQueueIDCol, nActiveCol,
 										nIsSiteAdminCol;
 				bool				bGoStatusChg;
 
@@ -719,7 +719,7 @@ namespace FenvaLio.VelroRen.MachGUI
 					nPrevAvailCol = dtOperatorStatusUpdate.Columns[ "PrevAvailability" ].Ordinal;
 					nIsAcctAdmCol = dtOperatorStatusUpdate.Columns[ "IsAccountAdmin" ].Ordinal;
 					nSiteIDCol = dtOperatorStatusUpdate.Columns[ "SiteID" ].Ordinal;
-					nQID = dtOperatorStatusUpdate.Columns[ "QueueID" ].Ordinal;
+					nQueueIDCol = dtOperatorStatusUpdate.Columns[ "QueueID" ].Ordinal;
 					nActiveCol = dtOperatorStatusUpdate.Columns[ "Active" ].Ordinal;
 					nIsSiteAdminCol = dtOperatorStatusUpdate.Columns[ "IsSiteAdmin" ].Ordinal;
 
@@ -735,7 +735,7 @@ namespace FenvaLio.VelroRen.MachGUI
 						bIsAcctAdmin = (bool)row[nIsAcctAdmCol];
 
 						nSiteID = (int)row[nSiteIDCol];
-						nQueueID = (int)row[nQID];
+						nQueueID = (int)row[nQueueIDCol];
 						bIsSiteAdmin = (bool)row[nIsSiteAdminCol];
 
 						// might be same operator if multiple queue/sites or updates
@@ -922,7 +922,7 @@ namespace FenvaLio.VelroRen.MachGUI
 					gc = (GuiChat)m_htChats[ nChatID ];
 
 					SegmentAction	eAction		=	(SegmentAction)(int)row[ "segmentAction" ];
-					Guid			sCookie		=	(Guid)row[ "sessionCookie" ];
+					Guid			guidCookie		=	(Guid)row[ "sessionCookie" ];
 					object			oTargetQueue = row[ "targetQueue" ];
 					object			oTargetOpID		 = row[ "targetOperatorID" ];
 
@@ -941,7 +941,7 @@ namespace FenvaLio.VelroRen.MachGUI
 								GuiSiteSession			gss;
 								// The account is assumed to match the operator's. If no site holds
 								// the session, gss stays null and the chat is built without one.
-								this.GetSession( (Guid)sCookie, out gss );
+								this.GetSession( guidCookie, out gss );
 								
 								// GetOperatorLogin throws when the current operator is not in the
 								// table. It sits outside the try below, so the exception leaves

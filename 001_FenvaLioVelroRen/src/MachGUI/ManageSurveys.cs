@@ -1106,7 +1106,7 @@ namespace FenvaLio.VelroRen.MachGUI
 			ListViewItem selectedItem	= listView.SelectedItems[0];
 			int groupCount		= GetGroupCount(selectedItem); //start with selected count
 			int selectedIndex		= selectedItem.Index;
-			bool iDontHaveDamnedVariable = false;
+			bool deleteConfirmed = false;
 			string confirmMessage = null;
 			if(this.checkBoxConfirmDelete.Checked)
 			{
@@ -1115,11 +1115,11 @@ namespace FenvaLio.VelroRen.MachGUI
 				else
 					confirmMessage = "You are about to delete a survey item do you wish to continue?";
 				if(DialogResult.OK == MessageBox.Show(confirmMessage,"Are you sure?",MessageBoxButtons.OKCancel,MessageBoxIcon.Question))
-					iDontHaveDamnedVariable = true;
+					deleteConfirmed = true;
 			}
 			else 
-				iDontHaveDamnedVariable = true;
-			if(iDontHaveDamnedVariable)
+				deleteConfirmed = true;
+			if(deleteConfirmed)
 			{
 				// Removes at the same index each time, because later rows shift up after every
 				// removal.
@@ -1742,13 +1742,13 @@ namespace FenvaLio.VelroRen.MachGUI
 								type = ChatSurveyType.OfflineMonitor;
 								break;
 						}
-						const string urlPrfmat = @"{0}/VelroRenAgentInterface/PreChatSurvey.aspx?siteID={1}&queueID={2}&preview=Yes&previewType={3}";
-						url = string.Format(urlPrfmat,form.URL,_SiteID,_QueueID,(int)type);	
+						const string urlFormat = @"{0}/VelroRenAgentInterface/PreChatSurvey.aspx?siteID={1}&queueID={2}&preview=Yes&previewType={3}";
+						url = string.Format(urlFormat,form.URL,_SiteID,_QueueID,(int)type);	
 					}
 					else
 					{
-						const string urlPrfmat = @"{0}/VelroRenAgentInterface/PreChatSurvey.aspx?siteID={1}&queueID={2}&preview=Yes&previewType={3}";
-						url = string.Format(urlPrfmat,form.URL,_SiteID,_QueueID,(int)_SurveyType);	
+						const string urlFormat = @"{0}/VelroRenAgentInterface/PreChatSurvey.aspx?siteID={1}&queueID={2}&preview=Yes&previewType={3}";
+						url = string.Format(urlFormat,form.URL,_SiteID,_QueueID,(int)_SurveyType);	
 					}
 
 					// The quotes keep the URL as one command-line argument; inner quotes become

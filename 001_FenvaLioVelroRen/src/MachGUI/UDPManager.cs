@@ -390,21 +390,21 @@ namespace FenvaLio.VelroRen.MachGUI
 				{
 					this.InternalState = UDPManagerState.Initializing;
 					this.m_nPrimeFirewallAttempts = 0;
-					System.Net.IPAddress AnyIP = System.Net.IPAddress.Any;
+					System.Net.IPAddress ipBind = System.Net.IPAddress.Any;
 					this. m_sPublishedIP = null;
 					string strIP = ConfigFile.ReadFromConfig (m_sConfigFile, "IPAddress");
 					// With no IPAddress setting the socket binds to all interfaces and PublishedIP
 					// stays null; a malformed value throws from Parse.
 					if (null != strIP)
 					{
-						AnyIP = System.Net.IPAddress.Parse (strIP);
+						ipBind = System.Net.IPAddress.Parse (strIP);
 						this.m_sPublishedIP = strIP;
 					}
 					int iPort = 0;
 					string strPort = ConfigFile.ReadFromConfig (m_sConfigFile, "Port");
 					// A missing Port setting gives 0, letting the OS pick a free port.
 					if (null != strPort) iPort = int.Parse (strPort);
-					System.Net.IPEndPoint localEP = new System.Net.IPEndPoint (AnyIP, iPort);
+					System.Net.IPEndPoint localEP = new System.Net.IPEndPoint (ipBind, iPort);
 
 					// The socket is bound only once; a re-init keeps the existing local endpoint,
 					// because binding a second time would throw.
@@ -627,8 +627,8 @@ namespace FenvaLio.VelroRen.MachGUI
 		private bool SendUDP (string sUDPMsg, string sData, System.Net.IPEndPoint iep)
 		{
 			bool bResult = false;
-			FullLock fl3 = new FullLock ("UDPManager.SendUDP()", true, true, false, LOCK_TIMEOUT, new object[] { this.m_Socket });
-			if (fl3.IsLocked)
+			FullLock fl = new FullLock ("UDPManager.SendUDP()", true, true, false, LOCK_TIMEOUT, new object[] { this.m_Socket });
+			if (fl.IsLocked)
 			{
 				if (null != this.UDPManagerEP)
 				{
@@ -674,7 +674,7 @@ namespace FenvaLio.VelroRen.MachGUI
 				else
 					System.Diagnostics.Trace.WriteLineIf (this.m_bTrace, "(UDP TRACE)UDPManager.SendUDP() - ERROR: Could not send to " + iep.ToString() + " since sender socket is not bound.");
 			}
-			fl3.Unlock();
+			fl.Unlock();
 
 			return bResult;
 		}

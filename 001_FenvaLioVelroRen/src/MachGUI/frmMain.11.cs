@@ -801,21 +801,21 @@ namespace FenvaLio.VelroRen.MachGUI
 		{
 			// The path comes from the current working directory, not the folder of the executable,
 			// so starting the app from elsewhere leaves every sound null.
-			string exePath					= System.Environment.CurrentDirectory;
+			string sCurrentDir					= System.Environment.CurrentDirectory;
 			
 			// A missing file is stored as null, and PlayOurSound then plays nothing for that
 			// event.
-			m_SoundFiles.NewChat			= (true == File.Exists(exePath + @"\AV\NewChat.wav")) ? exePath + @"\AV\NewChat.wav" : null;
-			m_SoundFiles.ChatFinished		= (true == File.Exists(exePath + @"\AV\ChatFinished.wav")) ? exePath + @"\AV\ChatFinished.wav" : null;
-			m_SoundFiles.NewVisitor			= (true == File.Exists(exePath + @"\AV\NewVisitor.wav")) ? exePath + @"\AV\NewVisitor.wav" : null;
-			m_SoundFiles.ChatSegment		= (true == File.Exists(exePath + @"\AV\ChatSegment.wav")) ? exePath + @"\AV\ChatSegment.wav" : null;
-			m_SoundFiles.JoinChat			= (true == File.Exists(exePath + @"\AV\JoinChat.wav")) ? exePath + @"\AV\JoinChat.wav" : null;
-			m_SoundFiles.JoinChatAsCoach	= (true == File.Exists(exePath + @"\AV\JoinChatAsCoach.wav")) ? exePath + @"\AV\JoinChatAsCoach.wav" : null;
+			m_SoundFiles.NewChat			= (true == File.Exists(sCurrentDir + @"\AV\NewChat.wav")) ? sCurrentDir + @"\AV\NewChat.wav" : null;
+			m_SoundFiles.ChatFinished		= (true == File.Exists(sCurrentDir + @"\AV\ChatFinished.wav")) ? sCurrentDir + @"\AV\ChatFinished.wav" : null;
+			m_SoundFiles.NewVisitor			= (true == File.Exists(sCurrentDir + @"\AV\NewVisitor.wav")) ? sCurrentDir + @"\AV\NewVisitor.wav" : null;
+			m_SoundFiles.ChatSegment		= (true == File.Exists(sCurrentDir + @"\AV\ChatSegment.wav")) ? sCurrentDir + @"\AV\ChatSegment.wav" : null;
+			m_SoundFiles.JoinChat			= (true == File.Exists(sCurrentDir + @"\AV\JoinChat.wav")) ? sCurrentDir + @"\AV\JoinChat.wav" : null;
+			m_SoundFiles.JoinChatAsCoach	= (true == File.Exists(sCurrentDir + @"\AV\JoinChatAsCoach.wav")) ? sCurrentDir + @"\AV\JoinChatAsCoach.wav" : null;
 			// The OperatorLogsIn sound is read from OperatorOnline.wav and the ChatTransferred
 			// sound from ChatTransferred.wav; those file names do not match the field names.
-			m_SoundFiles.OperatorLogsIn		= (true == File.Exists(exePath + @"\AV\OperatorOnline.wav")) ? exePath + @"\AV\OperatorOnline.wav" : null;
-			m_SoundFiles.ChatTransferred	= (true == File.Exists(exePath + @"\AV\ChatTransferred.wav")) ? exePath + @"\AV\ChatTransferred.wav" : null;
-			m_SoundFiles.OperatorIM			= (true == File.Exists(exePath + @"\AV\OperatorIM.wav")) ? exePath + @"\AV\OperatorIM.wav" : null;
+			m_SoundFiles.OperatorLogsIn		= (true == File.Exists(sCurrentDir + @"\AV\OperatorOnline.wav")) ? sCurrentDir + @"\AV\OperatorOnline.wav" : null;
+			m_SoundFiles.ChatTransferred	= (true == File.Exists(sCurrentDir + @"\AV\ChatTransferred.wav")) ? sCurrentDir + @"\AV\ChatTransferred.wav" : null;
+			m_SoundFiles.OperatorIM			= (true == File.Exists(sCurrentDir + @"\AV\OperatorIM.wav")) ? sCurrentDir + @"\AV\OperatorIM.wav" : null;
 			
 			Trace.WriteLine("InitSoundFiles()");
 			Trace.WriteLine(m_SoundFiles.NewChat);

@@ -482,7 +482,7 @@ namespace FenvaLio.VelroRen.MachGUI
 		private void OpenOperatorQuickstartGuide()
 		{
 			// Any key sequence triggers this event (ctrl + alt + shift)
-			if (m_bCtrlKeyDown || m_bAtlKeyDown || m_bShiftKeyDown)
+			if (m_bCtrlKeyDown || m_bAltKeyDown || m_bShiftKeyDown)
 				return;
 
 			string strMsg = null;
@@ -570,14 +570,14 @@ namespace FenvaLio.VelroRen.MachGUI
 		{
 			// KeyUp sets the flags as well, so releasing a modifier clears its flag.
 			m_bCtrlKeyDown = e.Control;
-			m_bAtlKeyDown = e.Alt;
+			m_bAltKeyDown = e.Alt;
 			m_bShiftKeyDown = e.Shift;
 		}
 
 		private void frmMain_KeyUp(object sender, KeyEventArgs e)
 		{
 			m_bCtrlKeyDown = e.Control;
-			m_bAtlKeyDown = e.Alt;
+			m_bAltKeyDown = e.Alt;
 			m_bShiftKeyDown = e.Shift;
 		}
 	}

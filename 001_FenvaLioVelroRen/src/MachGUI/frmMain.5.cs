@@ -546,10 +546,10 @@ namespace FenvaLio.VelroRen.MachGUI
 						}
 					}
 				}
-				// The counter wraps at m_nIndexIncrement, so the session rows and the away check
-				// run on one tick in every m_nIndexIncrement. For example, with a value of 4 they
+				// The counter wraps at m_nTicksPerUpdate, so the session rows and the away check
+				// run on one tick in every m_nTicksPerUpdate. For example, with a value of 4 they
 				// run on ticks 0, 4, 8 and so on.
-				if((m_nDelayUpdate = ++m_nDelayUpdate) >= m_nIndexIncrement)
+				if(++m_nDelayUpdate >= m_nTicksPerUpdate)
 					m_nDelayUpdate = 0;
 				DoServerTrafficIconAnimation();
 			}

@@ -486,12 +486,12 @@ namespace FenvaLio.VelroRen.MachGUI
 													szActionText=op.OperatorLogin+" joined chat: "+ch.ChatName;
 												}
 											}
-											VelroRenNotifications e =
+											VelroRenNotifications eNotification =
 												 ch.Private ?
 												VelroRenNotifications.CoachJoinAnyOp :
 												VelroRenNotifications.OperatorJoinAnyOp;
 											
-											NotifyOperator( e , szActionName , szActionText , true );
+											NotifyOperator( eNotification , szActionName , szActionText , true );
 										}
 									}
 									break;
@@ -614,8 +614,8 @@ namespace FenvaLio.VelroRen.MachGUI
 									TreeNode tnOp = null;
 									foreach( TreeNode node in tnChatQ.Nodes )
 									{
-										GuiOperator tnOp2 = node.Tag as GuiOperator;
-										if( null != tnOp2 && tnOp2.OperatorID==op.OperatorID )
+										GuiOperator nodeOperator = node.Tag as GuiOperator;
+										if( null != nodeOperator && nodeOperator.OperatorID==op.OperatorID )
 											tnOp=node;
 									}
 									int imageIndex = OperatorImageIndex(

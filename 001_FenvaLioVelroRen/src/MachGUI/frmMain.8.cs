@@ -164,12 +164,12 @@ namespace FenvaLio.VelroRen.MachGUI
 			{
 				if (m_SyncViews.CurrentSession == null || m_SyncViews.CurrentSession.SessionGuid != m_SyncViews.CurrentChat.SessionGuid)
 				{
-					GuiSiteSession GSS;
-					m_DataMgr.GetSession(m_SyncViews.CurrentChat.SiteID, m_SyncViews.CurrentChat.SessionGuid, out GSS);
+					GuiSiteSession sessChat;
+					m_DataMgr.GetSession(m_SyncViews.CurrentChat.SiteID, m_SyncViews.CurrentChat.SessionGuid, out sessChat);
 					foreach (ListViewItem lvi in m_lvSessions.Items)
 					{
-						GuiSiteSession Test = lvi.Tag as GuiSiteSession;
-						if (Test == GSS)
+						GuiSiteSession sessItem = lvi.Tag as GuiSiteSession;
+						if (sessItem == sessChat)
 						{
 							if (!lvi.Selected)
 								lvi.Selected = true;
@@ -569,11 +569,11 @@ namespace FenvaLio.VelroRen.MachGUI
 						{
 							Trace.WriteLine("   Authorized site: " + iSiteID.ToString());
 							TreeNode SiteNode = null;
-							foreach (TreeNode nSite in m_tvOperators.Nodes)
+							foreach (TreeNode tnSite in m_tvOperators.Nodes)
 							{
-								if (nSite.Tag is Site && ((Site)nSite.Tag).SiteID == iSiteID)
+								if (tnSite.Tag is Site && ((Site)tnSite.Tag).SiteID == iSiteID)
 								{
-									SiteNode = nSite;
+									SiteNode = tnSite;
 									break;
 								}
 							}
@@ -583,9 +583,9 @@ namespace FenvaLio.VelroRen.MachGUI
 									op.OperatorLogin, op.OperatorID, iSiteID));
 
 							// Make sure the operator is not already listed under this site
-							foreach (TreeNode nOp in SiteNode.Nodes)
+							foreach (TreeNode tnOp in SiteNode.Nodes)
 							{
-								if (((GuiOperator)nOp.Tag).OperatorID == op.OperatorID)
+								if (((GuiOperator)tnOp.Tag).OperatorID == op.OperatorID)
 									throw new Exception(string.Format("Tried to add operator {0} ({1}) on site ID {2} but the operator was already in operators tree view",
 										op.OperatorLogin, op.OperatorID, iSiteID));
 							}

@@ -325,9 +325,9 @@ namespace FenvaLio.VelroRen.MachGUI {
         private System.Windows.Forms.TextBox m_txtURL = new System.Windows.Forms.TextBox();
 
         /// <summary>
-        /// Step used when walking indices; its value is kept as is.
+        /// Number of GUI timer ticks between session-row refreshes and away checks.
         /// </summary>
-        private int m_nIndexIncrement = 7;
+        private int m_nTicksPerUpdate = 7;
 
         /// <summary>
         /// Counter for deferred updates, starting at zero.
@@ -372,7 +372,7 @@ namespace FenvaLio.VelroRen.MachGUI {
         /// handlers.
         /// </summary>
         private bool m_bCtrlKeyDown = false;
-        private bool m_bAtlKeyDown = false;
+        private bool m_bAltKeyDown = false;
         private bool m_bShiftKeyDown = false;
 
         public frmMain()
