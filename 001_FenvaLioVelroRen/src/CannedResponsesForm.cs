@@ -950,7 +950,6 @@ namespace FenvaLio.VelroRen
 				}
 				else if (lviSelecteListItem == null && lvi == null)
 				{
-					int iItemCount = lvOperator.Items.Count + 1;
 					string sResponseName = "<NEW>";
 					// A new response starts with id -1, no shortcut and the name "<NEW>". It goes
 					// to the end of the operator list and into the model.
@@ -1080,7 +1079,6 @@ namespace FenvaLio.VelroRen
 			{
         Trace.WriteLine("OnItemCheck() - MouseDown: " + m_bMouseDownOperatorResponseLV.ToString());
 				ListView lvSource = sender as ListView;
-				int l = lvSource.SelectedItems.Count;
 				ListViewItem li = lvSource.Items[e.Index];
 				CannedResponse resp = li.Tag as CannedResponse;
 				Shortcut shiftOperator;
@@ -1193,7 +1191,6 @@ namespace FenvaLio.VelroRen
 		private void OnDoubleClickLV(object sender, System.EventArgs e)
 		{
       Trace.WriteLine("DoubleClick()");
-			ListView lv = sender as ListView;
 		}
 
 		private void CannedResponsesForm_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
@@ -1282,8 +1279,7 @@ namespace FenvaLio.VelroRen
     {
       MenuItem mi = sender as MenuItem;
       ContextMenu menu = mi.GetContextMenu();
-      object sourceControl = menu.SourceControl;
-      ListView lv = sourceControl as ListView;
+      ListView lv = menu.SourceControl as ListView;
       if (lv.SelectedItems.Count > 0)
       {
 			  ListViewItem li = lv.SelectedItems[0];
@@ -1301,8 +1297,7 @@ namespace FenvaLio.VelroRen
     {
       MenuItem mi = sender as MenuItem;
       ContextMenu menu = mi.GetContextMenu();
-      object sourceControl = menu.SourceControl;
-      ListView lv = sourceControl as ListView;
+      ListView lv = menu.SourceControl as ListView;
       if (lv.SelectedItems.Count > 0)
       {
         this.MoveItemUp(lv == m_lvSystemCannedResponses);
@@ -1318,8 +1313,7 @@ namespace FenvaLio.VelroRen
     {
       MenuItem mi = sender as MenuItem;
       ContextMenu menu = mi.GetContextMenu();
-      object sourceControl = menu.SourceControl;
-      ListView lv = sourceControl as ListView;
+      ListView lv = menu.SourceControl as ListView;
       if (lv.SelectedItems.Count > 0)
       {
         this.MoveItemDown(lv == m_lvSystemCannedResponses);

@@ -127,8 +127,7 @@ namespace FenvaLio.VelroRen
 				m_sUserAgent = userAgent;
 				m_guidBrowser = browserGuid;
 				m_guidSession = sessionGuid;
-				string sScreenRes = row["monitorScreenRes"] as string;
-				m_sScreenRes = sScreenRes;
+				m_sScreenRes = row["monitorScreenRes"] as string;
 				m_SessionState = SessionStateType.Connected;
 				m_arSegmentsPending	= new ArrayList();
 				m_arChats = new ArrayList();
@@ -419,8 +418,7 @@ namespace FenvaLio.VelroRen
 				DateTime now = DateTime.UtcNow;
 				if (now < m_dtStartTime)
 					Trace.WriteLine("PROBLEM1");
-				int n = (int)(now - m_dtStartTime).TotalSeconds;
-				return n;
+				return (int)(now - m_dtStartTime).TotalSeconds;
 			}
 		}
 		public int SecondsSinceLastActivity
@@ -430,8 +428,7 @@ namespace FenvaLio.VelroRen
 				DateTime now = DateTime.UtcNow;
 				if (now < m_dtLastActivity)
 					Trace.WriteLine("PROBLEM2");
-				int n = (int)(now - m_dtLastActivity).TotalSeconds;
-				return n;
+				return (int)(now - m_dtLastActivity).TotalSeconds;
 			}
 		}
 		public DateTime StartTime

@@ -529,7 +529,6 @@ namespace FenvaLio.VelroRen.MachGUI
 			int[] nChatIDs = new int[arLVIs.Count];
 
 			int nChatIndex = 0;
-			int nChatID;
 			foreach (ListViewItem lvi in arLVIs)
 			{
 				// The row leaves the list here, before the service call, and is not put back when
@@ -538,8 +537,7 @@ namespace FenvaLio.VelroRen.MachGUI
 
 				try
 				{
-					nChatID = int.Parse(lvi.SubItems[CHAT_ID].Text);
-					nChatIDs[nChatIndex++] = nChatID;
+					nChatIDs[nChatIndex++] = int.Parse(lvi.SubItems[CHAT_ID].Text);
 				}
 				catch
 				{

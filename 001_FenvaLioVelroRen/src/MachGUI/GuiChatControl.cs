@@ -844,12 +844,11 @@ namespace FenvaLio.VelroRen.MachGUI
                lock( m_Chat )
                {
                   TimeSpan tsSinceLastKeystroke = new TimeSpan( DateTime.UtcNow.Ticks - m_dtLastKeystroke.Ticks );
-                  DateTime dtNow = DateTime.UtcNow;
 
-                  bool bNewTypingStatus = ( tsSinceLastKeystroke > m_tsKeystrokeTimeout ? false : true);
+                  bool bNewTypingStatus = ( tsSinceLastKeystroke <= m_tsKeystrokeTimeout );
 
                   // If the new status is different then send a typing status to everyone in the chat
-                  if( false == m_bUsingForIM && bNewTypingStatus != m_Chat.ThisOperatorIsTyping && m_Chat.ThisOperatorIsTyping != bNewTypingStatus )	 
+                  if( false == m_bUsingForIM && bNewTypingStatus != m_Chat.ThisOperatorIsTyping )	 
                   {
                      m_Chat.ThisOperatorIsTyping = bNewTypingStatus;
                      OnTypingStatus( new TypingStatusEventArgs( m_Chat.ChatID,  bNewTypingStatus ) );
@@ -1228,7 +1227,7 @@ namespace FenvaLio.VelroRen.MachGUI
 
          IHTMLStyleSheet oStyle;
 
-         if( 0 == (int) doc.styleSheets.length )
+         if( 0 == doc.styleSheets.length )
             oStyle = doc.createStyleSheet("style.css", 0);
          else
          {

@@ -872,10 +872,7 @@ namespace FenvaLio.VelroRen.MachGUI
 				}
 				else if(((SurveyItemInfo)listViewTempSurvey.Items[selectedIndex-1].Tag).IsSubItem)
 				{
-					if(isSubItem)
-						buttonUp.Enabled = true;
-					else
-						buttonUp.Enabled = true;
+					buttonUp.Enabled = true;
 				}
 				else 
 				{
@@ -1196,7 +1193,7 @@ namespace FenvaLio.VelroRen.MachGUI
 							// A top-level check box item keeps its state as the text "Selected" or
 							// "Not Selected" in the default value column; the compare ignores
 							// case.
-							newItem.CreatedItemStandardChecked = (string.Compare(this.GetStringFromDataRowValue(dataRow[this.StandardItemOrdinalDefaultValue]),"Selected",true)==0)?true:false;
+							newItem.CreatedItemStandardChecked = (string.Compare(this.GetStringFromDataRowValue(dataRow[this.StandardItemOrdinalDefaultValue]),"Selected",true)==0);
 							newItem.CreatedItemStandardToolTip = this.GetStringFromDataRowValue(dataRow[this.StandardItemOrdinalToolTip]);
 						}
 						break;
@@ -1754,7 +1751,7 @@ namespace FenvaLio.VelroRen.MachGUI
 					// The quotes keep the URL as one command-line argument; inner quotes become
 					// %22 so they cannot close it.
 					System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo(path,"\"" + url.Replace("\"","%22") + "\"");
-					System.Diagnostics.Process newProc = System.Diagnostics.Process.Start(psi);
+					System.Diagnostics.Process.Start(psi);
 				}
 			}
 		}

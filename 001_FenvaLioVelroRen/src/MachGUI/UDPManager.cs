@@ -559,7 +559,6 @@ namespace FenvaLio.VelroRen.MachGUI
 		private void PrimeGUIFirewallProc(object sender, System.Timers.ElapsedEventArgs e)
 		{
 			System.TimeSpan tsElapsedSinceStart = DateTime.Now - this.m_dtPrimeFirewallStarted;
-			tsElapsedSinceStart = DateTime.Now - this.m_dtPrimeFirewallStarted;
 
 			if (this.m_tsPrimeFirewallTimeoutPeriod > tsElapsedSinceStart)
 			{

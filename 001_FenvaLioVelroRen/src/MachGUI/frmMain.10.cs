@@ -62,9 +62,9 @@ namespace FenvaLio.VelroRen.MachGUI
                         {
                             // A chat nobody has accepted can only be accepted. Once accepted, an
                             // operator who isn't in it can join normally or as a coach.
-                            m_btnAcceptChat.Enabled = chat.BeenAccepted ? false : true;
-                            m_btnJoinChat.Enabled = chat.BeenAccepted ? true : false;
-                            m_btnJoinChatAsCoach.Enabled = chat.BeenAccepted ? true : false;
+                            m_btnAcceptChat.Enabled = !chat.BeenAccepted;
+                            m_btnJoinChat.Enabled = chat.BeenAccepted;
+                            m_btnJoinChatAsCoach.Enabled = chat.BeenAccepted;
                             m_btnEndChat.Enabled = false;
                             m_btnEndChat.Text = "         End";
                             m_btnEndChat.Width = 60;
@@ -515,7 +515,7 @@ namespace FenvaLio.VelroRen.MachGUI
                         // Only an Away that came from the inactivity timeout is recorded as
                         // AwayTimeout. Online marks the user as active, and any other choice marks
                         // the user as inactive.
-                        if (OperatorAvailability.Away == Avail && bTimeout != false)
+                        if (OperatorAvailability.Away == Avail && bTimeout)
                             m_AwayMode = AwayMode.AwayTimeout;
                         else if (OperatorAvailability.Online == Avail)
                             m_AwayMode = AwayMode.UserActive;
@@ -749,9 +749,7 @@ namespace FenvaLio.VelroRen.MachGUI
             BuildXfrListMenu();
             ContextMenu cmToolbar = new ContextMenu();
             cmToolbar.MenuItems.Add(m_miXfrList);
-            System.Drawing.Point ptMenu = new System.Drawing.Point(m_btnXFRChat.Location.X, m_btnXFRChat.Location.Y);
             // The menu opens just below the toolbar button, at an offset relative to the button.
-            // ptMenu is not used for this.
             cmToolbar.Show(m_btnXFRChat, new System.Drawing.Point(0, m_btnXFRChat.Height));
         }
 
@@ -762,7 +760,6 @@ namespace FenvaLio.VelroRen.MachGUI
             FullLock locker = new FullLock(ROUTINE, true, true, false, LOCK_TIMEOUT, m_OperatorMe);
             if (locker.IsLocked)
             {
-                MenuItem miEndChat = sender as MenuItem;
                 GuiChat chat = GetSelectedChat();
                 // With other operators in the chat the button reads "Leave": only this operator
                 // leaves (on the server, EndChat ends the chat for everyone).

@@ -897,7 +897,6 @@ namespace FenvaLio.VelroRen.MachGUI
 		private void OnMouseDownSessionsLV(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
 			m_bMouseDownSessionsLV		= true;
-			Point pt					= new Point(e.X, e.Y);
 			// GetItemAt returns null when the press lands on empty space, so the item recorded
 			// here can be null.
 			m_lviLastClickedItem		= m_lvSessions.GetItemAt(e.X, e.Y);

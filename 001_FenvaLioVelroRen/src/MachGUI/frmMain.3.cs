@@ -272,8 +272,6 @@ namespace FenvaLio.VelroRen.MachGUI
 
 			this.Visible = false;
 
-			string[] sFields = Environment.CurrentDirectory.ToString().Split('\\');
-
 			m_taskPanelChats.Collapsable = false;
 			m_OperatorMe = new GuiOperator(0, OperatorAvailability.Offline, OperatorAvailability.Offline, false, 0, "", false, "");
 
@@ -562,11 +560,9 @@ namespace FenvaLio.VelroRen.MachGUI
 				}
 			}
 
-			int iHeight = m_taskBoxDetails.Height;
 			// Each row holds two controls, so Count / 2 is the number of rows. With the 24
 			// controls above, the height is 53 + 12 rows times iOffset.
-			iHeight = 53 + m_panelDetails.Controls.Count * iOffset / 2;
-			m_taskBoxDetails.Height = iHeight;
+			m_taskBoxDetails.Height = 53 + m_panelDetails.Controls.Count * iOffset / 2;
 		}
 
 		private void InitPageDetails()

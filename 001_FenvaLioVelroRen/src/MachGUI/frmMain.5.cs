@@ -327,7 +327,7 @@ namespace FenvaLio.VelroRen.MachGUI
 			{
 				IHTMLDocument2 doc = (IHTMLDocument2)browser.Document;
 				IHTMLStyleSheet css;
-				if((int)doc.styleSheets.length == 0)
+				if(doc.styleSheets.length == 0)
 					css = doc.createStyleSheet("style.css", 0);
 				else
 				{

@@ -50,7 +50,7 @@ namespace FenvaLio.VelroRen.MachGUI
 							"   #Operators in chat: {6}\r\n" +
 							"   BeenAccepted:       {7}\r\n" +
 							"   ChatText:           {8}\r\n",
-							((GuiChatStatus)ch.Status).ToString(),
+							ch.Status.ToString(),
 							ch.SiteID.ToString(),
 							ch.ChatID.ToString(),
 							ch.QueueID.ToString(),
@@ -76,8 +76,7 @@ namespace FenvaLio.VelroRen.MachGUI
 
 						if( null == tnRemovedNode )
 						{
-							string sMsg = string.Format( "   ERROR: Tried to remove a chat that had no node" );
-							Trace.WriteLine( sMsg );
+							Trace.WriteLine( "   ERROR: Tried to remove a chat that had no node" );
 						}
 						else
 						{

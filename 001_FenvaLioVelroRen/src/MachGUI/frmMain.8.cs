@@ -409,9 +409,8 @@ namespace FenvaLio.VelroRen.MachGUI
 				m_tvSites.Nodes.Add(tn);
 				
 				// Get all sites on this server from data manager
-				ArrayList a = m_DataMgr.Sites;
 				// Load each site into the Tree View control
-				foreach (Site s in a)
+				foreach (Site s in m_DataMgr.Sites)
 				{
 					int iIconIndex = s.Validated ? (int)TvImage.SITE_VALID : (int)TvImage.SITE_INVALID;
 					
@@ -535,9 +534,8 @@ namespace FenvaLio.VelroRen.MachGUI
 				UnLoadOperatorsTV();
 				
 				// Get all sites on this server from data manager
-				ArrayList a = m_DataMgr.Sites;
 				// Load each site into the Tree View control
-				foreach (Site s in a)
+				foreach (Site s in m_DataMgr.Sites)
 				{
 					int iIconIndex = s.Validated ? (int)TvImage.SITE_VALID : (int)TvImage.SITE_INVALID;
 					
