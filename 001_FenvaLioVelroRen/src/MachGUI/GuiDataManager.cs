@@ -1179,7 +1179,7 @@ namespace FenvaLio.VelroRen.MachGUI
 			// Both the operator table and the site table are locked, because an account admin is
 			// granted every known site. On timeout, null is returned and nothing is added.
 			FullLock	r = new FullLock(
-										"frmMain.Login()", 
+										"GuiDataManager.AddNewOperator()", 
 											true, true, false, LOCK_TIMEOUT,
 												new object[] { this.m_htOperators.SyncRoot,
 													this.m_htSiteMgrs.SyncRoot } );

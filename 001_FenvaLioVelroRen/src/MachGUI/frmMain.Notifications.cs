@@ -173,7 +173,7 @@ namespace FenvaLio.VelroRen.MachGUI
 			// Hide the full screen window if we have it
 			if (null != m_frmGlassBarrier)
 			{
-				string sFunction	= "frmMain.OnHideApp()";
+				string sFunction	= "frmMain.HideApp()";
 				FullLock l			= new FullLock(sFunction, true, true, false, LOCK_TIMEOUT, m_frmGlassBarrier);
 				if (l.IsLocked)
 					m_frmGlassBarrier.Hide();
@@ -956,9 +956,7 @@ namespace FenvaLio.VelroRen.MachGUI
 
 		private void AdministerSurvey(SmartMenuItem mi, ChatSurveyType type)
 		{
-			// The lock name reads as OnManageCannedResponses, so trace output for surveys will
-			// show that name.
-			string sFunction	= "frmMain.OnManageCannedResponses()";
+			string sFunction	= "frmMain.AdministerSurvey()";
 			// The dialog opens whether or not this lock was taken, since IsLocked is never
 			// checked.
 			FullLock l			= new FullLock(sFunction, true, true, false, LOCK_TIMEOUT, m_DataMgr);

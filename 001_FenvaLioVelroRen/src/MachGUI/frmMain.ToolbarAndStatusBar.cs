@@ -596,12 +596,12 @@ namespace FenvaLio.VelroRen.MachGUI
 
         /// <summary>
         /// Double-clicking an operator node opens an IM, except on the operator's own node.
-        /// Double-clicking a chat node that has not been accepted sends a JOINCHAT segment. Other
+        /// Double-clicking a chat node that has not been accepted sends an Accept segment. Other
         /// nodes do nothing.
         /// </summary>
         private void OnDoubleClickTV(object sender, System.EventArgs e)
         {
-            string sMethodName = "frmMain.OnDoubleClickChatsTV()";
+            string sMethodName = "frmMain.OnDoubleClickTV()";
             bool bUseSmartLocking = true, bUseHardLockingAfterSoftFail = true, bUseTimeout = LOCK_TIMEOUT > 0;
             // The tree and the local operator are locked together, so the selection and
             // m_OperatorMe do not change while the action is chosen.

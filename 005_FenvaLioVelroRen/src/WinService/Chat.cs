@@ -936,7 +936,7 @@ namespace FenvaLio.VelroRen.WinService {
             this.m_dtSurveys = dtSurveys;
 
             // The first segment always starts with a system line naming the chat. The visitor's
-            // text is appended in Markdown format only when it is not empty.
+            // text is appended as a private line (SegmentFormat.Markdown_1) only when it is not empty.
             seg.HtmlText = String.Format( "{0}{1}",
                 ChatSegment.FormatSystemSegment( "Chat Name: " + form.ChatName ),
                 (0 == seg.HtmlText.Length ? "" : 

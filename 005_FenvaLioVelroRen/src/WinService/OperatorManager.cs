@@ -306,7 +306,7 @@ namespace FenvaLio.VelroRen.WinService
 		}  // End IsOperatorSiteAdmin
 
 		/// <summary>
-		/// Will return true if an operator is important availability enabled
+		/// Will return true if an operator is available for instant messages
 		/// </summary>
 		/// <param name="nOperatorID">the Operator ID to look up by</param>
 		public bool IsOperatorIMAvail(int nOperatorID)
