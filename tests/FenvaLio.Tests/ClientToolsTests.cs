@@ -138,6 +138,9 @@ namespace FenvaLio.Tests
 					string sError;
 					DataSet ds = alice.Ws.GetChatSummaries(alice.Gui, alice.OperatorID, oMin, oMax, "%" + sVisitor + "%", alice.SiteID, alice.QueueID, alice.OperatorID, out sError);
 					found = (null == ds) ? null : ds.Tables[0].Select().FirstOrDefault();
+					// the stand-in shows a chat's rows as they are written, before the save commits: wait for the visitor's line
+					if (null != found && 0 == alice.Ws.GetChatAndSurveys(alice.Gui, (int)found["ChatID"], out sError).Tables[1].Select("Text LIKE '%" + sLine + "%'").Length)
+						found = null;
 				}
 			}
 			Assert.NotNull(found);

@@ -122,7 +122,8 @@ namespace FenvaLio.Tests
 
 			TickLater(TimeSpan.FromHours(1));	// the visitor's session times out and is saved with its chat
 			DataSet saved = null;
-			for (int i = 0; i < 50 && saved == null; i++)
+			// the stand-in shows a chat's rows as they are written, before the save commits: wait for the whole chat
+			for (int i = 0; i < 50 && (saved == null || 0 == saved.Tables[1].Select("Text LIKE '%Hi there%'").Length); i++)
 			{
 				Thread.Sleep(200);
 				using (OperatorSession op = new OperatorSession("alice"))
