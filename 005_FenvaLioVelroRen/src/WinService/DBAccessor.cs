@@ -315,40 +315,48 @@ namespace FenvaLio.VelroRen.WinService
 			}
 			finally
 			{
-				if (connection != null)
-				{
-					// ROLLBACK
-					try
-					{
-						if (transaction != null)
-						{
-							// This means an exception was thrown after the call to BeginTransaction
-							if (!bCommitted)
-							{
-								transaction.Rollback();
-							}
-
-							// Reset the transaction context on the 
-							// connection to not mess up connection pooling
-							transaction = connection.BeginTransaction(IsolationLevel.ReadCommitted);
-							transaction.Commit();
-						}
-					}
-					catch
-					{
-						// Without a commit an earlier error is already propagating; keep that one
-						if (bCommitted)
-							throw;
-					}
-					finally
-					{
-						connection.Close();
-					}
-				}
-
+				RollbackAndClose(connection, transaction, bCommitted);
 			}
 
 			return iRowsFilled;
+		}
+
+		/// <summary>
+		/// Ends the Invoke methods' work on the connection: rolls back a transaction that was not
+		/// committed, resets the connection's transaction context, and closes the connection.
+		/// </summary>
+		private static void RollbackAndClose(System.Data.SqlClient.SqlConnection connection, System.Data.SqlClient.SqlTransaction transaction, bool bCommitted)
+		{
+			if (connection != null)
+			{
+				// ROLLBACK
+				try
+				{
+					if (transaction != null)
+					{
+						// This means an exception was thrown after the call to BeginTransaction
+						if (!bCommitted)
+						{
+							transaction.Rollback();
+						}
+
+						// Reset the transaction context on the 
+						// connection to not mess up connection pooling
+						transaction = connection.BeginTransaction(IsolationLevel.ReadCommitted);
+						transaction.Commit();
+					}
+				}
+				catch
+				{
+					// Without a commit an earlier error is already propagating; keep that one
+					if (bCommitted)
+						throw;
+				}
+				finally
+				{
+					connection.Close();
+				}
+			}
 		}
 
 		/// <summary>
@@ -478,36 +486,7 @@ namespace FenvaLio.VelroRen.WinService
 			}
 			finally
 			{
-				if (connection != null)
-				{
-					// ROLLBACK
-					try
-					{
-						if (transaction != null)
-						{
-							// This means an exception was thrown after the call to BeginTransaction
-							if (!bCommitted)
-							{
-								transaction.Rollback();
-							}
-
-							// Reset the transaction context on the 
-							// connection to not mess up connection pooling
-							transaction = connection.BeginTransaction(IsolationLevel.ReadCommitted);
-							transaction.Commit();
-						}
-					}
-					catch
-					{
-						// Without a commit an earlier error is already propagating; keep that one
-						if (bCommitted)
-							throw;
-					}
-					finally
-					{
-						connection.Close();
-					}
-				}
+				RollbackAndClose(connection, transaction, bCommitted);
 			}
 
 			return iRowsAffected;
@@ -636,37 +615,7 @@ namespace FenvaLio.VelroRen.WinService
 			}
 			finally
 			{
-				if (connection != null)
-				{
-					// ROLLBACK
-					try
-					{
-						if (transaction != null)
-						{
-							// This means an exception was thrown after the call to BeginTransaction
-							if (!bCommitted)
-							{
-								transaction.Rollback();
-							}
-
-							// Reset the transaction context on the 
-							// connection to not mess up connection pooling
-							transaction = connection.BeginTransaction(IsolationLevel.ReadCommitted);
-							transaction.Commit();
-						}
-					}
-					catch
-					{
-						// Without a commit an earlier error is already propagating; keep that one
-						if (bCommitted)
-							throw;
-					}
-					finally
-					{
-						connection.Close();
-					}
-				}
-
+				RollbackAndClose(connection, transaction, bCommitted);
 			}
 
 			return oReturn;
