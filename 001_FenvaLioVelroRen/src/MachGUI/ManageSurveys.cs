@@ -1726,21 +1726,8 @@ namespace FenvaLio.VelroRen.MachGUI
 					// "?siteID=5&queueID=2&preview=Yes&previewType=" followed by the type number.
 					if(isPreview)
 					{
-						ChatSurveyType type = ChatSurveyType.Monitor;
-						switch(_SurveyType)
-						{
-							case ChatSurveyType.PreChat:
-								type = ChatSurveyType.Monitor;
-								break;
-							case ChatSurveyType.PostChat:
-								type = ChatSurveyType.PostChatMonitor;
-								break;
-							case ChatSurveyType.Offline:
-								type = ChatSurveyType.OfflineMonitor;
-								break;
-						}
 						const string urlFormat = @"{0}/VelroRenAgentInterface/PreChatSurvey.aspx?siteID={1}&queueID={2}&preview=Yes&previewType={3}";
-						url = string.Format(urlFormat,form.URL,_SiteID,_QueueID,(int)type);	
+						url = string.Format(urlFormat,form.URL,_SiteID,_QueueID,(int)TempSurveyType);	
 					}
 					else
 					{
@@ -1763,23 +1750,7 @@ namespace FenvaLio.VelroRen.MachGUI
 			try
 			{
 				SyncTempSurveyDataSetWithListView();
-				// PreChat maps to Monitor, PostChat to PostChatMonitor, Offline to OfflineMonitor, and any
-				// other type stays Monitor. AddTempSurvey, MakeTempSurveyLive and RemoveTempSurvey all get this
-				// mapped value, so the mappings must stay in step.
-				ChatSurveyType type = ChatSurveyType.Monitor;
-				switch(_SurveyType)
-				{
-					case ChatSurveyType.PreChat:
-						type = ChatSurveyType.Monitor;
-						break;
-					case ChatSurveyType.PostChat:
-						type = ChatSurveyType.PostChatMonitor;
-						break;
-					case ChatSurveyType.Offline:
-						type = ChatSurveyType.OfflineMonitor;
-						break;
-				}
-				if(this._server.AddTempSurvey(_clientGuid,_SiteID,_QueueID,(int)type,_DataSetTempSurvey))
+				if(this._server.AddTempSurvey(_clientGuid,_SiteID,_QueueID,(int)TempSurveyType,_DataSetTempSurvey))
 					ViewUrlInIE(true);
 				else
 					MessageBox.Show("Failed to save survey to the server for preview, most likely cause is another admin is already previewing",
@@ -1792,24 +1763,29 @@ namespace FenvaLio.VelroRen.MachGUI
 		}
 
 		/// <summary>
+		/// The temporary (preview) slot of the survey being edited: PreChat maps to Monitor, PostChat to
+		/// PostChatMonitor, Offline to OfflineMonitor, and any other type to Monitor. Preview,
+		/// AddTempSurvey, MakeTempSurveyLive and RemoveTempSurvey all use this slot.
+		/// </summary>
+		private ChatSurveyType TempSurveyType
+		{
+			get
+			{
+				switch(_SurveyType)
+				{
+					case ChatSurveyType.PostChat:	return ChatSurveyType.PostChatMonitor;
+					case ChatSurveyType.Offline:	return ChatSurveyType.OfflineMonitor;
+					default:						return ChatSurveyType.Monitor;
+				}
+			}
+		}
+
+		/// <summary>
 		/// Runs on every close, even when no preview was stored.
 		/// </summary>
 		private void ManageSurveys_Closed(object sender, System.EventArgs e)
 		{
-			ChatSurveyType type = ChatSurveyType.Monitor;
-			switch(_SurveyType)
-			{
-				case ChatSurveyType.PreChat:
-					type = ChatSurveyType.Monitor;
-					break;
-				case ChatSurveyType.PostChat:
-					type = ChatSurveyType.PostChatMonitor;
-					break;
-				case ChatSurveyType.Offline:
-					type = ChatSurveyType.OfflineMonitor;
-					break;
-			}
-			_server.RemoveTempSurvey(_clientGuid,_SiteID,_QueueID,(int)type);
+			_server.RemoveTempSurvey(_clientGuid,_SiteID,_QueueID,(int)TempSurveyType);
 		}
 
 		private void buttonReplace_Click(object sender, System.EventArgs e)
@@ -1822,20 +1798,7 @@ namespace FenvaLio.VelroRen.MachGUI
 				try
 				{
 					SyncTempSurveyDataSetWithListView();
-					ChatSurveyType type = ChatSurveyType.Monitor;
-					switch(_SurveyType)
-					{
-						case ChatSurveyType.PreChat:
-							type = ChatSurveyType.Monitor;
-							break;
-						case ChatSurveyType.PostChat:
-							type = ChatSurveyType.PostChatMonitor;
-							break;
-						case ChatSurveyType.Offline:
-							type = ChatSurveyType.OfflineMonitor;
-							break;
-					}
-					if(_server.MakeTempSurveyLive(_clientGuid,_SiteID,_QueueID,(int)type,_DataSetTempSurvey))
+					if(_server.MakeTempSurveyLive(_clientGuid,_SiteID,_QueueID,(int)TempSurveyType,_DataSetTempSurvey))
 					{
 						MessageBox.Show("Successfully updated server with new survey","Success",MessageBoxButtons.OK,MessageBoxIcon.Information);
 						// Reloading makes both lists match the server, so the temp copy starts
