@@ -144,7 +144,7 @@ namespace FenvaLio
 
 		public static void GetSiteAndSessionAndChatIDs(HttpRequest request, out int siteID, out int chatID, out Guid sessionID)
 		{
-			GetSiteandSessionIDs(request, out siteID, out sessionID);
+			siteID = ParseQueryValue(RequiredQueryValue(request, "siteID"), "site id", delegate(string v) { return Int32.Parse(v); });
 			GetSessionAndChatIDs(request, out chatID, out sessionID);
 		}
 
