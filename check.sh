@@ -1,7 +1,8 @@
 #!/bin/bash
 # Builds the whole solution and runs the tests under Mono. The tests host the service themselves
 # (behind the licence check); this starts what they talk to: the SQL Server stand-in, the SMTP
-# server and the web host, and stops them at the end.
+# server and the web host, and stops them at the end; the tests run on a virtual display (xvfb-run),
+# where the survey editor's test opens its window.
 set -e
 cd "$(dirname "$0")"
 dotnet build FenvaLio.sln -nologo -v q
@@ -10,7 +11,7 @@ hosting/start-sql.sh
 hosting/start-smtp.sh
 hosting/start-web.sh
 set +e
-mono tests/FenvaLio.Tests/bin/Debug/xunit.console.exe tests/FenvaLio.Tests/bin/Debug/FenvaLio.Tests.dll \
+xvfb-run -a mono tests/FenvaLio.Tests/bin/Debug/xunit.console.exe tests/FenvaLio.Tests/bin/Debug/FenvaLio.Tests.dll \
 	-noappdomain -parallel none | tee .run/xunit.out
 rc=${PIPESTATUS[0]}
 # The closing line in the plain form: "N passed, N failed"

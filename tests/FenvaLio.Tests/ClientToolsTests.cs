@@ -247,6 +247,44 @@ namespace FenvaLio.Tests
 		}
 
 		[Fact]
+		public void SurveyEditorOnAnEmptySurveyOffersNewButNotEdit()
+		{
+			const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+			using (Client alice = new Client("alice"))
+			using (ManageSurveys editor = new ManageSurveys(alice.SiteID, alice.QueueID, ChatSurveyType.PostChat, "Support", "Demo Site", alice.Ws, alice.Gui))
+			{
+				editor.Show();	// the queue has no post-chat survey: the list holds only the no-items row
+				((TabControl)typeof(ManageSurveys).GetField("tabControl1", Private).GetValue(editor)).SelectedIndex = 1;	// the new survey's tab
+				ListView list = (ListView)typeof(ManageSurveys).GetField("listViewTempSurvey", Private).GetValue(editor);
+				list.Items[0].Selected = true;
+				Application.DoEvents();
+				Assert.False(((Button)typeof(ManageSurveys).GetField("buttonEdit", Private).GetValue(editor)).Enabled);
+
+				// New opens the dialog as with no selection; it is cancelled once shown
+				bool bShown = false;
+				System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
+				timer.Tick += delegate
+				{
+					foreach (Form f in Application.OpenForms.Cast<Form>().OfType<ManageSurveysInsertNewItem>().ToArray())
+					{
+						bShown = true;
+						f.DialogResult = DialogResult.Cancel;
+					}
+				};
+				timer.Start();
+				try
+				{
+					typeof(ManageSurveys).GetMethod("buttonNew_Click", Private).Invoke(editor, new object[] { null, EventArgs.Empty });
+				}
+				finally
+				{
+					timer.Dispose();
+				}
+				Assert.True(bShown);
+			}
+		}
+
+		[Fact]
 		public void OptionsAreSavedToAndReadFromTheCustomConfig()
 		{
 			string sDir = Path.Combine(Path.GetTempPath(), "velroren-options-" + Guid.NewGuid().ToString("N"));

@@ -860,8 +860,8 @@ namespace FenvaLio.VelroRen.MachGUI
 				int selectedIndex = listViewTempSurvey.SelectedIndices[0];
 				int maxIndex = listViewTempSurvey.Items.Count-1;
 				bool isSubItem = ((SurveyItemInfo)listViewTempSurvey.SelectedItems[0].Tag).IsSubItem;
-				// The empty-group placeholder has no DataRow to edit.
-				if(isSubItem && ((SurveyItemInfo)listViewTempSurvey.SelectedItems[0].Tag).IsEmptySubItemList)
+				// Neither placeholder (no items, empty group) has a DataRow to edit.
+				if(null == ((SurveyItemInfo)listViewTempSurvey.SelectedItems[0].Tag).DataRow)
 					buttonEdit.Enabled = false;
 				else
 					buttonEdit.Enabled = true;
@@ -1302,7 +1302,9 @@ namespace FenvaLio.VelroRen.MachGUI
 				if(!selectedIsSubItem)
 				{
 					System.Data.DataRow dataRow = selectedInfo.DataRow;
-					selectedType = (ChatSurveyFieldType)dataRow[this.StandardItemOrdinalFieldType];
+					// The no-items placeholder has no DataRow: the dialog opens as with no selection.
+					if(null != dataRow)
+						selectedType = (ChatSurveyFieldType)dataRow[this.StandardItemOrdinalFieldType];
 				}
 				else
 				{
@@ -1417,11 +1419,11 @@ namespace FenvaLio.VelroRen.MachGUI
 					case ChatSurveyFieldType.RadioButtonItem:
 					{
 						System.Data.DataRow dataRow = this.CreateRadioButtonDataRow();
-						dataRow[this.CheckBoxItemOrdinalID] = 0;
-						dataRow[this.CheckBoxItemOrdinalIsSelected] = newItem.CreatedItemRadioButtonChecked;
-						dataRow[this.CheckBoxItemOrdinalLabel] = newItem.CreatedItemRadioButtonLabel;
-						dataRow[this.CheckBoxItemOrdinalParentID] = 0;
-						dataRow[this.CheckBoxItemOrdinalSequence] = 0;
+						dataRow[this.RadioItemOrdinalID] = 0;
+						dataRow[this.RadioItemOrdinalIsSelected] = newItem.CreatedItemRadioButtonChecked;
+						dataRow[this.RadioItemOrdinalLabel] = newItem.CreatedItemRadioButtonLabel;
+						dataRow[this.RadioItemOrdinalParentID] = 0;
+						dataRow[this.RadioItemOrdinalSequence] = 0;
 						ListViewItem item = CreateListViewItem(newItem.CreatedItemType.ToString(),newItem.CreatedItemRadioButtonLabel,null,(newItem.CreatedItemRadioButtonChecked)?"Selected":"Not Selected",null,null,true,new SurveyItemInfo(true,false,dataRow));
 						InsertCreatedItemIntoListView(item,newItem.CreatedItemInsertType);
 						break;
