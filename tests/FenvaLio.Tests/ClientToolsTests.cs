@@ -265,7 +265,7 @@ namespace FenvaLio.Tests
 				System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
 				timer.Tick += delegate
 				{
-					foreach (Form f in Application.OpenForms.Cast<Form>().OfType<ManageSurveysInsertNewItem>().ToArray())
+					foreach (Form f in Application.OpenForms.OfType<ManageSurveysInsertNewItem>().ToArray())
 					{
 						bShown = true;
 						f.DialogResult = DialogResult.Cancel;
